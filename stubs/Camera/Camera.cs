@@ -9,6 +9,8 @@
 //   settings.txt       the admin setting items (ra00, ma01, ea00-0, ec11, ...), item=value a line
 //   information.txt    the camera-information keys (c.1.*, w.1.*, s.control), key=value a line
 //   var/log/..., mnt/card/...   the camera's files, served at the same paths
+// A new state folder takes the files of defaults/ (beside Camera.exe); an item=value file that exists
+// takes the default items it lacks.
 //
 // Every answer is text with LF line ends unless a handler says otherwise. Requests that the camera
 // refuses get the HTTP status, or 200 with a "Livescope-Status: <code>" header where the camera does so.
@@ -52,7 +54,21 @@ namespace Selnevel.Stubs.Camera
             this.Port = port;
             this.StateFolder = Path.GetFullPath(stateFolder);
             Directory.CreateDirectory(this.StateFolder);
-            this.WriteDefault("users.txt", "root=camera\nguest=guest\n");
+            var defaults = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "defaults");
+            foreach (var file in Directory.GetFiles(defaults, "*", SearchOption.AllDirectories))
+            {
+                var relativePath = file.Substring(defaults.Length + 1).Replace(Path.DirectorySeparatorChar, '/');
+                if (!File.Exists(this.StatePath(relativePath)) || !file.EndsWith(".txt"))
+                {
+                    this.WriteDefault(relativePath, File.ReadAllBytes(file));
+                }
+                else
+                {
+                    var present = this.ReadItems(relativePath);
+                    this.WriteItems(relativePath, this.ReadItems(file).Where(item => !present.ContainsKey(item.Key)).ToDictionary(item => item.Key, item => item.Value));
+                }
+            }
+
             this.RegisterHandlers();
         }
 
@@ -285,13 +301,13 @@ namespace Selnevel.Stubs.Camera
         /// </summary>
         /// <param name="relativePath">The path inside the state folder.</param>
         /// <param name="content">The default content.</param>
-        protected void WriteDefault(string relativePath, string content)
+        protected void WriteDefault(string relativePath, byte[] content)
         {
             var path = this.StatePath(relativePath);
             if (!File.Exists(path))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.WriteAllText(path, content);
+                File.WriteAllBytes(path, content);
             }
         }
 
@@ -305,7 +321,7 @@ namespace Selnevel.Stubs.Camera
             lock (this.stateLock)
             {
                 var items = new Dictionary<string, string>();
-                var path = this.StatePath(relativePath);
+                var path = Path.IsPathRooted(relativePath) ? relativePath : this.StatePath(relativePath);
                 if (File.Exists(path))
                 {
                     foreach (var line in File.ReadAllLines(path))
