@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Selnevel.Stubs.Camera;
+
+namespace Selnevel.Tests
+{
+    /// <summary>
+    /// Starts the camera stand-in in-process on a free loopback port, with a new state folder.
+    /// </summary>
+    public sealed class TestCamera : IDisposable
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="TestCamera"/> class.
+        /// </summary>
+        public TestCamera()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            this.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            this.StateFolder = Path.Combine(Path.GetTempPath(), "camera-" + Guid.NewGuid().ToString("N"));
+            this.Camera = new Camera(this.Port, this.StateFolder);
+            this.Camera.Start();
+        }
+
+        /// <summary>
+        /// Gets the stand-in.
+        /// </summary>
+        public Camera Camera { get; private set; }
+
+        /// <summary>
+        /// Gets the port.
+        /// </summary>
+        public int Port { get; private set; }
+
+        /// <summary>
+        /// Gets the state folder.
+        /// </summary>
+        public string StateFolder { get; private set; }
+
+        /// <summary>
+        /// Gets the camera's "host:port".
+        /// </summary>
+        public string HostName
+        {
+            get { return "127.0.0.1:" + this.Port; }
+        }
+
+        /// <summary>
+        /// Stops the stand-in and removes its state.
+        /// </summary>
+        public void Dispose()
+        {
+            this.Camera.Stop();
+            Directory.Delete(this.StateFolder, true);
+        }
+    }
+}
