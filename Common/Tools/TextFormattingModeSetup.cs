@@ -9,12 +9,12 @@ namespace Selnevel.Common.Tools
     public static class TextFormattingModeSetup
     {
         /// <summary>
-        /// Renders the element's text sharp, as GDI does (WPF 4's Display mode).
+        /// Sets the element's text formatting to Ideal, the mode the tools' fonts (Ziplus) are shown in.
         /// </summary>
         /// <param name="element">The page or control.</param>
         public static void SetTextFormattingMode(FrameworkElement element)
         {
-            TextOptions.SetTextFormattingMode(element, TextFormattingMode.Display);
+            TextOptions.SetTextFormattingMode(element, TextFormattingMode.Ideal);
         }
     }
 }
