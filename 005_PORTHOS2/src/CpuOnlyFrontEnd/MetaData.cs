@@ -328,7 +328,7 @@ public class FOP_Decoder
         {
             case 13:
                 if ((length != 18 + 13 * objectCount)
-                    || (m_JpegLengthAll != p + offset * objectCount + 2))
+                    || (m_JpegLengthAll != p + offset * objectCount))
                 {
                     return false;
                 }
@@ -336,7 +336,7 @@ public class FOP_Decoder
 
             case 14:
                 if ((length != 18 + 14 * objectCount)
-                    || (m_JpegLengthAll != p + offset * objectCount + 2))
+                    || (m_JpegLengthAll != p + offset * objectCount))
                 {
                     return false;
                 }
@@ -344,7 +344,7 @@ public class FOP_Decoder
 
             case 16:
                 if ((length != 18 + 16 * objectCount)
-                    || (m_JpegLengthAll != p + offset * objectCount + 2))
+                    || (m_JpegLengthAll != p + offset * objectCount))
                 {
                     return false;
                 }
@@ -1017,7 +1017,7 @@ class FOP_TrackDecoder
                     tagLength <<= 8;
                     tagLength |= jpegData[p++];
                     listNum = tagLength >> 2;
-                    valueLength = tagLength / listNum;
+                    valueLength = listNum == 0 ? 0 : tagLength / listNum;
                     for (int iloop = 0; iloop < listNum; iloop++)
                     {
                         m_TrackIDList.Add(FOP_Util.ReadBigEndian(jpegData, p + iloop * valueLength, valueLength));
@@ -1033,7 +1033,7 @@ class FOP_TrackDecoder
                     tagLength <<= 8;
                     tagLength |= jpegData[p++];
                     num = tagLength >> 2;
-                    num2 = tagLength / num;
+                    num2 = num == 0 ? 0 : tagLength / num;
                     for (i = 0; i < num; i++)
                     {
                         m_TrackIDInfoDict[m_TrackIDList[i]] = FOP_Util.ReadBigEndian(jpegData, p + i * num2, num2);
