@@ -89,7 +89,7 @@ namespace Selnevel.AdminTool.Log
                 //set file from operation
                 this.LogFileFrom = LogDataFromEnum.FromCameraRAM;
                 //Request download
-                Common.NetWork.DownloadInfo infoDownload = ((App)Application.Current).DownloadInfo;
+                DownloadInfoManagement infoDownload = ((App)Application.Current).DownloadInfo;
                 infoDownload.DownloadFileDataFromRAM(strFileName);
             }
             else
@@ -97,7 +97,7 @@ namespace Selnevel.AdminTool.Log
                 //set file from operation
                 this.LogFileFrom = LogDataFromEnum.FromCameraSD;
                 //Request download
-                Common.NetWork.DownloadInfo infoDownload = ((App)Application.Current).DownloadInfo;
+                DownloadInfoManagement infoDownload = ((App)Application.Current).DownloadInfo;
                 infoDownload.DownloadFileDataFromSDCard(strFileName);
             }
         }

@@ -45,6 +45,11 @@ namespace Selnevel.AdminTool.Log
         /// </summary>
         public MessageBoxEx MsgBoxEx { get; set; }
 
+        /// <summary>
+        /// The running application, typed as App
+        /// </summary>
+        public static new App Current { get { return (App)Application.Current; } }
+
         ExclusiveStartControl exclusiveStartControl = new ExclusiveStartControl();
 
         /// <summary>

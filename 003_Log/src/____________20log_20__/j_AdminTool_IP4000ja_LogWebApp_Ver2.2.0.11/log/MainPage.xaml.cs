@@ -11,10 +11,8 @@ using System.ComponentModel;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
 using Selnevel.Common.NetWork.WVData;
-using Selnevel.Common.Text;
 using Selnevel.Common.Tools;
 using Selnevel.Common.NetWork;
-using Selnevel.Common.NetWork.HttpProtocol;
 
 namespace Selnevel.AdminTool.Log
 {
@@ -220,7 +218,14 @@ namespace Selnevel.AdminTool.Log
                 {
                     if (validFileList[n].FileName.CompareTo(App.Current.DownloadInfo.DownloadedLogFileName) == 0)
                     {
-                        App.Current.DownloadInfo.DownloadFileDataFromRAM(App.Current.DownloadInfo.DownloadedLogFileName);
+                        if (this.Control_LogFileListControl_LogFileList.LogFileFrom == LogDataFromEnum.FromCameraSD)
+                        {
+                            App.Current.DownloadInfo.DownloadFileDataFromSDCard(App.Current.DownloadInfo.DownloadedLogFileName);
+                        }
+                        else
+                        {
+                            App.Current.DownloadInfo.DownloadFileDataFromRAM(App.Current.DownloadInfo.DownloadedLogFileName);
+                        }
 
                         this.Control_LogFileListControl_LogFileList.Visibility = Visibility.Hidden;
                         return;
@@ -293,7 +298,7 @@ namespace Selnevel.AdminTool.Log
                 #endregion
 
                 #region from RAM
-                else if (LogDataFromEnum.FromRAM == this.Control_LogFileListControl_LogFileList.LogFileFrom)
+                else if (LogDataFromEnum.FromCameraRAM == this.Control_LogFileListControl_LogFileList.LogFileFrom)
                 {
                     if (LogFileListControl.DownloadOperEnum.PreviousFileBtn == this.Control_LogFileListControl_LogFileList.DownloadOper)
                     {
@@ -339,7 +344,7 @@ namespace Selnevel.AdminTool.Log
                 {
                     if (validFileList[n].FileName.CompareTo(App.Current.DownloadInfo.DownloadedLogFileName) == 0)
                     {
-                        if (this.Control_LogFileListControl_LogFileList.LogFileFrom == LogDataFromEnum.FromRAM)
+                        if (this.Control_LogFileListControl_LogFileList.LogFileFrom == LogDataFromEnum.FromCameraRAM)
                         {
                             App.Current.DownloadInfo.DownloadFileDataFromRAM(App.Current.DownloadInfo.DownloadedLogFileName);
                         }
@@ -394,7 +399,7 @@ namespace Selnevel.AdminTool.Log
 
                 this.Control_LogFileListControl_LogFileList.LogFileFrom = this.Control_LogListControl_LogListView.LogDataFrom;
 
-                if (LogDataFromEnum.FromRAM == this.Control_LogListControl_LogListView.LogDataFrom ||
+                if (LogDataFromEnum.FromCameraRAM == this.Control_LogListControl_LogListView.LogDataFrom ||
                     LogDataFromEnum.FromLocal == this.Control_LogListControl_LogListView.LogDataFrom)
                 {
                     this.Control_LogFileListControl_LogFileList.IsRAMSelected = true;
@@ -570,7 +575,7 @@ namespace Selnevel.AdminTool.Log
                 this.Control_Button_PreFile.IsEnabled = true;
                 this.Control_Button_NextFile.IsEnabled = true;
             }
-            else if (LogDataFromEnum.FromRAM == this.Control_LogListControl_LogListView.LogDataFrom)
+            else if (LogDataFromEnum.FromCameraRAM == this.Control_LogListControl_LogListView.LogDataFrom)
             {
                 string ramLogFileName = App.Current.DownloadInfo.DownloadedLogFileName;
 
@@ -604,7 +609,7 @@ namespace Selnevel.AdminTool.Log
         {
             this.Control_LogFileListControl_LogFileList.DownloadOper = LogFileListControl.DownloadOperEnum.DownloadBtn;
 
-            if (LogDataFromEnum.FromRAM == this.Control_LogFileListControl_LogFileList.LogFileFrom
+            if (LogDataFromEnum.FromCameraRAM == this.Control_LogFileListControl_LogFileList.LogFileFrom
                 ||
                 this.Control_LogFileListControl_LogFileList.LogFileFrom == LogDataFromEnum.FromLocal)
             {
@@ -626,7 +631,7 @@ namespace Selnevel.AdminTool.Log
 
             this.Control_LogFileListControl_LogFileList.DownloadOper = LogFileListControl.DownloadOperEnum.ReloadFileBtn;
 
-            if (LogDataFromEnum.FromRAM == this.Control_LogFileListControl_LogFileList.LogFileFrom)
+            if (LogDataFromEnum.FromCameraRAM == this.Control_LogFileListControl_LogFileList.LogFileFrom)
             {
                 App.Current.DownloadInfo.DownloadFileListFromRAM();
             }
@@ -662,7 +667,7 @@ namespace Selnevel.AdminTool.Log
         {
             this.Control_LogFileListControl_LogFileList.DownloadOper = LogFileListControl.DownloadOperEnum.PreviousFileBtn;
 
-            if (LogDataFromEnum.FromRAM == this.Control_LogFileListControl_LogFileList.LogFileFrom)
+            if (LogDataFromEnum.FromCameraRAM == this.Control_LogFileListControl_LogFileList.LogFileFrom)
             {
                 App.Current.DownloadInfo.DownloadFileListFromRAM();
             }
@@ -676,7 +681,7 @@ namespace Selnevel.AdminTool.Log
         {
             this.Control_LogFileListControl_LogFileList.DownloadOper = LogFileListControl.DownloadOperEnum.NextFileBtn;
 
-            if (LogDataFromEnum.FromRAM == this.Control_LogFileListControl_LogFileList.LogFileFrom)
+            if (LogDataFromEnum.FromCameraRAM == this.Control_LogFileListControl_LogFileList.LogFileFrom)
             {
                 App.Current.DownloadInfo.DownloadFileListFromRAM();
             }
@@ -923,6 +928,7 @@ namespace Selnevel.AdminTool.Log
                 App.Current.DownloadInfo.LogDataDownloadCompletedEvent += new DownloadInfoManagement.LogDataDownloadCompletedHandler(this.LogDataDownloadComp);
 
                 App.Current.DownloadInfo.DownloadingExcept += new Selnevel.Common.NetWork.HttpProtocol.ExceptionDelegate(this.NetworkExcept);
+                this.Control_DownloadProcess_Progress.DownloadCancelledEvent += new DownloadProcess.DownloadCancelledEventHandler(App.Current.DownloadInfo.DownloadStop);
 
                 // enable setting enable/disable Control of self-window
                 this.Control_Grid_Page.IsEnabled = true;
