@@ -72,8 +72,8 @@ namespace Selnevel.AdminTool.Mask {
             this.mask_min_width = 1;
             this.mask_min_height = 1;
             this.mag = 1;
-            this.dx_limit = (Cos1000(((this.cam_wide_max * 9) / 16) >> 1) * Cos1000(4500) * Cos1000(10140 - (this.cam_wide_max >> 1)) + Sin1000(((this.cam_wide_max * 9) / 16) >> 1) * Sin1000(4500) * MaskParamConverter.ATAN_VALUE_PRECISION) / 1000000;
             mask_SetTrigoTbl();
+            this.dx_limit = (Cos1000(((this.cam_wide_max * 9) / 16) >> 1) * Cos1000(4500) * Cos1000(10140 - (this.cam_wide_max >> 1)) + Sin1000(((this.cam_wide_max * 9) / 16) >> 1) * Sin1000(4500) * MaskParamConverter.ATAN_VALUE_PRECISION) / 1000000;
         }
         public int GetMaskPan() {
             return this.mask_pan;

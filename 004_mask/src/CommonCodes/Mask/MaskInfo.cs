@@ -636,6 +636,16 @@ namespace Selnevel.AdminTool.Mask
 		}
 
 		/// <summary>
+		/// Image stabiliser mode of the camera (c.1.is: off, on1, on2)
+		/// </summary>
+		public enum ISMode
+		{
+			Off = 0,
+			On1 = 1,
+			On2 = 2
+		}
+
+		/// <summary>
 		/// マスク座標更新項目種別
 		/// </summary>
 		[Flags]
