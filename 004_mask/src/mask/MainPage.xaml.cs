@@ -231,6 +231,9 @@ namespace Selnevel.AdminTool.Mask
                         app.ApplicationShutdown();
                     }
                     break;
+                case AdminSetManager.Code.AdminAuthError:
+                    app.ShowMessageAndShutdown(MaskMessageBox.MessageCode.Warning_CameraAuthentication);
+                    break;
                 default:
                     this.AdminException(code);
                     break;
@@ -285,6 +288,8 @@ namespace Selnevel.AdminTool.Mask
                 {
                     app.IsSavedSetting = true;
                     this.Control_StackPanel_Main.IsEnabled = true;
+                    // Show the selected mask as loaded
+                    this.Control_UserControl_Panorama.Select = this.Control_UserControl_Panorama.Select;
                 }
             }));
         }
