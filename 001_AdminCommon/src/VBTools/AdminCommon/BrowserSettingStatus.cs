@@ -11,7 +11,9 @@ namespace Selnevel.AdminTool.AdminCommon
         {
             Auto = 0,
             Window = 1,
-            Tab = 2
+            SeparateWindow = 1,
+            Tab = 2,
+            BlockedMenu = 3
         }
 
         public static WindowPopupType GetPopupsUseNewWindow()
