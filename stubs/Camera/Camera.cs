@@ -9,8 +9,8 @@
 //   settings.txt       the admin setting items (ra00, ma01, ea00-0, ec11, ...), item=value a line
 //   information.txt    the camera-information keys (c.1.*, w.1.*, s.control), key=value a line
 //   var/log/..., mnt/card/...   the camera's files, served at the same paths
-// A new state folder takes the files of defaults/ (beside Camera.exe); an item=value file that exists
-// takes the default items it lacks.
+// A new state folder takes the files of defaults/ (beside Camera.exe); in a folder that exists, the
+// item=value files (*.txt) take the default items they lack.
 //
 // Every answer is text with LF line ends unless a handler says otherwise. Requests that the camera
 // refuses get the HTTP status, or 200 with a "Livescope-Status: <code>" header where the camera does so.
@@ -53,16 +53,17 @@ namespace Selnevel.Stubs.Camera
         {
             this.Port = port;
             this.StateFolder = Path.GetFullPath(stateFolder);
+            var isNew = !Directory.Exists(this.StateFolder);
             Directory.CreateDirectory(this.StateFolder);
             var defaults = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "defaults");
             foreach (var file in Directory.GetFiles(defaults, "*", SearchOption.AllDirectories))
             {
                 var relativePath = file.Substring(defaults.Length + 1).Replace(Path.DirectorySeparatorChar, '/');
-                if (!File.Exists(this.StatePath(relativePath)) || !file.EndsWith(".txt"))
+                if (isNew)
                 {
                     this.WriteDefault(relativePath, File.ReadAllBytes(file));
                 }
-                else
+                else if (file.EndsWith(".txt"))
                 {
                     var present = this.ReadItems(relativePath);
                     this.WriteItems(relativePath, this.ReadItems(file).Where(item => !present.ContainsKey(item.Key)).ToDictionary(item => item.Key, item => item.Value));
