@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace Selnevel.Common.NetWork.WVHttp
+{
+    /// <summary>
+    /// The camera information last received (info.cgi): each key with its value and operator.
+    /// </summary>
+    public class CameraInformation
+    {
+        /// <summary>
+        /// The values by key.
+        /// </summary>
+        private readonly Dictionary<string, string> values = new Dictionary<string, string>();
+
+        /// <summary>
+        /// The operators by key.
+        /// </summary>
+        private readonly Dictionary<string, CameraOperator> operators = new Dictionary<string, CameraOperator>();
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="CameraInformation"/> class from an answer of info.cgi,
+        /// taking the keys the answer doesn't hold from the earlier information.
+        /// </summary>
+        /// <param name="answer">Lines "key:=value" (changed) or "key==value" (unchanged).</param>
+        /// <param name="earlier">The earlier information, or null.</param>
+        internal CameraInformation(string answer, CameraInformation earlier)
+        {
+            if (earlier != null)
+            {
+                foreach (KeyValuePair<string, string> item in earlier.values)
+                {
+                    this.values[item.Key] = item.Value;
+                    this.operators[item.Key] = CameraOperator.NotChanged;
+                }
+            }
+
+            foreach (string line in answer.Split('\n'))
+            {
+                int i = line.IndexOf('=');
+                if (i > 0)
+                {
+                    bool isChanged = line[i - 1] == ':';
+                    string key = line.Substring(0, isChanged ? i - 1 : i);
+                    this.values[key] = line.Substring(i + 1).TrimStart('=');
+                    this.operators[key] = isChanged ? CameraOperator.Changed : CameraOperator.NotChanged;
+                }
+            }
+        }
+
+        /// <summary>
+        /// How a value was reported.
+        /// </summary>
+        public enum CameraOperator
+        {
+            /// <summary>The key was not reported.</summary>
+            None,
+
+            /// <summary>"key:=value": changed since the last answer.</summary>
+            Changed,
+
+            /// <summary>"key==value": unchanged.</summary>
+            NotChanged,
+        }
+
+        /// <summary>
+        /// Which information is asked for.
+        /// </summary>
+        public enum CameraInformationType
+        {
+            /// <summary>All the camera information, read once.</summary>
+            CameraInformations,
+
+            /// <summary>The information that the admin tools follow while they control the camera.</summary>
+            AdminControl,
+        }
+
+        /// <summary>
+        /// Gets the values of keys, each converted to its type.
+        /// </summary>
+        /// <param name="keys">The keys, e.g. "c.1.pan".</param>
+        /// <param name="types">The type of each value (int, double, string, ...).</param>
+        /// <param name="cameraOperators">The operator of each key.</param>
+        /// <returns>One value a key: null where the camera didn't report it or it doesn't convert.</returns>
+        public object[] GetLastCameraInformationArray(string[] keys, Type[] types, out CameraOperator[] cameraOperators)
+        {
+            object[] result = new object[keys.Length];
+            cameraOperators = new CameraOperator[keys.Length];
+            for (int i = 0; i < keys.Length; i++)
+            {
+                string value;
+                if (this.values.TryGetValue(keys[i], out value))
+                {
+                    cameraOperators[i] = this.operators[keys[i]];
+                    try
+                    {
+                        result[i] = Convert.ChangeType(value, types[i], CultureInfo.InvariantCulture);
+                    }
+                    catch (Exception)
+                    {
+                        result[i] = null;
+                    }
+                }
+            }
+
+            return result;
+        }
+    }
+}
