@@ -106,10 +106,9 @@ namespace Selnevel.Common.NetWork.WVHttp
         public delegate void ClaimCameraControlRightCompletedDelegate(string responseValue);
 
         /// <summary>
-        /// Called with the camera's answer to a move.
+        /// Called when the camera has moved.
         /// </summary>
-        /// <param name="responseValue">The answer: the new pan, tilt and zoom.</param>
-        public delegate void ControlCameraCompletedDelegate(string responseValue);
+        public delegate void ControlCameraCompletedDelegate();
 
         /// <summary>
         /// Called when the session shows what was asked.
@@ -147,7 +146,7 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// <summary>Raised when a control-right claim or yield fails.</summary>
         public event HttpProtocol.ExceptionDelegate ControlRightExcept;
 
-        /// <summary>Raised with the answer to a move.</summary>
+        /// <summary>Raised when the camera has moved.</summary>
         public event ControlCameraCompletedDelegate ControlCameraCompleted;
 
         /// <summary>Raised when a move fails.</summary>
@@ -329,14 +328,12 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// <summary>
         /// Gives the control right of the camera back.
         /// </summary>
-        /// <returns>True: the yield was sent.</returns>
-        public bool YieldCameraControlRight()
+        public void YieldCameraControlRight()
         {
             CameraRequest.Run(
                 () => this.Request(URI_YIELD),
                 answer => { },
                 ex => this.ControlRightExcept?.Invoke(ex));
-            return true;
         }
 
         /// <summary>
@@ -352,15 +349,15 @@ namespace Selnevel.Common.NetWork.WVHttp
             {
                 CameraRequest.Run(
                     () => this.Request(command),
-                    answer => this.ControlCameraCompleted?.Invoke(answer),
+                    answer => this.ControlCameraCompleted?.Invoke(),
                     ex => this.ControlCameraExcept?.Invoke(ex));
                 return true;
             }
 
             try
             {
-                string answer = this.Request(command);
-                this.ControlCameraCompleted?.Invoke(answer);
+                this.Request(command);
+                this.ControlCameraCompleted?.Invoke();
                 return true;
             }
             catch (Exception ex)
