@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using Selnevel.RecordedVideoUtility.Data;
 using Selnevel.RecordedVideoUtility.Logic;
-using Selnevel.RecordedVideoUtility.Logic.Filter;
 using Selnevel.RecordedVideoUtility.Logic.Mov;
 using Selnevel.RecordedVideoUtility.Logic.Network;
 using Selnevel.RecordedVideoUtility.Logic.Util;
@@ -11,7 +10,6 @@ using Selnevel.RecordedVideoUtility.UI;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using Selnevel.Common.Extension;
 
 namespace Selnevel.RecordedVideoUtility
 {
@@ -358,7 +356,7 @@ namespace Selnevel.RecordedVideoUtility
         {
             this.StopPlayerTimer();
 
-            if (messageCode != SDCardMessageBox.MessageCode.NONE)
+            if (messageCode != SDCardMessageBox.MessageCode.None)
             {
                 if (messageCode == SDCardMessageBox.MessageCode.Warning_OverwritingDifferentFormatImage)
                 {

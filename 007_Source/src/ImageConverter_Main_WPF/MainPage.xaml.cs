@@ -10,7 +10,6 @@ namespace Selnevel.RecordedVideoUtility {
     using Selnevel.Common.NetWork;
     using Selnevel.Common.Tools;
     using Selnevel.RecordedVideoUtility.Data;
-    using Selnevel.RecordedVideoUtility.Resources;
     using Selnevel.RecordedVideoUtility.UI;
     using Selnevel.RecordedVideoUtility.Logic;
     using Selnevel.RecordedVideoUtility.Logic.Util;
@@ -187,12 +186,12 @@ namespace Selnevel.RecordedVideoUtility {
         /// <summary>
         /// ソートに使用するカラム
         /// </summary>
-        private MovieListViewColumn.ColumnDataType sortType = MovieListViewColumn.ColumnDataType.RecDateTime;
+        private MovieListViewColumn.ColumnDataType sortType = MovieListViewColumn.ColumnDataType.RecDate;
 
         /// <summary>
         /// ソートの順序
         /// </summary>
-        private MovieListSorter.SortDirection sortDirection = MovieListSorter.SortDirection.DESC;
+        private MovieListSorter.SortDirection sortDirection = MovieListSorter.SortDirection.Descend;
 
         /// <summary>
         /// スライダー初期化フラグ

@@ -156,7 +156,7 @@ namespace Selnevel.RecordedVideoUtility
             PlayPartsStyleReset();
             this.Control_Button_QuickForward.Style = FindResource("FFButtonPressed") as Style;
             this.Control_Button_PlayAndStop.Style = FindResource("PlayAndStopButtonInPlay") as Style;
-            this.basetick = Environment.TickCount;
+            basetick = Environment.TickCount;
         }
         #endregion
 
@@ -192,7 +192,7 @@ namespace Selnevel.RecordedVideoUtility
             PlayPartsStyleReset();
             this.Control_Button_QuickReverse.Style = FindResource("RWButtonPressed") as Style;
             this.Control_Button_PlayAndStop.Style = FindResource("PlayAndStopButtonInPlay") as Style;
-            this.basetick = Environment.TickCount;
+            basetick = Environment.TickCount;
         }
 
         #endregion
@@ -232,7 +232,7 @@ namespace Selnevel.RecordedVideoUtility
                 Control_Slider_Timeline_ValueChanged();
 
             }
-            this.basetick = Environment.TickCount;
+            basetick = Environment.TickCount;
             
         }
 #endregion

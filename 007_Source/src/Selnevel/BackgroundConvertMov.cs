@@ -396,7 +396,7 @@ namespace Selnevel.RecordedVideoUtility.Logic
                                         crop.AnalyzeMoov(binaryRead.ReadBytes((int)fileInfo.Length));
 
                                         H264DataExtractor.Frame[] frames = null;
-                                        if (false == crop.GetVideoFrame(out frames))
+                                        if (false == crop.GetVideoFrame(ref frames))
                                         {
                                             return false;
                                         }

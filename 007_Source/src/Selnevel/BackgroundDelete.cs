@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows.Controls;
 using Selnevel.RecordedVideoUtility.Data;
 using Selnevel.RecordedVideoUtility.UI;
-using Selnevel.RecordedVideoUtility.UI.MovieListViewColumn;
+using static Selnevel.RecordedVideoUtility.UI.MovieListViewColumn;
 using Selnevel.RecordedVideoUtility.Logic.Util;
 using System.Windows;
 using System.Threading;
@@ -70,7 +70,7 @@ namespace Selnevel.RecordedVideoUtility.Logic
                 // カードの状態取得
                 SDCardMessageBox.MessageCode ret = RiUtilityGlobal.Instance.CameraCommunicator.CheckSdStatus();
 
-                if (SDCardMessageBox.MessageCode.Default != ret)
+                if (SDCardMessageBox.MessageCode.None != ret)
                 {
                     this.ErrorMessageCode = ret;
                     return false;
@@ -159,7 +159,7 @@ namespace Selnevel.RecordedVideoUtility.Logic
                     0 < filterSettingData.Download.Count)
                 {
                     indexDataList = null;
-                    RiUtilityGlobal.Instance.IndexMng.GetFilteredDataList(filterSettingData, out indexDataList);
+                    RiUtilityGlobal.Instance.IndexMng.GetFilteredDataList(filterSettingData, ref indexDataList);
                 }
                 indexDataList.Sort(new MovieListSorter(columnType, sortDirection));
                 UtilFunction.RenewalListView(listView_MovieList, indexDataList);

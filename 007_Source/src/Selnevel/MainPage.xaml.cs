@@ -4,7 +4,6 @@ using System.ComponentModel;
 using Selnevel.Common.Tools;
 using Selnevel.RecordedVideoUtility.Data;
 using Selnevel.RecordedVideoUtility.Logic;
-using Selnevel.RecordedVideoUtility.Logic.IO;
 using Selnevel.RecordedVideoUtility.Logic.Mov;
 using Selnevel.RecordedVideoUtility.Logic.Util;
 using Selnevel.RecordedVideoUtility.UI;

@@ -10,9 +10,9 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Selnevel.RecordedVideoUtility.Data;
 using Selnevel.RecordedVideoUtility.Logic;
-using Selnevel.RecordedVideoUtility.Logic.CameraCommunicator;
+using static Selnevel.RecordedVideoUtility.Logic.CameraCommunicator;
 using Selnevel.RecordedVideoUtility.Logic.Mov;
-using Selnevel.RecordedVideoUtility.Logic.Mov.H264DecControl;
+using static Selnevel.RecordedVideoUtility.Logic.Mov.H264DecControl;
 using Selnevel.RecordedVideoUtility.Logic.Util;
 using Selnevel.RecordedVideoUtility.UI;
 
@@ -180,6 +180,26 @@ namespace Selnevel.RecordedVideoUtility
             bgWorker_SelectionChanged.RunWorkerAsync(indexData);
         }
 
+        /// <summary>
+        /// Updates the index data of the downloaded files of the selected entry in the background:
+        /// the timeline is set up and the movie controls enabled when it is done.
+        /// </summary>
+        private void UpdateIndex()
+        {
+            IndexData indexData = Control_ListView_MovieList.SelectedItem as IndexData;
+            if (indexData == null || bgWorker_LocalSearch.IsBusy)
+            {
+                return;
+            }
+
+            BackgroundBaseData data = new BackgroundBaseData();
+            data.SetData(BackgroundBaseData.DataType.INDEXDATA, indexData);
+            data.SetData(BackgroundBaseData.DataType.SLIDERCONTROL, Control_Slider_Timeline);
+            data.SetData(BackgroundBaseData.DataType.IS_REALTIMEPLAY, UtilFunction.IsTrue(Control_RadioButton_RealTime.IsChecked));
+            data.SetData(BackgroundBaseData.DataType.MOVIEGRID, Control_Grid_MovieControl);
+            bgWorker_LocalSearch.RunWorkerAsync(new BackgroundLoadLocalData(data));
+        }
+
 #endregion
 
 #region background process
@@ -256,7 +276,7 @@ namespace Selnevel.RecordedVideoUtility
             }
 
             // 一覧情報からDLしたファイルのindex情報を取得する。
-            List<ImageData> imageIdList = indexData.LocalIndexData.ImageList;
+            List<BaseMovieData.ImageId> imageIdList = indexData.LocalIndexData.ImageList;
             if (imageIdList == null || imageIdList.Count != filePathList.Length)
             {
                 indexData.LocalIndexData.Load(bgWorker);

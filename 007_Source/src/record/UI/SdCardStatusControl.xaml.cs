@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Selnevel.RecordedVideoUtility.UI;
-using Selnevel.RecordedVideoUtility.Model.IF.Proxy;
 using Selnevel.RecordedVideoUtility.Logic.Util;
 using Selnevel.RecordedVideoUtility.Logic;
 

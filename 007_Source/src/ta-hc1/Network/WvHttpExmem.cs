@@ -6,14 +6,11 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Threading;
 
-using Selnevel.Common.Model;
 using Selnevel.Common.NetWork;
 
-using Selnevel.RecordedVideoUtility.Logic.Model;
 using Selnevel.RecordedVideoUtility.Logic.Util;
 
 using System.ComponentModel;
-using Selnevel.RecordedVideoUtility.Model;
 
 namespace Selnevel.RecordedVideoUtility.Logic.Network
 {

@@ -25,7 +25,7 @@ namespace Selnevel.RecordedVideoUtility.Data
             {
                 this.Id = id;
                 this.Date = date;
-                this.TimeSpan = 0;
+                this.TimeSpan = timeSpan;
             }
 
             public string Id { get; set; }

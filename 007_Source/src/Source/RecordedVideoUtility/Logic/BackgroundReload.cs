@@ -173,7 +173,7 @@ namespace Selnevel.RecordedVideoUtility.Logic
 
                 // Status
                 UI.SDCardMessageBox.MessageCode ret = RiUtilityGlobal.Instance.CameraCommunicator.CheckSdStatus();
-                if (ret != UI.SDCardMessageBox.MessageCode.Succeed)
+                if (ret != UI.SDCardMessageBox.MessageCode.None)
                 {
                     this.ErrorMessageCode = ret;
                     return false;
@@ -454,7 +454,7 @@ namespace Selnevel.RecordedVideoUtility.Logic
             codecMovieDataList.Add(BaseMovieData.CodecType.JPEG, new List<TimeUnitObject>());
             codecMovieDataList.Add(BaseMovieData.CodecType.H264, new List<TimeUnitObject>());
 
-            System.Text.RegularExpressions.Regex lineExp = new System.Text.RegularExpressions.Regex(@"^[E|M|U|T][0-9]{2}_[0-9]{3} JPEG|H264 [0-9]{14} 0|1$");
+            System.Text.RegularExpressions.Regex lineExp = new System.Text.RegularExpressions.Regex(@"^[E|M|U|T][0-9]{2}_[0-9]{3} (JPEG|H264) [0-9]{14} (0|1)$");
             System.Text.RegularExpressions.Regex baseNameExp = new System.Text.RegularExpressions.Regex(@"[E|M|U|T][0-9]{2}_[0-9]{3}");
             System.Text.RegularExpressions.Regex codecExp = new System.Text.RegularExpressions.Regex(@"JPEG|H264");
             System.Text.RegularExpressions.Regex dateExp = new System.Text.RegularExpressions.Regex(@"[0-9]{14}");

@@ -147,6 +147,11 @@ namespace Selnevel.RecordedVideoUtility.UI
         {
             InitializeComponent();
             txtYear.Text = IDS_YEAR_DEFVAL;
+            txtMonth.Text = IDS_DATE_MINVAL;
+            txtDay.Text = IDS_DATE_MINVAL;
+            txtHour.Text = IDS_MINVAL;
+            txtMinute.Text = IDS_MINVAL;
+            txtSeconds.Text = IDS_MINVAL;
         }
 
         #endregion

@@ -354,7 +354,7 @@ namespace Selnevel.RecordedVideoUtility.Logic
             {
                 return true;
             }
-            RiUtilityGlobal.Instance.IndexMng.ClearLocalIndexData();
+            this.ClearLocalIndexData();
 
             try
             {

@@ -8,9 +8,8 @@ using System.Windows.Threading;
 
 using Selnevel.RecordedVideoUtility.Data;
 using Selnevel.RecordedVideoUtility.Logic;
-using Selnevel.RecordedVideoUtility.Logic.CameraCommunicator;
+using static Selnevel.RecordedVideoUtility.Logic.CameraCommunicator;
 using Selnevel.RecordedVideoUtility.Logic.Mov;
-using Selnevel.RecordedVideoUtility.Logic.Mov.MediaAccess;
 using Selnevel.RecordedVideoUtility.Logic.Util;
 using Selnevel.RecordedVideoUtility.UI;
 
@@ -575,6 +574,19 @@ namespace Selnevel.RecordedVideoUtility
                 return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// The step the player timer adds to the timeline at each tick: frames, or tenths of a second
+        /// of recording time in real-time play. Quick forward and reverse in real-time play go three
+        /// times as fast, as their frame steps come three times as often.
+        /// </summary>
+        private enum TimerType
+        {
+            NEXT_BYFRAME = 1,
+            NEXT_BYTIMESTAMP = 3,
+            PREV_BYFRAME = -1,
+            PREV_BYTIMESTAMP = -3,
         }
 
         private void ControlTimer(int step, int interval)

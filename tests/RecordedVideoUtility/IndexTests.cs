@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using System.Linq;
+using Selnevel.RecordedVideoUtility.Data;
+using Selnevel.RecordedVideoUtility.Logic;
+using Xunit;
+
+namespace Selnevel.Tests.RecordedVideoUtility
+{
+    /// <summary>
+    /// The list saved on the PC: rvListIndex in the host's download folder.
+    /// </summary>
+    public class IndexTests
+    {
+        /// <summary>
+        /// SaveIndex writes one line a recording (start, last, offset, codec, type, on SD, download state,
+        /// images); LoadIndex reads them back in place of the manager's own list, a state 0 as not downloaded.
+        /// </summary>
+        [Fact]
+        public void SavesAndLoadsTheListIndex()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "rvu-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                var saving = new IndexManager();
+                saving.DataList.Add(new IndexData("20261210090000,20261210095959,9,1,3,True,2,12"));
+                saving.DataList.Add(new IndexData("20261210100000,20261210105959,9,2,2,False,0,0"));
+                Assert.True(saving.SaveIndex(folder));
+                Assert.Equal(
+                    new[] { "20261210090000,20261210095959,9,1,3,True,2,12", "20261210100000,20261210105959,9,2,2,False,2,0" },
+                    File.ReadAllLines(Path.Combine(folder, "rvListIndex")));
+                Assert.False(File.Exists(Path.Combine(folder, "rvListIndex.tmp")));
+
+                var loading = new IndexManager();
+                loading.DataList.Add(new IndexData("20261201000000,20261201005959,0,1,1,True,2,1"));
+                Assert.True(loading.LoadIndex(folder));
+                Assert.Equal(saving.DataList.Select(x => x.ToString()), loading.DataList.Select(x => x.ToString()));
+                var first = loading.DataList[0];
+                Assert.Equal(new DateTime(2026, 12, 10, 9, 59, 59), first.RecLastDate);
+                Assert.Equal(BaseMovieData.CodecType.JPEG, first.Codec);
+                Assert.Equal(BaseMovieData.RecType.EVNT, first.RecordType);
+                Assert.Equal(12, first.SdcardImageNumber);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
