@@ -14,7 +14,8 @@ namespace Selnevel.Tests.RecordedVideoUtility
     {
         /// <summary>
         /// SaveIndex writes one line a recording (start, last, offset, codec, type, on SD, download state,
-        /// images); LoadIndex reads them back in place of the manager's own list, a state 0 as not downloaded.
+        /// images); LoadIndex reads them back in place of the manager's own list and local data, a state 0
+        /// as not downloaded.
         /// </summary>
         [Fact]
         public void SavesAndLoadsTheListIndex()
@@ -33,7 +34,11 @@ namespace Selnevel.Tests.RecordedVideoUtility
 
                 var loading = new IndexManager();
                 loading.DataList.Add(new IndexData("20261201000000,20261201005959,0,1,1,True,2,1"));
+                var local = new LocalMovieData { PcFolderPath = Path.Combine(folder, "20261201", "000000_005959_+0_EVNT_JPEG") };
+                local.ImageList.Add(new BaseMovieData.ImageId("20261201000000-000000-E00_001", new DateTime(2026, 12, 1), 0));
+                loading.SetLocalIndexData(local);
                 Assert.True(loading.LoadIndex(folder));
+                Assert.Empty(local.ImageList);
                 Assert.Equal(saving.DataList.Select(x => x.ToString()), loading.DataList.Select(x => x.ToString()));
                 var first = loading.DataList[0];
                 Assert.Equal(new DateTime(2026, 12, 10, 9, 59, 59), first.RecLastDate);
