@@ -3,6 +3,10 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using Selnevel.Stubs.Camera;
+using Xunit;
+
+// The tests share the registry (the stored connection) and the tools' exclusive start: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Selnevel.Tests
 {
