@@ -606,6 +606,7 @@ namespace Selnevel.RecordedVideoUtility
             Control_Slider_Timeline = new MovieTimelineControl();
             Control_Slider_Timeline.Width = 200;
             Control_Slider_Timeline.AddHandler(Thumb.DragStartedEvent, new DragStartedEventHandler(Control_Slider_Timeline_ThumbMouseDown));
+            Control_Slider_Timeline.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(Control_Slider_Timeline_PreviewMouseLeftButtonUp);
             Control_Grid_MovieOpers.Children.Add(Control_Slider_Timeline);
 
             Control_Button_ToTop = new Button();
@@ -666,7 +667,6 @@ namespace Selnevel.RecordedVideoUtility
 
             // Overlays
             Control_UserControl_LoginControl = new LoginControl();
-            Control_UserControl_LoginControl.Visibility = Visibility.Hidden;
             Control_UserControl_LoginControl.Closed += new LoginControl.ClosedDelegate(LoginWindowClosed);
             rootGrid.Children.Add(Control_UserControl_LoginControl);
 
