@@ -173,6 +173,7 @@ namespace Selnevel.RecordedVideoUtility
             Content = rootGrid;
 
             Control_ScrollViewer_PageScrollBar = new ScrollViewer();
+            Control_ScrollViewer_PageScrollBar.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
             rootGrid.Children.Add(Control_ScrollViewer_PageScrollBar);
 
             Control_Grid_Main = new Grid();
@@ -254,6 +255,7 @@ namespace Selnevel.RecordedVideoUtility
             Control_Grid_ListOpers.Children.Add(Control_CheckBox_PlayH264);
 
             Control_ListView_MovieList = new ListView();
+            Control_ListView_MovieList.SelectionMode = SelectionMode.Extended;
             Control_ListView_MovieList.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(Control_ListView_MovieList_MouseButtonClick);
             Control_ListView_MovieList.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(Control_ListView_MovieList_MouseButtonClick);
             Control_ListView_MovieList.PreviewKeyDown += new KeyEventHandler(Control_ListView_MovieList_PreviewKeyClick);
