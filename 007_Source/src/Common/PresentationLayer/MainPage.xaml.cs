@@ -680,11 +680,13 @@ namespace Selnevel.RecordedVideoUtility
             Control_ProgressControl_Progress = new ProgressControl();
             Control_ProgressControl_Progress.Visibility = Visibility.Hidden;
             Control_ProgressControl_Progress.Width = 400;
+            Control_ProgressControl_Progress.Background = SystemColors.WindowBrush;
             Control_ProgressControl_Progress.VerticalAlignment = VerticalAlignment.Center;
             Control_Grid_PageDisable.Children.Add(Control_ProgressControl_Progress);
 
             Control_SdCardStatus = new SdCardStatusCtrl();
             Control_SdCardStatus.Visibility = Visibility.Hidden;
+            Control_SdCardStatus.Background = SystemColors.WindowBrush;
             Control_SdCardStatus.HorizontalAlignment = HorizontalAlignment.Center;
             Control_SdCardStatus.VerticalAlignment = VerticalAlignment.Center;
             rootGrid.Children.Add(Control_SdCardStatus);
