@@ -182,12 +182,14 @@ namespace Selnevel.RecordedVideoUtility
 
         /// <summary>
         /// Updates the index data of the downloaded files of the selected entry in the background:
-        /// the timeline is set up and the movie controls enabled when it is done.
+        /// the timeline is set up and the movie controls enabled when it is done. An H.264 entry's
+        /// timeline comes from its decoder manager, so it waits until that has read the first file.
         /// </summary>
         private void UpdateIndex()
         {
             IndexData indexData = Control_ListView_MovieList.SelectedItem as IndexData;
-            if (indexData == null || bgWorker_LocalSearch.IsBusy)
+            if (indexData == null || bgWorker_LocalSearch.IsBusy
+                || (indexData.Codec == BaseMovieData.CodecType.H264 && h264DecoderManager == null))
             {
                 return;
             }
