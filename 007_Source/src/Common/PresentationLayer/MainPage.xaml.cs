@@ -173,6 +173,7 @@ namespace Selnevel.RecordedVideoUtility
             Content = rootGrid;
 
             Control_ScrollViewer_PageScrollBar = new ScrollViewer();
+            Control_ScrollViewer_PageScrollBar.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
             rootGrid.Children.Add(Control_ScrollViewer_PageScrollBar);
 
             Control_Grid_Main = new Grid();
@@ -254,6 +255,7 @@ namespace Selnevel.RecordedVideoUtility
             Control_Grid_ListOpers.Children.Add(Control_CheckBox_PlayH264);
 
             Control_ListView_MovieList = new ListView();
+            Control_ListView_MovieList.SelectionMode = SelectionMode.Extended;
             Control_ListView_MovieList.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(Control_ListView_MovieList_MouseButtonClick);
             Control_ListView_MovieList.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(Control_ListView_MovieList_MouseButtonClick);
             Control_ListView_MovieList.PreviewKeyDown += new KeyEventHandler(Control_ListView_MovieList_PreviewKeyClick);
@@ -606,6 +608,7 @@ namespace Selnevel.RecordedVideoUtility
             Control_Slider_Timeline = new MovieTimelineControl();
             Control_Slider_Timeline.Width = 200;
             Control_Slider_Timeline.AddHandler(Thumb.DragStartedEvent, new DragStartedEventHandler(Control_Slider_Timeline_ThumbMouseDown));
+            Control_Slider_Timeline.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(Control_Slider_Timeline_PreviewMouseLeftButtonUp);
             Control_Grid_MovieOpers.Children.Add(Control_Slider_Timeline);
 
             Control_Button_ToTop = new Button();
@@ -666,7 +669,6 @@ namespace Selnevel.RecordedVideoUtility
 
             // Overlays
             Control_UserControl_LoginControl = new LoginControl();
-            Control_UserControl_LoginControl.Visibility = Visibility.Hidden;
             Control_UserControl_LoginControl.Closed += new LoginControl.ClosedDelegate(LoginWindowClosed);
             rootGrid.Children.Add(Control_UserControl_LoginControl);
 
@@ -678,11 +680,13 @@ namespace Selnevel.RecordedVideoUtility
             Control_ProgressControl_Progress = new ProgressControl();
             Control_ProgressControl_Progress.Visibility = Visibility.Hidden;
             Control_ProgressControl_Progress.Width = 400;
+            Control_ProgressControl_Progress.Background = SystemColors.WindowBrush;
             Control_ProgressControl_Progress.VerticalAlignment = VerticalAlignment.Center;
             Control_Grid_PageDisable.Children.Add(Control_ProgressControl_Progress);
 
             Control_SdCardStatus = new SdCardStatusCtrl();
             Control_SdCardStatus.Visibility = Visibility.Hidden;
+            Control_SdCardStatus.Background = SystemColors.WindowBrush;
             Control_SdCardStatus.HorizontalAlignment = HorizontalAlignment.Center;
             Control_SdCardStatus.VerticalAlignment = VerticalAlignment.Center;
             rootGrid.Children.Add(Control_SdCardStatus);
