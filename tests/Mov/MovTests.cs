@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Selnevel.Common.Tools;
+using Selnevel.RecordedVideoUtility.Data;
 using Xunit;
 
 namespace Selnevel.Tests.Mov
@@ -17,7 +18,8 @@ namespace Selnevel.Tests.Mov
         private static readonly DateTime Start = new DateTime(2026, 12, 10, 5, 0, 0);
 
         /// <summary>
-        /// An H.264 recording converted to a .mov reads back with its times, parameter sets, frames and key flags.
+        /// An H.264 recording converted to a .mov reads back with its times, parameter sets, frames and key flags,
+        /// and with its time in the tool's list of downloaded files (H264Util).
         /// </summary>
         [Fact]
         public void H264FramesReadBack()
@@ -28,9 +30,11 @@ namespace Selnevel.Tests.Mov
             byte[][] frames = Enumerable.Range(0, 5).Select(i => new byte[] { 0, 0, 0, 3, (byte)(i == 0 || i == 3 ? 0x65 : 0x41), (byte)i, 0x80 }).ToArray();
             double[] durations = { 100, 100, 100, 250, 33.3 };
 
-            string path = Path.GetTempFileName();
+            string folder = Path.Combine(Path.GetTempPath(), "mov-" + Guid.NewGuid().ToString("N"));
+            string path = Path.Combine(folder, "20261210140000-140000-M00_001.mov");
             try
             {
+                Directory.CreateDirectory(folder);
                 var convertor = new MovConvertor();
                 Assert.True(convertor.CreateVideoFile(path, MovConvertor.VideoType.H264));
                 for (int i = 0; i < frames.Length; ++i)
@@ -60,10 +64,14 @@ namespace Selnevel.Tests.Mov
                     Assert.Equal(640, read[0].CodecInformation.Width);
                     Assert.Equal(codec.Configuration, read[0].CodecInformation.Configuration);
                 }
+
+                var local = new LocalMovieData { Codec = BaseMovieData.CodecType.H264 };
+                Assert.True(local.Load(folder, null));
+                Assert.Equal(Start, local.ImageList.Single().Date);
             }
             finally
             {
-                File.Delete(path);
+                Directory.Delete(folder, true);
             }
         }
 
