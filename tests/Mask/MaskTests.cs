@@ -1,0 +1,204 @@
+using System;
+using System.Threading;
+using Selnevel.AdminTool.Mask;
+using Selnevel.Common.NetWork;
+using Selnevel.Common.NetWork.AdminSet;
+using Selnevel.Common.Tools;
+using Xunit;
+
+namespace Selnevel.Tests.Mask
+{
+    /// <summary>
+    /// The mask tool's jobs below its screen: masks loaded from the camera, masks saved, the pixel/degree converter.
+    /// </summary>
+    public class MaskTests
+    {
+        /// <summary>
+        /// The converter turns a mask's degrees into pixels and pixels into degrees (known values).
+        /// </summary>
+        [Fact]
+        public void ConverterTurnsDegreesAndPixelsBothWays()
+        {
+            var converter = new MaskParamConverter();
+            converter.SetCamParam(0, 0, 6040);
+            converter.SetIS((int)MaskInfo.ISMode.Off);
+            converter.SetMaskParamDeg(-500, 500, 1000, 1000);
+            Assert.True(converter.ConvertDegToPixels());
+            Assert.Equal(new[] { 401, 31, 158, 158 }, Pixels(converter));
+
+            Assert.True(converter.SetMaskParamPixels(400, 200, 160, 160));
+            Assert.True(converter.ConvertPixelsToDeg());
+            Assert.Equal(new[] { -505, -570, 1007, 1007 }, Degrees(converter));
+
+            // Another camera position with the image stabiliser on (1.2 x)
+            converter.SetCamParam(1000, -500, 3000);
+            converter.SetIS((int)MaskInfo.ISMode.On1);
+            converter.SetMaskParamDeg(800, -400, 300, 200);
+            Assert.True(converter.ConvertDegToPixels());
+            Assert.Equal(new[] { 404, 155, 115, 76 }, Pixels(converter));
+
+            // A frame out of the picture is refused
+            Assert.False(converter.SetMaskParamPixels(900, 0, 100, 10));
+        }
+
+        /// <summary>
+        /// The camera's mask items load into the masks the panorama shows: degrees to pixels at the camera position.
+        /// </summary>
+        [Fact]
+        public void MasksLoadFromTheCameraItems()
+        {
+            using (var cam = new TestCamera())
+            {
+                var manager = Open(cam);
+                string[] color = Get(manager, new[] { MaskSettingItems.COLOR_ITEM });
+                string[] values = Get(manager, MaskSettingItems.MASK_ITEMS);
+                manager.Close(true);
+
+                Assert.Equal(MaskInfo.ColorType.Black, (MaskInfo.ColorType)int.Parse(color[0]));
+                MaskInfo first = LoadMask(values, 0);
+                Assert.True(first.IsApply);
+                Assert.Equal(new[] { 401, 31, 158, 158 }, new[] { first.Left, first.Top, first.Width, first.Height });
+                Assert.Equal(new[] { 0, 0, 6040 }, new[] { first.Pan, first.Tilt, first.Zoom });
+
+                // The other seven are unset: not applied, no camera position
+                for (int mask = 1; mask < MaskSettingItems.MASK_COUNT; mask++)
+                {
+                    Assert.Equal("0", values[0].Split(',')[mask]);
+                    Assert.Equal(string.Empty, values[5].Split(',')[mask]);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A mask set in pixels is saved to the camera as degrees and read back as the same degrees.
+        /// </summary>
+        [Fact]
+        public void MaskSetInPixelsIsSavedAndReadBackInDegrees()
+        {
+            var masks = new MaskInfo[MaskSettingItems.MASK_COUNT];
+            masks[0] = new MaskInfo() { IsApply = true, Left = 400, Top = 200, Width = 160, Height = 160, Pan = 0, Tilt = 0, Zoom = 6040 };
+            masks[3] = new MaskInfo() { IsApply = false, Left = 100, Top = 50, Width = 200, Height = 100, Pan = 1000, Tilt = -500, Zoom = 3000 };
+            string[] items;
+            string[] values;
+            Assert.Equal(-1, MaskSettingItems.GetSetValues(masks, MaskInfo.ColorType.Red, (int)MaskInfo.ISMode.Off, out items, out values));
+
+            using (var cam = new TestCamera())
+            {
+                var manager = Open(cam);
+                Wait(done => { manager.SetCompleted += (code, i, v) => done(code); manager.Set(items, values); });
+                Wait(done => { manager.SaveCompleted += code => done(code); manager.Save(); });
+                string[] color = Get(manager, new[] { MaskSettingItems.COLOR_ITEM });
+                string[] saved = Get(manager, MaskSettingItems.MASK_ITEMS);
+                manager.Close(true);
+
+                Assert.Equal(((int)MaskInfo.ColorType.Red).ToString(), color[0]);
+                Assert.Equal(new[] { -505, -570, 1007, 1007, 0, 0, 6040 }, SavedDegrees(saved, 0));
+                Assert.Equal(new[] { "1", "0", "0", "0", "0", "0", "0", "0" }, saved[0].Split(','));
+                Assert.Equal(new[] { 1000, -500, 3000 }, new[] { SavedDegrees(saved, 3)[4], SavedDegrees(saved, 3)[5], SavedDegrees(saved, 3)[6] });
+
+                // Read back into pixels, the mask is where it was set
+                MaskInfo loaded = LoadMask(saved, 0);
+                Assert.InRange(loaded.Left, 398, 402);
+                Assert.InRange(loaded.Top, 198, 202);
+            }
+        }
+
+        /// <summary>
+        /// A mask whose frame is not in the picture stops the save and names the mask.
+        /// </summary>
+        [Fact]
+        public void MaskOutOfThePictureIsNotSaved()
+        {
+            var masks = new MaskInfo[MaskSettingItems.MASK_COUNT];
+            masks[0] = new MaskInfo() { Left = 400, Top = 200, Width = 160, Height = 160, Pan = 0, Tilt = 0, Zoom = 6040 };
+            masks[2] = new MaskInfo() { Left = 900, Top = 0, Width = 100, Height = 10, Pan = 0, Tilt = 0, Zoom = 6040 };
+            string[] items;
+            string[] values;
+            Assert.Equal(2, MaskSettingItems.GetSetValues(masks, MaskInfo.ColorType.Black, 0, out items, out values));
+        }
+
+        /// <summary>
+        /// Turns one mask of the items' values into a MaskInfo as the panorama does (GetMaskInfosFromCameraReply).
+        /// </summary>
+        private static MaskInfo LoadMask(string[] values, int mask)
+        {
+            int[] degrees = SavedDegrees(values, mask);
+            var converter = new MaskParamConverter();
+            converter.SetCamParam(degrees[4], degrees[5], degrees[6]);
+            converter.SetIS(0);
+            converter.SetMaskParamDeg(degrees[0], degrees[1], degrees[2], degrees[3]);
+            converter.ConvertDegToPixels();
+            var info = new MaskInfo() { IsApply = values[0].Split(',')[mask] == "1", Pan = degrees[4], Tilt = degrees[5], Zoom = degrees[6] };
+            int[] pixels = info.GetRoundMaskSize(Pixels(converter));
+            info.Left = pixels[0];
+            info.Top = pixels[1];
+            info.Width = pixels[2];
+            info.Height = pixels[3];
+            return info;
+        }
+
+        /// <summary>
+        /// The degrees (x 100) of one mask in the values of ma12-ma15 and ma17-ma19.
+        /// </summary>
+        private static int[] SavedDegrees(string[] values, int mask)
+        {
+            var degrees = new int[values.Length - 1];
+            for (int item = 1; item < values.Length; item++)
+            {
+                degrees[item - 1] = (int)Math.Round(DoubleForVBAdminTools.Parse(values[item].Split(',')[mask]) * 100);
+            }
+            return degrees;
+        }
+
+        private static int[] Pixels(MaskParamConverter converter)
+        {
+            return new[] { converter.GetMaskX(), converter.GetMaskY(), converter.GetMaskWidth(), converter.GetMaskHeight() };
+        }
+
+        private static int[] Degrees(MaskParamConverter converter)
+        {
+            return new[] { converter.GetMaskPan(), converter.GetMaskTilt(), converter.GetMaskWangle(), converter.GetMaskHangle() };
+        }
+
+        /// <summary>
+        /// Opens the camera's admin settings as the administrator.
+        /// </summary>
+        private static AdminSetManager Open(TestCamera cam)
+        {
+            var manager = new AdminSetManager(new ConnectionData() { HostName = cam.HostName, UserName = "root", Password = "camera" });
+            Wait(done => { manager.OpenCompleted += code => done(code); manager.Open(); });
+            return manager;
+        }
+
+        /// <summary>
+        /// Gets items and returns their values.
+        /// </summary>
+        private static string[] Get(AdminSetManager manager, string[] items)
+        {
+            string[] values = null;
+            AdminSetManager.AdminGetSetCompletedDelegate handler = null;
+            Wait(done =>
+            {
+                handler = (code, i, v) => { values = v; done(code); };
+                manager.GetCompleted += handler;
+                manager.Get(items);
+            });
+            manager.GetCompleted -= handler;
+            return values;
+        }
+
+        /// <summary>
+        /// Starts a request and waits until its completion reports OK.
+        /// </summary>
+        private static void Wait(Action<Action<AdminSetManager.Code>> start)
+        {
+            var result = AdminSetManager.Code.OK;
+            using (var completed = new ManualResetEvent(false))
+            {
+                start(code => { result = code; completed.Set(); });
+                Assert.True(completed.WaitOne(10000));
+            }
+            Assert.Equal(AdminSetManager.Code.OK, result);
+        }
+    }
+}
