@@ -131,8 +131,10 @@ namespace Selnevel.AdminTool.Mask
             wvHttpMan.ControlRightExcept += this.ControlRightExcept;
             wvHttpMan.ControlCameraExcept += this.ControlCameraExcept;
 
-            this.Control_UserControl_MaskVideo.ScreenResize((int)app.DisplayImageSize.Width, (int)app.DisplayImageSize.Height);
+            // The frame is moved and resized by dragging; placed on the video before the video takes the display size
+            this.Control_UserControl_MaskVideo.Control_UserControl_PreviewFrame.IsDraggable = true;
             this.Control_UserControl_MaskVideo.OverlayMaskPreviewFrame(null);
+            this.Control_UserControl_MaskVideo.ScreenResize((int)app.DisplayImageSize.Width, (int)app.DisplayImageSize.Height);
 
             wvHttpMan.OpenCameraServer(new ControlSessionParameter()
             {
