@@ -56,7 +56,7 @@ namespace Selnevel.AdminTool.PresetFix.Control
         private bool isOperating;
 
         /// <summary>
-        /// Locks or unlocks the operation on the video.
+        /// Locks the video for the camera's operation (a click turns the camera there), or unlocks it.
         /// </summary>
         /// <param name="isLock">true to lock.</param>
         public delegate void ScreenLockDelegate(bool isLock);
@@ -74,7 +74,7 @@ namespace Selnevel.AdminTool.PresetFix.Control
         public delegate void YieldControlRightDelegate();
 
         /// <summary>
-        /// Raised when the operation on the video is locked (no control right) or unlocked.
+        /// Raised when the video is locked for the camera's operation (the control right is held) or unlocked.
         /// </summary>
         public event ScreenLockDelegate ScreenLock;
 
@@ -207,7 +207,7 @@ namespace Selnevel.AdminTool.PresetFix.Control
                 this.IsEnabled = false;
                 if (this.ScreenLock != null)
                 {
-                    this.ScreenLock(true);
+                    this.ScreenLock(false);
                 }
             }));
         }
@@ -235,7 +235,7 @@ namespace Selnevel.AdminTool.PresetFix.Control
             this.Control_Button_ControlRight.Content = isControlRight ? "Release camera control" : "Get camera control";
             if (this.ScreenLock != null)
             {
-                this.ScreenLock(!isControlRight || !this.IsEnabled);
+                this.ScreenLock(isControlRight && this.IsEnabled);
             }
         }
 
