@@ -42,6 +42,24 @@ namespace Selnevel.Tests.Mask
         }
 
         /// <summary>
+        /// The first converter of a program already has its in-view limit (its table is filled before the limit).
+        /// </summary>
+        [Fact]
+        public void FirstConverterOfAProgramKeepsTheMaskInView()
+        {
+            AppDomain domain = AppDomain.CreateDomain("mask", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(ConvertWideViewCorner);
+                Assert.Equal(new[] { -5959, 1212 }, (int[])domain.GetData("degrees"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        /// <summary>
         /// The camera's mask items load into the masks the panorama shows: degrees to pixels at the camera position.
         /// </summary>
         [Fact]
@@ -148,6 +166,18 @@ namespace Selnevel.Tests.Mask
                 degrees[item - 1] = (int)Math.Round(DoubleForVBAdminTools.Parse(values[item].Split(',')[mask]) * 100);
             }
             return degrees;
+        }
+
+        /// <summary>
+        /// Converts a mask in the left top corner of a very wide view, with the first converter of the domain.
+        /// </summary>
+        private static void ConvertWideViewCorner()
+        {
+            var converter = new MaskParamConverter();
+            converter.SetCamParam(0, 0, 20000);
+            converter.SetMaskParamPixels(0, 0, 100, 100);
+            converter.ConvertPixelsToDeg();
+            AppDomain.CurrentDomain.SetData("degrees", new[] { converter.GetMaskPan(), converter.GetMaskTilt() });
         }
 
         private static int[] Pixels(MaskParamConverter converter)
