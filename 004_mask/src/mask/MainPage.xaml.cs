@@ -473,13 +473,10 @@ namespace Selnevel.AdminTool.Mask
             {
                 return;
             }
-            foreach (MaskInfo mask in this.masks)
+            if (this.HasSameMask(info, -1))
             {
-                if (mask != null && !mask.IsEmpty && mask.Equals(info, MaskInfo.ItemFlag.LocationItems))
-                {
-                    MaskMessageBox.ShowMessage(((App)Application.Current).MsgBoxEx, MaskMessageBox.MessageCode.Warning_AddMaskBySameParameter, null);
-                    return;
-                }
+                MaskMessageBox.ShowMessage(((App)Application.Current).MsgBoxEx, MaskMessageBox.MessageCode.Warning_AddMaskBySameParameter, null);
+                return;
             }
             this.Control_UserControl_Panorama.AddMaskRectangle(info);
             ((App)Application.Current).IsSavedSetting = false;
@@ -550,6 +547,14 @@ namespace Selnevel.AdminTool.Mask
         private void Control_Button_Save_Click(object sender, RoutedEventArgs e)
         {
             App app = (App)Application.Current;
+            for (int mask = 0; mask < this.masks.Length; mask++)
+            {
+                if (this.masks[mask] != null && !this.masks[mask].IsEmpty && this.HasSameMask(this.masks[mask], mask))
+                {
+                    MaskMessageBox.ShowMessage(app.MsgBoxEx, MaskMessageBox.MessageCode.Warning_AddMaskBySameParameter, null);
+                    return;
+                }
+            }
             string[] items;
             string[] values;
             int invalidMask = MaskSettingItems.GetSetValues(this.masks, this.maskColor, this.Control_UserControl_MaskVideo.CurrentISMode, out items, out values);
@@ -561,6 +566,24 @@ namespace Selnevel.AdminTool.Mask
             }
             this.Control_StackPanel_Main.IsEnabled = false;
             app.AdminSetMan.Set(items, values);
+        }
+
+        /// <summary>
+        /// Whether a mask other than the one numbered except has the same frame at the same camera position
+        /// </summary>
+        /// <param name="info">the mask</param>
+        /// <param name="except">the number of the mask itself, or -1</param>
+        private bool HasSameMask(MaskInfo info, int except)
+        {
+            for (int mask = 0; mask < this.masks.Length; mask++)
+            {
+                if (mask != except && this.masks[mask] != null && !this.masks[mask].IsEmpty &&
+                    this.masks[mask].Equals(info, MaskInfo.ItemFlag.LocationItems))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         #endregion
