@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -16,14 +17,24 @@ namespace Selnevel.Tests
     public sealed class TestCamera : IDisposable
     {
         /// <summary>
+        /// The ports of this run's stand-ins.
+        /// </summary>
+        private static readonly HashSet<int> UsedPorts = new HashSet<int>();
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="TestCamera"/> class.
         /// </summary>
         public TestCamera()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            this.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            // A port is used once a run: a kept-alive connection to an earlier stand-in must not answer.
+            do
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                this.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
+            while (!UsedPorts.Add(this.Port));
             this.StateFolder = Path.Combine(Path.GetTempPath(), "camera-" + Guid.NewGuid().ToString("N"));
             this.Camera = new Camera(this.Port, this.StateFolder);
             this.Camera.Start();
