@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -118,21 +119,23 @@ namespace Selnevel.Tests.Log
         }
 
         /// <summary>
-        /// Cancel during a download (DownloadProcess's Cancel button): answered as cancelled, and the
-        /// shown file stays the one downloaded before.
+        /// Cancel during a download (DownloadProcess's Cancel button, pressed as the progress shows):
+        /// answered as cancelled, and the shown file stays the one downloaded before.
         /// </summary>
         [Fact]
         public void CancelledDownloadKeepsTheShownFile()
         {
             using (var cam = new TestCamera())
             {
+                using (var file = File.OpenWrite(Path.Combine(cam.StateFolder, "var/log/messages.old")))
+                {
+                    file.SetLength(32 * 1024 * 1024);
+                }
+
                 var run = new Run(cam, "camera");
                 run.Get(() => run.Info.DownloadFileDataFromRAM("messages"));
-                run.Get(() =>
-                {
-                    run.Info.DownloadFileDataFromRAM("messages.old");
-                    run.Info.DownloadStop();
-                });
+                run.Info.LogFileDataGet.FileDataGetProgressChanged += percent => run.Info.DownloadStop();
+                run.Get(() => run.Info.DownloadFileDataFromRAM("messages.old"));
                 Assert.True(run.Cancelled);
                 Assert.Equal("messages", run.Info.DownloadedLogFileName);
             }
@@ -183,14 +186,26 @@ namespace Selnevel.Tests.Log
         }
 
         /// <summary>
-        /// One DownloadInfoManagement against the stand-in, waiting for its answers as MainPage does.
+        /// One DownloadInfoManagement against the stand-in, waiting for its answers as MainPage does:
+        /// they come through this context, as through the UI thread's, after the start has returned.
         /// </summary>
-        private class Run
+        private class Run : SynchronizationContext
         {
             /// <summary>
-            /// Signalled by each answer.
+            /// The stored connection, read once (Mono's registry loses values written by another
+            /// test while it is read).
             /// </summary>
-            private readonly AutoResetEvent answered = new AutoResetEvent(false);
+            private static readonly ConnectionData Stored = new ConnectionData();
+
+            /// <summary>
+            /// The callbacks posted to the "UI thread".
+            /// </summary>
+            private readonly BlockingCollection<Action> posted = new BlockingCollection<Action>();
+
+            /// <summary>
+            /// Whether the last start has been answered.
+            /// </summary>
+            private bool answered;
 
             /// <summary>
             /// The last listed files.
@@ -209,10 +224,10 @@ namespace Selnevel.Tests.Log
             /// <param name="password">root's password.</param>
             public Run(TestCamera cam, string password)
             {
-                this.Info = new DownloadInfoManagement(new ConnectionData { HostName = cam.HostName, ConnectType = ConnectionData.ConnectionType.HTTP, UserName = "root", Password = password });
-                this.Info.LogFileListDownloadCompletedEvent += (list, cancelled) => { this.files = list; this.Cancelled = cancelled; this.answered.Set(); };
-                this.Info.LogDataDownloadCompletedEvent += (data, code, cancelled) => { this.text = data; this.Code = code; this.Cancelled = cancelled; this.answered.Set(); };
-                this.Info.DownloadingExcept = exception => { this.Except = exception; this.answered.Set(); };
+                this.Info = new DownloadInfoManagement(new ConnectionData(Stored) { HostName = cam.HostName, ConnectType = ConnectionData.ConnectionType.HTTP, UserName = "root", Password = password });
+                this.Info.LogFileListDownloadCompletedEvent += (list, cancelled) => { this.files = list; this.Cancelled = cancelled; this.answered = true; };
+                this.Info.LogDataDownloadCompletedEvent += (data, code, cancelled) => { this.text = data; this.Code = code; this.Cancelled = cancelled; this.answered = true; };
+                this.Info.DownloadingExcept = exception => { this.Except = exception; this.answered = true; };
             }
 
             /// <summary>
@@ -242,8 +257,7 @@ namespace Selnevel.Tests.Log
             /// <returns>The files.</returns>
             public FileProperty[] List(Action start)
             {
-                start();
-                Assert.True(this.answered.WaitOne(10000));
+                this.Answer(start);
                 return this.files;
             }
 
@@ -254,9 +268,45 @@ namespace Selnevel.Tests.Log
             /// <returns>The text.</returns>
             public string Get(Action start)
             {
-                start();
-                Assert.True(this.answered.WaitOne(10000));
+                this.Answer(start);
                 return this.text;
+            }
+
+            /// <summary>
+            /// Queues a callback for the "UI thread".
+            /// </summary>
+            /// <param name="d">The callback.</param>
+            /// <param name="state">Its argument.</param>
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                this.posted.Add(() => d(state));
+            }
+
+            /// <summary>
+            /// Starts an operation with this context as the current one, then runs the posted
+            /// callbacks until it is answered.
+            /// </summary>
+            /// <param name="start">The start.</param>
+            private void Answer(Action start)
+            {
+                var previous = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(this);
+                this.answered = false;
+                try
+                {
+                    start();
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(previous);
+                }
+
+                Action callback;
+                while (!this.answered)
+                {
+                    Assert.True(this.posted.TryTake(out callback, 10000));
+                    callback();
+                }
             }
         }
     }
