@@ -188,7 +188,7 @@ namespace Selnevel.AdminTool.Mask
         /// </summary>
         private void GetImageCompleted(int serialNumber, IntPtr jpegImageData, int jpegDataSize)
         {
-            if ((jpegImageData != IntPtr.Zero) && (jpegDataSize > 0))
+            if (jpegImageData != IntPtr.Zero)
             {
                 this.Control_UserControl_MaskVideo.VideoImageCompleted(serialNumber, jpegImageData, jpegDataSize);
             }
