@@ -458,13 +458,18 @@ namespace Selnevel.AdminTool.Mask
         }
 
         /// <summary>
-        /// Add: a mask of the frame on the video at the camera position
+        /// Add: a mask of the frame on the video (the default frame while a mask is selected) at the camera position
         /// </summary>
         private void Control_Button_Add_Click(object sender, RoutedEventArgs e)
         {
             MaskInfo info;
             MaskInfo.ItemFlag errItem;
             this.Control_UserControl_MaskVideo.TakeInMaskPreviewFrame(out info, out errItem);
+            if (this.Control_UserControl_Panorama.Select >= 0)
+            {
+                // The frame is the selected mask's own: the new mask starts from the default frame
+                info = MaskInfo.Default;
+            }
             info.IsApply = true;
             info.Pan = this.currentPan;
             info.Tilt = this.currentTilt;
