@@ -166,10 +166,10 @@ namespace Selnevel.RecordedVideoUtility
             this.powerModeChangedEventWatcher.Stop();
             this.backgroundAckWorker.CancelAsync();
 
-            RiUtilityGlobal.Instance.CameraCommunicator.Unlock();
+            RiUtilityGlobal.Instance.CameraCommunicator?.Unlock();
            
             //インデックス情報保存（RecUtility終了時）
-            RiUtilityGlobal.Instance.IndexMng.SaveIndex(RiUtilityGlobal.Instance.HostDownloadFolderPath);
+            RiUtilityGlobal.Instance.IndexMng?.SaveIndex(RiUtilityGlobal.Instance.HostDownloadFolderPath);
 
             if (this.MainWindow != null)
             {

@@ -569,6 +569,7 @@ namespace Selnevel.RecordedVideoUtility
             Control_StackPanel_PlayMovie.Children.Add(Control_Grid_PlayJpeg);
 
             Control_Grid_Image = new Grid();
+            Control_Grid_Image.VerticalAlignment = VerticalAlignment.Top;
             Control_Grid_PlayJpeg.Children.Add(Control_Grid_Image);
 
             Control_Image_Jpeg = new Image();
