@@ -361,7 +361,7 @@ namespace Selnevel.RecordedVideoUtility
             Control_StackPanel_Movie.Children.Add(Control_ToggleButton_Filter);
 
             Control_Grid_Filter = new Grid();
-            Control_StackPanel_Movie.Children.Add(Control_Grid_Filter);
+            Control_Panel_Movie.Children.Add(Control_Grid_Filter);
 
             Control_Border_Filter = new Border();
             Control_Border_Filter.Visibility = Visibility.Collapsed;
@@ -371,6 +371,8 @@ namespace Selnevel.RecordedVideoUtility
             Control_Border_Filter.Child = Control_Panel_Filter;
 
             Control_DockPanel_TypeAndTime = new DockPanel();
+            // Room for the tallest column of the canvases: a title, two choices and five check boxes.
+            Control_DockPanel_TypeAndTime.Height = 152;
             Control_Panel_Filter.Children.Add(Control_DockPanel_TypeAndTime);
 
             Control_Canvas_Filter = new Canvas();
