@@ -20,6 +20,7 @@
 //     enum               result=100, then "NN_NNN yyyyMMddHHmmss 0" a stream JPEG (UTC, oldest first)
 //     data&iid=NN_NNN    the JPEG (image/jpeg); else text result=410 (no such image)
 //     rpdel&type=date&date=<from14>:<to14>   deletes the stream JPEGs of that UTC range; result=100
+//     enum/data/rpdel renew the lock for 60 s as ack does (the tool sends no ack while it reads);
 //     enum/data/rpdel without the lock: result=201 (another holds it) or 204; no card: result=304
 //     (data: 321), card not mounted: result=310 (data: 321)
 //   -wvdata-/ExFileList?type=U|E|M|T[&date=<from14>:<to14>]   root; "<id> JPEG|H264 <yyyyMMddHHmmss> 0"
@@ -156,7 +157,7 @@ namespace Selnevel.Stubs.Camera
                 return;
             }
 
-            var result = this.ChangeExmemLock(id, "check", 0);
+            var result = this.ChangeExmemLock(id, "check", 60);
             var mount = this.ReadItems("card.txt")["sdst"];
             if (result == 100 && mount != "2")
             {
@@ -342,7 +343,7 @@ namespace Selnevel.Stubs.Camera
         /// <param name="id">The session.</param>
         /// <param name="command">lock, ack, unlock or check.</param>
         /// <param name="timeout">The lock's time (s).</param>
-        /// <returns>100 done (check: the session holds the lock), 201 another session holds it, 204 the session holds no lock.</returns>
+        /// <returns>100 done (check: the session holds the lock, renewed as by ack), 201 another session holds it, 204 the session holds no lock.</returns>
         private int ChangeExmemLock(string id, string command, int timeout)
         {
             lock (this.exmemLock)
@@ -361,7 +362,7 @@ namespace Selnevel.Stubs.Camera
                     return 201;
                 }
 
-                if (command == "lock" || (command == "ack" && holder == id))
+                if (command == "lock" || ((command == "ack" || command == "check") && holder == id))
                 {
                     this.WriteItems("exmem.txt", new Dictionary<string, string> { { "lock", id }, { "expires", DateTime.UtcNow.AddSeconds(timeout).Ticks.ToString() } });
                     return 100;
