@@ -19,7 +19,7 @@ namespace Selnevel.AdminTool.AdminTools
         public static void Main()
         {
             var launchAddress = new Uri(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "admintools40.xbap"));
-            typeof(Application).Assembly.GetType("MS.Internal.AppModel.SiteOfOriginContainer")
+            typeof(UIElement).Assembly.GetType("MS.Internal.AppModel.SiteOfOriginContainer")
                 .GetProperty("BrowserSource", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, launchAddress);
             var app = new App();
             app.InitializeComponent();

@@ -177,8 +177,10 @@ namespace Selnevel.AdminTool.Log
                         {
                             validFileList.Add(fileList[n]);
                         }
-
-                        isInvalidFileExist = true;
+                        else
+                        {
+                            isInvalidFileExist = true;
+                        }
                     }
                 }
             }
@@ -194,8 +196,10 @@ namespace Selnevel.AdminTool.Log
                         {
                             validFileList.Add(fileList[n]);
                         }
-
-                        isInvalidFileExist = true;
+                        else
+                        {
+                            isInvalidFileExist = true;
+                        }
                     }
                 }
             }
