@@ -41,7 +41,7 @@ namespace Selnevel.AdminTool.AdminCommon
                 Int32 y = Int32.Parse(timerParams[5].ToString());
 
 
-                Process[] ps = Process.GetProcessesByName("iexplore");
+                Process[] ps = Process.GetProcesses();
                 foreach (Process p in ps)
                 {
                     if ((p.MainWindowTitle.Contains(titleBegin1) && p.MainWindowTitle.Contains(titleEnd1))
