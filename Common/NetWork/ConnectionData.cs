@@ -157,7 +157,7 @@ namespace Selnevel.Common.NetWork
             {
                 string host = this.HostName ?? string.Empty;
                 string[] parts = host.Split(':');
-                if (parts.Length > 2)
+                if (parts.Length > 2 && !host.StartsWith("["))
                 {
                     // IPv6: eight groups, then the port if there is one
                     host = parts.Length > 8 ? "[" + string.Join(":", parts, 0, parts.Length - 1) + "]:" + parts[parts.Length - 1] : "[" + host + "]";
