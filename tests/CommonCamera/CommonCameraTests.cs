@@ -144,10 +144,10 @@ namespace Selnevel.Tests.CommonCamera
 
                 var get = new FileDataGet(Connect(cam, "root", "camera"));
                 var percent = 0;
-                get.FileDataGetProgressChanged += delta => percent += delta;
+                get.FileDataGetProgressChanged += delta => System.Threading.Interlocked.Add(ref percent, delta);
                 var data = Await<byte[]>(done => get.FileDataGetCompleted += value => done(value), () => get.StartFileDataGet("/VAR/log/messages"));
                 Assert.Equal(File.ReadAllBytes(Path.Combine(log, "messages")), data);
-                Assert.Equal(100, percent);
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => System.Threading.Volatile.Read(ref percent) == 100, 5000));
 
                 var error = Await<Exception>(done => get.Except += value => done(value), () => get.StartFileDataGet("/var/log/missing"));
                 Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)((WebException)error).Response).StatusCode);
