@@ -183,6 +183,42 @@ namespace Selnevel.Common.NetWork
         }
 
         /// <summary>
+        /// Starts the worker; it answers with Cancelled, Except or completed, on the thread that started it
+        /// where that has a dispatcher.
+        /// </summary>
+        /// <param name="completed">Called with the worker's result.</param>
+        protected void RunWorkerAsync(Action<object> completed)
+        {
+            this.backgroundWorker.RunWorkerCompleted += (sender, e) =>
+            {
+                if (e.Cancelled)
+                {
+                    this.Cancelled?.Invoke();
+                }
+                else if (e.Error != null)
+                {
+                    this.Except?.Invoke(e.Error);
+                }
+                else
+                {
+                    completed(e.Result);
+                }
+            };
+            this.backgroundWorker.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// Cancels the worker's request; it answers with Cancelled.
+        /// </summary>
+        public void Cancel()
+        {
+            if (this.backgroundWorker != null && this.backgroundWorker.IsBusy)
+            {
+                this.backgroundWorker.CancelAsync();
+            }
+        }
+
+        /// <summary>
         /// Gets a header of the response.
         /// </summary>
         /// <param name="name">The header name.</param>

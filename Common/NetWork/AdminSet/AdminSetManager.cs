@@ -159,8 +159,8 @@ namespace Selnevel.Common.NetWork.AdminSet
             int closes = this.closeCount;
             CameraRequest.Run(
                 () => this.Send(closes, () => this.OpenSession()),
-                code => this.Raise(this.OpenCompleted, code),
-                ex => this.Raise(this.OpenExcept, GetErrorCode(ex)));
+                code => this.OpenCompleted?.Invoke(code),
+                ex => this.OpenExcept?.Invoke(GetErrorCode(ex)));
         }
 
         /// <summary>
@@ -191,8 +191,8 @@ namespace Selnevel.Common.NetWork.AdminSet
             bool isOpenFailed = false;
             CameraRequest.Run(
                 () => this.Send(closes, () => this.InSession(ref isOpenFailed, () => GetCode(this.Request("save", string.Empty), null))),
-                code => this.Raise(isOpenFailed ? this.OpenExcept : this.SaveCompleted, code),
-                ex => this.Raise(this.Except, GetErrorCode(ex)));
+                code => (isOpenFailed ? this.OpenExcept : this.SaveCompleted)?.Invoke(code),
+                ex => this.Except?.Invoke(GetErrorCode(ex)));
         }
 
         /// <summary>
@@ -229,8 +229,8 @@ namespace Selnevel.Common.NetWork.AdminSet
                     this.CloseSession();
                     return Code.Normal;
                 },
-                code => this.Raise(this.CloseCompleted, code),
-                ex => this.Raise(this.Except, GetErrorCode(ex)));
+                code => this.CloseCompleted?.Invoke(code),
+                ex => this.Except?.Invoke(GetErrorCode(ex)));
         }
 
         /// <summary>
@@ -324,18 +324,14 @@ namespace Selnevel.Common.NetWork.AdminSet
                 {
                     if (isOpenFailed)
                     {
-                        this.Raise(this.OpenExcept, code);
+                        this.OpenExcept?.Invoke(code);
                     }
                     else
                     {
-                        AdminGetSetCompletedDelegate handler = completed();
-                        if (handler != null)
-                        {
-                            handler(code, items, answerValues);
-                        }
+                        completed()?.Invoke(code, items, answerValues);
                     }
                 },
-                ex => this.Raise(isOpenFailed ? this.OpenExcept : this.Except, GetErrorCode(ex)));
+                ex => (isOpenFailed ? this.OpenExcept : this.Except)?.Invoke(GetErrorCode(ex)));
         }
 
         /// <summary>
@@ -421,19 +417,6 @@ namespace Selnevel.Common.NetWork.AdminSet
         {
             string session = this.sessionId != null ? "&session=" + this.sessionId : string.Empty;
             return CameraRequest.GetText(this.connectionData, string.Format(URI_ADMIN_SET, command) + session + query, this.requestSettings);
-        }
-
-        /// <summary>
-        /// Raises an event if it has handlers.
-        /// </summary>
-        /// <param name="handler">The event.</param>
-        /// <param name="code">The code.</param>
-        private void Raise(AdminTransactionCompletedDelegate handler, Code code)
-        {
-            if (handler != null)
-            {
-                handler(code);
-            }
         }
     }
 }

@@ -97,33 +97,7 @@ namespace Selnevel.Common.NetWork.WVData
                 }
             };
             this.backgroundWorker.ProgressChanged += (sender, e) => this.FileDataGetProgressChanged?.Invoke(e.ProgressPercentage);
-            this.backgroundWorker.RunWorkerCompleted += (sender, e) =>
-            {
-                if (e.Cancelled)
-                {
-                    this.Cancelled?.Invoke();
-                }
-                else if (e.Error != null)
-                {
-                    this.Except?.Invoke(e.Error);
-                }
-                else
-                {
-                    this.FileDataGetCompleted?.Invoke((byte[])e.Result);
-                }
-            };
-            this.backgroundWorker.RunWorkerAsync();
-        }
-
-        /// <summary>
-        /// Cancels the read; it answers with Cancelled.
-        /// </summary>
-        public void Cancel()
-        {
-            if (this.backgroundWorker != null && this.backgroundWorker.IsBusy)
-            {
-                this.backgroundWorker.CancelAsync();
-            }
+            this.RunWorkerAsync(result => this.FileDataGetCompleted?.Invoke((byte[])result));
         }
     }
 }

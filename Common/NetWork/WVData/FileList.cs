@@ -78,33 +78,7 @@ namespace Selnevel.Common.NetWork.WVData
                 e.Cancel = worker.CancellationPending;
                 e.Result = list.ToArray();
             };
-            this.backgroundWorker.RunWorkerCompleted += (sender, e) =>
-            {
-                if (e.Cancelled)
-                {
-                    this.Cancelled?.Invoke();
-                }
-                else if (e.Error != null)
-                {
-                    this.Except?.Invoke(e.Error);
-                }
-                else
-                {
-                    this.FileListCompleted?.Invoke((FileProperty[])e.Result);
-                }
-            };
-            this.backgroundWorker.RunWorkerAsync();
-        }
-
-        /// <summary>
-        /// Cancels the listing; it answers with Cancelled.
-        /// </summary>
-        public void Cancel()
-        {
-            if (this.backgroundWorker != null && this.backgroundWorker.IsBusy)
-            {
-                this.backgroundWorker.CancelAsync();
-            }
+            this.RunWorkerAsync(result => this.FileListCompleted?.Invoke((FileProperty[])result));
         }
     }
 }
