@@ -257,10 +257,9 @@ namespace Selnevel.Stubs.Camera
         /// </summary>
         /// <param name="context">The request.</param>
         /// <param name="text">The text.</param>
-        /// <param name="contentType">The content type.</param>
-        protected void WriteText(HttpListenerContext context, string text, string contentType = "text/plain")
+        protected void WriteText(HttpListenerContext context, string text)
         {
-            this.WriteBytes(context, Encoding.UTF8.GetBytes(text.Replace("\r\n", "\n")), contentType);
+            this.WriteBytes(context, Encoding.UTF8.GetBytes(text.Replace("\r\n", "\n")), "text/plain");
         }
 
         /// <summary>
