@@ -28,7 +28,7 @@ namespace Selnevel.Common.Control
         /// <summary>
         /// The values of the fields.
         /// </summary>
-        private int[] values = new int[5];
+        private int[] values;
 
         /// <summary>
         /// The field the spin buttons change.

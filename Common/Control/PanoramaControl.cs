@@ -165,9 +165,9 @@ namespace Selnevel.Common.Control
             this.SizeChanged += (sender, e) =>
             {
                 this.UpdateClipCtrlRect();
-                if (this.movableAreaInfo.IsFill && this.MovableAreaInfoUpdated != null)
+                if (this.movableAreaInfo.IsFill)
                 {
-                    this.MovableAreaInfoUpdated(this.movableAreaInfo);
+                    this.MovableAreaInfoUpdated?.Invoke(this.movableAreaInfo);
                 }
             };
         }
@@ -182,22 +182,13 @@ namespace Selnevel.Common.Control
             Type[] types = { typeof(int), typeof(int), typeof(int), typeof(int), typeof(int), typeof(int) };
             CameraInformation.CameraOperator[] operators;
             object[] values = cameraInfo.GetLastCameraInformationArray(keys, types, out operators);
-            if (values == null)
-            {
-                return;
-            }
             MovableAreaInfo info = (MovableAreaInfo)this.movableAreaInfo.Clone();
-            int[] limits = new int[keys.Length];
-            for (int i = 0; i < keys.Length; i++)
-            {
-                limits[i] = (i < values.Length && values[i] != null) ? (int)values[i] : int.MinValue;
-            }
-            info.PanMin = limits[0] != int.MinValue ? limits[0] : info.PanMin;
-            info.PanMax = limits[1] != int.MinValue ? limits[1] : info.PanMax;
-            info.TiltMin = limits[2] != int.MinValue ? limits[2] : info.TiltMin;
-            info.TiltMax = limits[3] != int.MinValue ? limits[3] : info.TiltMax;
-            info.ZoomMin = limits[4] != int.MinValue ? limits[4] : info.ZoomMin;
-            info.ZoomMax = limits[5] != int.MinValue ? limits[5] : info.ZoomMax;
+            info.PanMin = (int?)values[0] ?? info.PanMin;
+            info.PanMax = (int?)values[1] ?? info.PanMax;
+            info.TiltMin = (int?)values[2] ?? info.TiltMin;
+            info.TiltMax = (int?)values[3] ?? info.TiltMax;
+            info.ZoomMin = (int?)values[4] ?? info.ZoomMin;
+            info.ZoomMax = (int?)values[5] ?? info.ZoomMax;
             if (!IsSameLimits(info, this.movableAreaInfo) && this.MovableAreaInfoUpdated != null)
             {
                 this.Dispatcher.Invoke(this.MovableAreaInfoUpdated, info);

@@ -104,7 +104,7 @@ namespace Selnevel.Common.Control
         {
             this.Background = Brushes.Transparent;
             this.Loaded += this.UserControl_Loaded;
-            this.MouseMove += (sender, e) => this.UserControl_MouseMove(sender, e);
+            this.MouseMove += this.UserControl_MouseMove;
             this.MouseLeftButtonDown += (sender, e) =>
             {
                 if (this.owner != null && (this.IsMovable || this.IsResizeable))
@@ -217,10 +217,7 @@ namespace Selnevel.Common.Control
                 this.downPoint = this.overPoint;
                 this.oldRect = this.RectValue;
                 this.CaptureMouse();
-                if (this.DragEnterCompleted != null)
-                {
-                    this.DragEnterCompleted();
-                }
+                this.DragEnterCompleted?.Invoke();
             }
             else
             {
@@ -229,10 +226,7 @@ namespace Selnevel.Common.Control
                 {
                     this.owner.Cursor = this.defaultCursor;
                 }
-                if (this.DragLeaveCompleted != null)
-                {
-                    this.DragLeaveCompleted();
-                }
+                this.DragLeaveCompleted?.Invoke();
             }
         }
 
@@ -327,10 +321,7 @@ namespace Selnevel.Common.Control
                 }
                 this.ResizeByDrag();
             }
-            if (this.DragMoveCompleted != null)
-            {
-                this.DragMoveCompleted();
-            }
+            this.DragMoveCompleted?.Invoke();
         }
 
         /// <summary>

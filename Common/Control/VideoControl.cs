@@ -72,17 +72,9 @@ namespace Selnevel.Common.Control
         /// </summary>
         public void VideoImageCompleted(int serialNumber, IntPtr jpegImageData, int jpegDataSize)
         {
-            if (jpegImageData == IntPtr.Zero)
-            {
-                return;
-            }
-            byte[] jpeg = new byte[Math.Max(jpegDataSize, 0)];
-            Marshal.Copy(jpegImageData, jpeg, 0, jpeg.Length);
+            byte[] jpeg = new byte[jpegDataSize];
+            Marshal.Copy(jpegImageData, jpeg, 0, jpegDataSize);
             Marshal.FreeCoTaskMem(jpegImageData);
-            if (jpeg.Length == 0)
-            {
-                return;
-            }
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 try
@@ -175,7 +167,7 @@ namespace Selnevel.Common.Control
         private void Control_Image_Video_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (!(this.isPushingCtrlKey || this.isScreenLock) || this.GetLastCameraInformationArray == null || this.ControlCamera == null
-                || this.cameraInformation == null || this.ActualWidth <= 0 || this.ActualHeight <= 0)
+                || this.cameraInformation == null)
             {
                 return;
             }
@@ -185,7 +177,7 @@ namespace Selnevel.Common.Control
                 new string[] { "c.1.pan", "c.1.tilt", "c.1.zoom" },
                 new Type[] { typeof(int), typeof(int), typeof(int) },
                 out operators);
-            if (values == null || values.Length < 3 || values[0] == null || values[1] == null || values[2] == null)
+            if (values[0] == null || values[1] == null || values[2] == null)
             {
                 return;
             }

@@ -182,7 +182,7 @@ namespace Selnevel.Common.Tools
             panel.Margin = new Thickness(12);
             DockPanel message = new DockPanel();
             string icon = image == MessageBoxImage.Error ? "\u26D4" : image == MessageBoxImage.Warning ? "\u26A0"
-                : image == MessageBoxImage.Information ? "\u2139" : image == MessageBoxImage.Question ? "?" : null;
+                : image == MessageBoxImage.Information ? "\u2139" : null;
             if (icon != null)
             {
                 TextBlock iconBlock = new TextBlock();
@@ -228,17 +228,12 @@ namespace Selnevel.Common.Tools
             switch (button)
             {
                 case MessageBoxButton.OKCancel:
-                    this.AddButton(window, buttons, okButtonText ?? "OK", MessageBoxResult.OK);
+                    this.AddButton(window, buttons, "OK", MessageBoxResult.OK);
                     this.AddButton(window, buttons, "Cancel", MessageBoxResult.Cancel);
                     break;
                 case MessageBoxButton.YesNo:
                     this.AddButton(window, buttons, "Yes", MessageBoxResult.Yes);
                     this.AddButton(window, buttons, "No", MessageBoxResult.No);
-                    break;
-                case MessageBoxButton.YesNoCancel:
-                    this.AddButton(window, buttons, "Yes", MessageBoxResult.Yes);
-                    this.AddButton(window, buttons, "No", MessageBoxResult.No);
-                    this.AddButton(window, buttons, "Cancel", MessageBoxResult.Cancel);
                     break;
                 default:
                     this.AddButton(window, buttons, okButtonText ?? "OK", MessageBoxResult.OK);
