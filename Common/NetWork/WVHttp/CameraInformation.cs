@@ -5,19 +5,14 @@ using System.Globalization;
 namespace Selnevel.Common.NetWork.WVHttp
 {
     /// <summary>
-    /// The camera information last received (info.cgi): each key with its value and operator.
+    /// The camera information last received (info.cgi): each key with its value.
     /// </summary>
     public class CameraInformation
     {
         /// <summary>
         /// The values by key.
         /// </summary>
-        private readonly Dictionary<string, string> values = new Dictionary<string, string>();
-
-        /// <summary>
-        /// The operators by key.
-        /// </summary>
-        private readonly Dictionary<string, CameraOperator> operators = new Dictionary<string, CameraOperator>();
+        private readonly Dictionary<string, string> values;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="CameraInformation"/> class from an answer of info.cgi,
@@ -27,41 +22,24 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// <param name="earlier">The earlier information, or null.</param>
         internal CameraInformation(string answer, CameraInformation earlier)
         {
-            if (earlier != null)
-            {
-                foreach (KeyValuePair<string, string> item in earlier.values)
-                {
-                    this.values[item.Key] = item.Value;
-                    this.operators[item.Key] = CameraOperator.NotChanged;
-                }
-            }
-
+            this.values = earlier != null ? new Dictionary<string, string>(earlier.values) : new Dictionary<string, string>();
             foreach (string line in answer.Split('\n'))
             {
                 int i = line.IndexOf('=');
                 if (i > 0)
                 {
-                    bool isChanged = line[i - 1] == ':';
-                    string key = line.Substring(0, isChanged ? i - 1 : i);
-                    this.values[key] = line.Substring(i + 1).TrimStart('=');
-                    this.operators[key] = isChanged ? CameraOperator.Changed : CameraOperator.NotChanged;
+                    this.values[line.Substring(0, i).TrimEnd(':')] = line.Substring(i + 1).TrimStart('=');
                 }
             }
         }
 
         /// <summary>
-        /// How a value was reported.
+        /// How a value was reported (the tools read none).
         /// </summary>
         public enum CameraOperator
         {
-            /// <summary>The key was not reported.</summary>
+            /// <summary>Not told.</summary>
             None,
-
-            /// <summary>"key:=value": changed since the last answer.</summary>
-            Changed,
-
-            /// <summary>"key==value": unchanged.</summary>
-            NotChanged,
         }
 
         /// <summary>
@@ -81,7 +59,7 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// </summary>
         /// <param name="keys">The keys, e.g. "c.1.pan".</param>
         /// <param name="types">The type of each value (int, double, string, ...).</param>
-        /// <param name="cameraOperators">The operator of each key.</param>
+        /// <param name="cameraOperators">The operator of each key (None).</param>
         /// <returns>One value a key: null where the camera didn't report it or it doesn't convert.</returns>
         public object[] GetLastCameraInformationArray(string[] keys, Type[] types, out CameraOperator[] cameraOperators)
         {
@@ -92,14 +70,13 @@ namespace Selnevel.Common.NetWork.WVHttp
                 string value;
                 if (this.values.TryGetValue(keys[i], out value))
                 {
-                    cameraOperators[i] = this.operators[keys[i]];
                     try
                     {
                         result[i] = Convert.ChangeType(value, types[i], CultureInfo.InvariantCulture);
                     }
                     catch (Exception)
                     {
-                        result[i] = null;
+                        // a value that doesn't convert stays null
                     }
                 }
             }
