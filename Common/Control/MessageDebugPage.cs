@@ -31,12 +31,12 @@ namespace Selnevel.Common.Control
         private ListBox Control_ListBox_Message;
 
         /// <summary>
-        /// The list of the status messages, or null.
+        /// The list of the status messages.
         /// </summary>
         private ComboBox Control_ComboBox_StatusMessage;
 
         /// <summary>
-        /// Creates the page listing the messages and, when given, the status messages to show with them.
+        /// Creates the page listing the messages and the status messages to show with them.
         /// </summary>
         public MessageDebugPage(MessageBoxEx msgBoxEx, string[] messageList, string[] statusMessageList)
         {
@@ -49,14 +49,11 @@ namespace Selnevel.Common.Control
             buttons.Orientation = Orientation.Horizontal;
             buttons.Margin = new Thickness(0, 8, 0, 0);
             DockPanel.SetDock(buttons, Dock.Bottom);
-            if (statusMessageList != null)
-            {
-                this.Control_ComboBox_StatusMessage = new ComboBox();
-                this.Control_ComboBox_StatusMessage.ItemsSource = statusMessageList;
-                this.Control_ComboBox_StatusMessage.MinWidth = 200;
-                this.Control_ComboBox_StatusMessage.Margin = new Thickness(0, 0, 8, 0);
-                buttons.Children.Add(this.Control_ComboBox_StatusMessage);
-            }
+            this.Control_ComboBox_StatusMessage = new ComboBox();
+            this.Control_ComboBox_StatusMessage.ItemsSource = statusMessageList;
+            this.Control_ComboBox_StatusMessage.MinWidth = 200;
+            this.Control_ComboBox_StatusMessage.Margin = new Thickness(0, 0, 8, 0);
+            buttons.Children.Add(this.Control_ComboBox_StatusMessage);
             Button showButton = new Button();
             showButton.Content = "Show";
             showButton.MinWidth = 80;
@@ -79,12 +76,7 @@ namespace Selnevel.Common.Control
             int index = this.Control_ListBox_Message.SelectedIndex;
             if (index >= 0 && this.ShowMessage != null)
             {
-                string statusMessage = null;
-                if (this.Control_ComboBox_StatusMessage != null)
-                {
-                    statusMessage = this.Control_ComboBox_StatusMessage.SelectedItem as string;
-                }
-                this.ShowMessage(this.msgBoxEx, index + 1, statusMessage);
+                this.ShowMessage(this.msgBoxEx, index + 1, this.Control_ComboBox_StatusMessage.SelectedItem as string);
             }
         }
     }
