@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using Selnevel.Common.NetWork;
+using Selnevel.Common.NetWork.WVHttp;
 
 namespace Selnevel.Common.Tools
 {
@@ -92,30 +92,23 @@ namespace Selnevel.Common.Tools
         /// <param name="connectionData">The camera.</param>
         public void StartDownloadH264Decoder(ConnectionData connectionData)
         {
-            var worker = new BackgroundWorker();
-            worker.DoWork += (sender, e) =>
-            {
-                byte[] data = new DecoderRequest(connectionData).Download();
-                if (data.Length == 0)
+            CameraRequest.Run(
+                () =>
                 {
-                    e.Result = DownloadResult.Failure;
-                    return;
-                }
+                    byte[] data = CameraRequest.GetBytes(connectionData, DECODER_COMMAND, new RequestSettings { KeepAlive = false, ConnectTimeout = 300000 });
+                    if (data.Length == 0)
+                    {
+                        return DownloadResult.Failure;
+                    }
 
-                string temporaryPath = this.DecoderPath + ".tmp";
-                File.WriteAllBytes(temporaryPath, data);
-                this.DeleteH264Decoder();
-                File.Move(temporaryPath, this.DecoderPath);
-                e.Result = DownloadResult.Success;
-            };
-            worker.RunWorkerCompleted += (sender, e) =>
-            {
-                if (this.DownloadCompleted != null)
-                {
-                    this.DownloadCompleted(e.Error == null ? (DownloadResult)e.Result : DownloadResult.Failure);
-                }
-            };
-            worker.RunWorkerAsync();
+                    string temporaryPath = this.DecoderPath + ".tmp";
+                    File.WriteAllBytes(temporaryPath, data);
+                    this.DeleteH264Decoder();
+                    File.Move(temporaryPath, this.DecoderPath);
+                    return DownloadResult.Success;
+                },
+                result => this.DownloadCompleted?.Invoke(result),
+                ex => this.DownloadCompleted?.Invoke(DownloadResult.Failure));
         }
 
         /// <summary>
@@ -204,38 +197,6 @@ namespace Selnevel.Common.Tools
         private List<string> ReadRegisterList()
         {
             return this.IsRegisterListExists() ? File.ReadAllLines(this.RegisterListPath).Where(line => line.Length > 0).ToList() : new List<string>();
-        }
-
-        /// <summary>
-        /// The request of the decoder.
-        /// </summary>
-        private class DecoderRequest : HttpProtocol
-        {
-            /// <summary>
-            /// Initializes a new instance of the <see cref="DecoderRequest"/> class.
-            /// </summary>
-            /// <param name="connectionData">The camera.</param>
-            public DecoderRequest(ConnectionData connectionData)
-                : base(connectionData)
-            {
-            }
-
-            /// <summary>
-            /// Gets the decoder from the camera.
-            /// </summary>
-            /// <returns>The decoder's bytes.</returns>
-            public byte[] Download()
-            {
-                try
-                {
-                    this.Connect(DECODER_COMMAND, new RequestSettings { KeepAlive = false, ConnectTimeout = 300000, ReadTimeout = 300000, WriteTimeout = 300000 });
-                    return this.ReadAll();
-                }
-                finally
-                {
-                    this.Disconnect();
-                }
-            }
         }
     }
 }

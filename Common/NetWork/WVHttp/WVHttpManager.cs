@@ -37,7 +37,7 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// <summary>
         /// The request settings.
         /// </summary>
-        private readonly RequestSettings requestSettings = new RequestSettings() { KeepAlive = true };
+        private readonly RequestSettings requestSettings = new RequestSettings();
 
         /// <summary>
         /// Guards the opening of the session.
