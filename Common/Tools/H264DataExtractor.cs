@@ -138,7 +138,7 @@ namespace Selnevel.Common.Tools
         /// <returns>true when the track was read.</returns>
         private bool ReadTrack(byte[] data, int[] mdia)
         {
-            // Media header: version 0 has 32-bit times, version 1 64-bit ones.
+            // Media header (version 0: 32-bit times).
             int[] mdhd = Child(data, mdia[0], mdia[1], "mdhd");
             int[] minf = Child(data, mdia[0], mdia[1], "minf");
             int[] stbl = minf == null ? null : Child(data, minf[0], minf[1], "stbl");
@@ -147,9 +147,8 @@ namespace Selnevel.Common.Tools
                 return false;
             }
 
-            bool longTimes = data[mdhd[0]] == 1;
-            ulong modificationTime = longTimes ? ReadUInt64(data, mdhd[0] + 12) : ReadUInt32(data, mdhd[0] + 8);
-            uint timeScale = ReadUInt32(data, mdhd[0] + (longTimes ? 20 : 12));
+            uint modificationTime = ReadUInt32(data, mdhd[0] + 8);
+            uint timeScale = ReadUInt32(data, mdhd[0] + 12);
 
             // Sample description: the frame size and the H.264 configuration (avcC).
             int[] stsd = Child(data, stbl[0], stbl[1], "stsd");
@@ -188,9 +187,7 @@ namespace Selnevel.Common.Tools
             uint uniformSize = ReadUInt32(data, stsz[0] + 4);
             int sampleCount = (int)ReadUInt32(data, stsz[0] + 8);
             int[] stco = Child(data, stbl[0], stbl[1], "stco");
-            int[] co64 = Child(data, stbl[0], stbl[1], "co64");
-            int[] offsetTable = stco ?? co64;
-            int chunkCount = (int)ReadUInt32(data, offsetTable[0] + 4);
+            int chunkCount = (int)ReadUInt32(data, stco[0] + 4);
             int[] stsc = Child(data, stbl[0], stbl[1], "stsc");
             int runCount = (int)ReadUInt32(data, stsc[0] + 4);
             var frames = new Frame[sampleCount];
@@ -203,7 +200,7 @@ namespace Selnevel.Common.Tools
                     ++run;
                 }
 
-                long offset = stco != null ? ReadUInt32(data, stco[0] + 4 + (chunk * 4)) : (long)ReadUInt64(data, co64[0] + (chunk * 8));
+                long offset = ReadUInt32(data, stco[0] + 4 + (chunk * 4));
                 uint samplesPerChunk = ReadUInt32(data, stsc[0] + 12 + (run * 12));
                 for (uint i = 0; i < samplesPerChunk && sample < sampleCount; ++i)
                 {
@@ -270,25 +267,14 @@ namespace Selnevel.Common.Tools
             while (position + 8 <= end)
             {
                 long size = ReadUInt32(data, position);
-                int header = 8;
-                if (size == 1)
-                {
-                    size = (long)ReadUInt64(data, position + 8);
-                    header = 16;
-                }
-                else if (size == 0)
-                {
-                    size = end - position;
-                }
-
-                if (size < header || position + size > end)
+                if (size < 8 || position + size > end)
                 {
                     break;
                 }
 
                 if (Type(data, position + 4) == type)
                 {
-                    children.Add(new[] { position + header, (int)(position + size) });
+                    children.Add(new[] { position + 8, (int)(position + size) });
                 }
 
                 position += (int)size;
@@ -333,14 +319,6 @@ namespace Selnevel.Common.Tools
         private static uint ReadUInt32(byte[] data, int offset)
         {
             return ((uint)data[offset] << 24) | ((uint)data[offset + 1] << 16) | ((uint)data[offset + 2] << 8) | data[offset + 3];
-        }
-
-        /// <summary>
-        /// Reads a big-endian 64-bit value.
-        /// </summary>
-        private static ulong ReadUInt64(byte[] data, int offset)
-        {
-            return ((ulong)ReadUInt32(data, offset) << 32) | ReadUInt32(data, offset + 4);
         }
 
         /// <summary>
