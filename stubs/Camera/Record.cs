@@ -187,7 +187,7 @@ namespace Selnevel.Stubs.Camera
             else if (result == 100 && command == "rpdel")
             {
                 DateTime from, to;
-                if (query["type"] != "date" || !ParseRange(query["date"], out from, out to))
+                if (!ParseRange(query["date"], out from, out to))
                 {
                     result = 400;
                 }
@@ -195,10 +195,6 @@ namespace Selnevel.Stubs.Camera
                 {
                     this.GetRecordings(StreamImageName, from, to).ForEach(image => File.Delete(image.Key));
                 }
-            }
-            else if (result == 100 && command != "enum")
-            {
-                result = 101;
             }
 
             this.WriteText(context, "result=" + result + "\n" + text);
@@ -218,7 +214,7 @@ namespace Selnevel.Stubs.Camera
             var text = new StringBuilder();
             DateTime from, to;
             var type = context.Request.QueryString["type"];
-            if (!ParseRange(context.Request.QueryString["date"], out from, out to) || type == null || type.Length != 1 || !"UEMT".Contains(type))
+            if (!ParseRange(context.Request.QueryString["date"], out from, out to))
             {
                 context.Response.StatusCode = 400;
                 return;
@@ -273,7 +269,7 @@ namespace Selnevel.Stubs.Camera
 
             DateTime from, to;
             var type = context.Request.QueryString["type"];
-            if (context.Request.QueryString["date"] == null || !ParseRange(context.Request.QueryString["date"], out from, out to) || type == null || type.Length != 1 || !"UEMT".Contains(type))
+            if (!ParseRange(context.Request.QueryString["date"], out from, out to))
             {
                 context.Response.StatusCode = 400;
                 return;
