@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Threading;
 using Selnevel.Common.NetWork.WVHttp;
@@ -240,7 +241,8 @@ namespace Selnevel.Common.NetWork.AdminSet
         /// <returns>The code.</returns>
         private static Code GetErrorCode(Exception exception)
         {
-            switch (CameraRequest.GetStatusCode(exception))
+            HttpWebResponse response = exception is WebException ? ((WebException)exception).Response as HttpWebResponse : null;
+            switch (response != null ? (int)response.StatusCode : 0)
             {
                 case 401:
                 case 407:

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Net;
 
 namespace Selnevel.Common.NetWork.WVHttp
 {
@@ -84,18 +83,6 @@ namespace Selnevel.Common.NetWork.WVHttp
                 }
             };
             worker.RunWorkerAsync();
-        }
-
-        /// <summary>
-        /// Gets the HTTP status of a failed request, or 0.
-        /// </summary>
-        /// <param name="exception">The error.</param>
-        /// <returns>The status code, or 0.</returns>
-        public static int GetStatusCode(Exception exception)
-        {
-            WebException webException = exception as WebException;
-            HttpWebResponse response = webException != null ? webException.Response as HttpWebResponse : null;
-            return response != null ? (int)response.StatusCode : 0;
         }
     }
 }
