@@ -1,18 +1,9 @@
 namespace Selnevel.Common.NetWork.WVHttp
 {
     /// <summary>
-    /// The camera's answer to a session change.
+    /// The camera's answer to a session change (the tools read nothing of it).
     /// </summary>
     public class SessionInformation
     {
-        /// <summary>
-        /// Gets or sets the session.
-        /// </summary>
-        public string SessionId { get; set; }
-
-        /// <summary>
-        /// Gets or sets what the session shows: "WxH" for the whole image, or "stream:on|off" for a crop stream.
-        /// </summary>
-        public string Video { get; set; }
     }
 }

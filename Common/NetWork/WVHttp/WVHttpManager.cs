@@ -207,7 +207,7 @@ namespace Selnevel.Common.NetWork.WVHttp
         {
             CameraRequest.Run(
                 () => this.Request(GetVideoCommand(param)),
-                answer => this.ChangeSessionCompleted?.Invoke(new SessionInformation() { SessionId = GetValue(answer, "s"), Video = GetValue(answer, "v") }),
+                answer => this.ChangeSessionCompleted?.Invoke(new SessionInformation()),
                 ex => this.ChangeSessionExcept?.Invoke(ex));
         }
 
