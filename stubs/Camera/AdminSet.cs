@@ -56,7 +56,6 @@ namespace Selnevel.Stubs.Camera
                 return;
             }
 
-            var query = GetQueryItems(context);
             var command = context.Request.QueryString["cmd"];
             var session = context.Request.QueryString["session"];
             lock (this.stateLock)
@@ -108,7 +107,7 @@ namespace Selnevel.Stubs.Camera
                         })));
                         return;
                     case "set":
-                        var changes = query.Where(item => item.Key != "cmd" && item.Key != "session").ToList();
+                        var changes = GetQueryItems(context).Where(item => item.Key != "cmd" && item.Key != "session").ToList();
                         if (changes.Any(item => !settings.ContainsKey(item.Key)))
                         {
                             this.WriteText(context, "Status=2\n");
@@ -122,9 +121,6 @@ namespace Selnevel.Stubs.Camera
                         this.WriteItems("settings.txt", admin.Where(item => item.Key.StartsWith("set.")).ToDictionary(item => item.Key.Substring(4), item => item.Value));
                         File.WriteAllText(this.StatePath("adminset.txt"), "session=" + session + "\n");
                         this.WriteText(context, "Status=0\n");
-                        return;
-                    default:
-                        context.Response.StatusCode = 400;
                         return;
                 }
             }
