@@ -96,11 +96,7 @@ namespace Selnevel.Common.Tools
         /// </summary>
         public MessageBoxResult ShowH264EULA()
         {
-            return this.Invoke(() =>
-            {
-                MessageBoxResult result = this.ShowDialog(this.CreateWindow(H264LicenseText, MessageBoxButton.YesNo, MessageBoxImage.Information, null, null, null), false);
-                return result == MessageBoxResult.Yes ? MessageBoxResult.Yes : MessageBoxResult.No;
-            });
+            return this.Invoke(() => this.ShowDialog(this.CreateWindow(H264LicenseText, MessageBoxButton.YesNo, MessageBoxImage.Information, null, null, null), false));
         }
 
         /// <summary>
