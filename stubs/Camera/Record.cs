@@ -62,11 +62,6 @@ namespace Selnevel.Stubs.Camera
         private static readonly Regex RecordingName = RecordingsOf("UEMT");
 
         /// <summary>
-        /// Guards the exmem lock.
-        /// </summary>
-        private readonly object exmemLock = new object();
-
-        /// <summary>
         /// Registers the requests of the recordings.
         /// </summary>
         partial void RegisterRecordHandlers()
@@ -342,7 +337,7 @@ namespace Selnevel.Stubs.Camera
         /// <returns>100 done (check: the session holds the lock, renewed as by ack), 201 another session holds it, 204 the session holds no lock.</returns>
         private int ChangeExmemLock(string id, string command, int timeout)
         {
-            lock (this.exmemLock)
+            lock (this.stateLock)
             {
                 var exmem = this.ReadItems("exmem.txt");
                 string holder, expires, user;
