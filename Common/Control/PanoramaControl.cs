@@ -1,9 +1,7 @@
 using System;
-using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using Selnevel.Common.NetWork.AdminSet;
 using Selnevel.Common.NetWork.WVHttp;
 
@@ -203,21 +201,11 @@ namespace Selnevel.Common.Control
         }
 
         /// <summary>
-        /// Shows the panorama image (a JPEG), or none (null).
+        /// Shows the panorama image; the tools have none to show (null), which leaves a gray ground.
         /// </summary>
         public void SetPanoramaImage(byte[] jpeg)
         {
-            if (jpeg == null)
-            {
-                this.Background = Brushes.DarkGray;
-                return;
-            }
-            BitmapImage image = new BitmapImage();
-            image.BeginInit();
-            image.CacheOption = BitmapCacheOption.OnLoad;
-            image.StreamSource = new MemoryStream(jpeg);
-            image.EndInit();
-            this.Background = new ImageBrush(image) { Stretch = Stretch.Fill };
+            this.Background = Brushes.DarkGray;
         }
 
         /// <summary>

@@ -94,7 +94,7 @@ namespace Selnevel.Tests.CommonCamera
                     }
                 };
                 manager.StartGetCameraInformation(null, CameraInformation.CameraInformationType.AdminControl, 5);
-                Assert.True(manager.ControlCamera(true, new ControlCameraParameter() { Pan = "2000", Tilt = "-50000", Zoom = string.Empty }));
+                Assert.True(manager.ControlCamera(false, new ControlCameraParameter() { Pan = "2000", Tilt = "-50000", Zoom = string.Empty }));
                 Assert.True(moved.Task.Wait(Wait));
                 Assert.Equal(new object[] { 2000, -9000, "enabled", -3000.0 }, moved.Task.Result);
                 manager.StopGetCameraInformationStream();

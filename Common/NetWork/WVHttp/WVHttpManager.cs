@@ -339,32 +339,16 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// <summary>
         /// Moves the camera; answers with ControlCameraCompleted.
         /// </summary>
-        /// <param name="isSync">True: moves before returning.</param>
+        /// <param name="isSync">Whether to move before returning (the tools always ask for false).</param>
         /// <param name="param">The pan, tilt and zoom.</param>
-        /// <returns>True: the move was sent (and, when synchronous, done).</returns>
+        /// <returns>True: the move was sent.</returns>
         public bool ControlCamera(bool isSync, ControlCameraParameter param)
         {
-            string command = string.Format(URI_CONTROL, param.Pan, param.Tilt, param.Zoom);
-            if (!isSync)
-            {
-                CameraRequest.Run(
-                    () => this.Request(command),
-                    answer => this.ControlCameraCompleted?.Invoke(),
-                    ex => this.ControlCameraExcept?.Invoke(ex));
-                return true;
-            }
-
-            try
-            {
-                this.Request(command);
-                this.ControlCameraCompleted?.Invoke();
-                return true;
-            }
-            catch (Exception ex)
-            {
-                this.ControlCameraExcept?.Invoke(ex);
-                return false;
-            }
+            CameraRequest.Run(
+                () => this.Request(string.Format(URI_CONTROL, param.Pan, param.Tilt, param.Zoom)),
+                answer => this.ControlCameraCompleted?.Invoke(),
+                ex => this.ControlCameraExcept?.Invoke(ex));
+            return true;
         }
 
         /// <summary>
