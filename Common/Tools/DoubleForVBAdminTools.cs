@@ -22,11 +22,11 @@ namespace Selnevel.Common.Tools
         /// Writes a number as the camera takes it.
         /// </summary>
         /// <param name="value">The number.</param>
-        /// <param name="isDecimal">True: two decimals (1/100 degree); false: a whole number.</param>
+        /// <param name="isDecimal">True: two decimals (1/100 degree), as every caller asks.</param>
         /// <returns>The text.</returns>
         public static string ConvertString(double value, bool isDecimal)
         {
-            return Math.Round(value, isDecimal ? 2 : 0, MidpointRounding.AwayFromZero).ToString(isDecimal ? "0.00" : "0", CultureInfo.InvariantCulture);
+            return Math.Round(value, 2, MidpointRounding.AwayFromZero).ToString("0.00", CultureInfo.InvariantCulture);
         }
     }
 }

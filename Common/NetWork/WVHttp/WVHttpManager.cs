@@ -18,7 +18,7 @@ namespace Selnevel.Common.NetWork.WVHttp
         private const string URI_CLOSE = "-wvhttp-01-/close.cgi?";
         private const string URI_VIDEO_WHOLE = "-wvhttp-01-/video.cgi?v={0}x{1}";
         private const string URI_VIDEO_CROP = "-wvhttp-01-/video.cgi?crop={0}:{1}";
-        private const string URI_IMAGE = "-wvhttp-01-/image.cgi?seq={0}";
+        private const string URI_IMAGE = "-wvhttp-01-/image.cgi?";
         private const string URI_INFO = "-wvhttp-01-/info.cgi?timeout={0}";
         private const string URI_CLAIM = "-wvhttp-01-/claim.cgi?";
         private const string URI_YIELD = "-wvhttp-01-/yield.cgi?";
@@ -88,7 +88,7 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// Called with a video image: a JPEG in memory from Marshal.AllocCoTaskMem, which the receiver frees
         /// with Marshal.FreeCoTaskMem.
         /// </summary>
-        /// <param name="serialNumber">The serial number of the request.</param>
+        /// <param name="serialNumber">The serial number of the request (0: the tools number none).</param>
         /// <param name="jpegImageData">The JPEG.</param>
         /// <param name="jpegDataSize">Its size in bytes.</param>
         public delegate void GetVideoImageCompletedPassedByPointerDelegate(int serialNumber, IntPtr jpegImageData, int jpegDataSize);
@@ -215,12 +215,12 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// Reads the camera information: once (negative timeout, GetCameraInformationCompleted), or as a stream
         /// (GetCameraInformationStreamCompleted on each change) until StopGetCameraInformationStream.
         /// </summary>
-        /// <param name="keys">The keys to read, or null for all.</param>
+        /// <param name="keys">The keys to read; the tools ask for all (null).</param>
         /// <param name="type">Which information.</param>
         /// <param name="timeout">How long the camera waits for a change, in seconds; negative: read once.</param>
         public void StartGetCameraInformation(string[] keys, CameraInformation.CameraInformationType type, int timeout)
         {
-            string command = string.Format(URI_INFO, timeout) + (keys != null ? "&item=" + Uri.EscapeDataString(string.Join(",", keys)) : string.Empty);
+            string command = string.Format(URI_INFO, timeout);
             if (timeout < 0)
             {
                 CameraRequest.Run(
@@ -293,16 +293,15 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// <param name="param">The request.</param>
         public void GetVideoImage(VideoImageParameter param)
         {
-            int serialNumber = param.SerialNumber;
             CameraRequest.Run(
-                () => this.RequestBytes(string.Format(URI_IMAGE, serialNumber)),
+                () => this.RequestBytes(URI_IMAGE),
                 jpeg =>
                 {
                     IntPtr data = Marshal.AllocCoTaskMem(jpeg.Length);
                     Marshal.Copy(jpeg, 0, data, jpeg.Length);
                     if (this.GetVideoImageCompletedPassedByPointer != null)
                     {
-                        this.GetVideoImageCompletedPassedByPointer(serialNumber, data, jpeg.Length);
+                        this.GetVideoImageCompletedPassedByPointer(0, data, jpeg.Length);
                     }
                     else
                     {

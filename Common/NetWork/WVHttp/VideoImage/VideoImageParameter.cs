@@ -1,13 +1,9 @@
 namespace Selnevel.Common.NetWork.WVHttp.VideoImage
 {
     /// <summary>
-    /// A request of one video image.
+    /// A request of one video image (the tools give nothing but the request).
     /// </summary>
     public class VideoImageParameter
     {
-        /// <summary>
-        /// Gets or sets the serial number handed back with the image.
-        /// </summary>
-        public int SerialNumber { get; set; }
     }
 }
