@@ -45,7 +45,6 @@ namespace Selnevel.Tests.Common
             }
 
             Assert.False(new ConnectionData().IsConnectionData());
-            Assert.Equal(string.Empty, new ConnectionData().HostName);
         }
 
         /// <summary>

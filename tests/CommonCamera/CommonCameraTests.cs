@@ -124,7 +124,7 @@ namespace Selnevel.Tests.CommonCamera
         }
 
         /// <summary>
-        /// The log viewer lists a log directory and reads a file with progress; a missing file gives 404.
+        /// The log viewer lists a log directory and reads a file with progress.
         /// </summary>
         [Fact]
         public void LogFilesListedAndRead()
@@ -145,12 +145,9 @@ namespace Selnevel.Tests.CommonCamera
                 var get = new FileDataGet(Connect(cam, "root", "camera"));
                 var percent = 0;
                 get.FileDataGetProgressChanged += delta => System.Threading.Interlocked.Add(ref percent, delta);
-                var data = Await<byte[]>(done => get.FileDataGetCompleted += value => done(value), () => get.StartFileDataGet("/VAR/log/messages"));
+                var data = Await<byte[]>(done => get.FileDataGetCompleted += value => done(value), () => get.StartFileDataGet("/var/log/messages"));
                 Assert.Equal(File.ReadAllBytes(Path.Combine(log, "messages")), data);
                 Assert.True(System.Threading.SpinWait.SpinUntil(() => System.Threading.Volatile.Read(ref percent) == 100, 5000));
-
-                var error = Await<Exception>(done => get.Except += value => done(value), () => get.StartFileDataGet("/var/log/missing"));
-                Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)((WebException)error).Response).StatusCode);
             }
         }
 

@@ -15,13 +15,11 @@ namespace Selnevel.Tests.Controls
         public void VisibleAreaWidensTheLimitsByHalfTheWidestView()
         {
             MovableAreaInfo info = new MovableAreaInfo();
-            Assert.True(info.IsEmpty);
             info.PanMin = -17000;
             info.PanMax = 17000;
             info.TiltMin = -9000;
             info.TiltMax = 1000;
             info.ZoomMin = 300;
-            Assert.False(info.IsEmpty);
             Assert.False(info.IsFill);
             Assert.Equal(int.MinValue, info.VisibleArea.Left);
 

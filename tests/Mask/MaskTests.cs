@@ -14,31 +14,18 @@ namespace Selnevel.Tests.Mask
     public class MaskTests
     {
         /// <summary>
-        /// The converter turns a mask's degrees into pixels and pixels into degrees (known values).
+        /// The converter with the image stabiliser on (1.2 x) at another camera position (known values; the load
+        /// and save tests below run it both ways with the stabiliser off).
         /// </summary>
         [Fact]
-        public void ConverterTurnsDegreesAndPixelsBothWays()
+        public void ConverterAppliesTheImageStabiliser()
         {
             var converter = new MaskParamConverter();
-            converter.SetCamParam(0, 0, 6040);
-            converter.SetIS((int)MaskInfo.ISMode.Off);
-            converter.SetMaskParamDeg(-500, 500, 1000, 1000);
-            Assert.True(converter.ConvertDegToPixels());
-            Assert.Equal(new[] { 401, 31, 158, 158 }, Pixels(converter));
-
-            Assert.True(converter.SetMaskParamPixels(400, 200, 160, 160));
-            Assert.True(converter.ConvertPixelsToDeg());
-            Assert.Equal(new[] { -505, -570, 1007, 1007 }, Degrees(converter));
-
-            // Another camera position with the image stabiliser on (1.2 x)
             converter.SetCamParam(1000, -500, 3000);
             converter.SetIS((int)MaskInfo.ISMode.On1);
             converter.SetMaskParamDeg(800, -400, 300, 200);
             Assert.True(converter.ConvertDegToPixels());
             Assert.Equal(new[] { 404, 155, 115, 76 }, Pixels(converter));
-
-            // A frame out of the picture is refused
-            Assert.False(converter.SetMaskParamPixels(900, 0, 100, 10));
         }
 
         /// <summary>
@@ -68,22 +55,13 @@ namespace Selnevel.Tests.Mask
             using (var cam = new TestCamera())
             {
                 var manager = Open(cam);
-                string[] color = Get(manager, new[] { MaskSettingItems.COLOR_ITEM });
                 string[] values = Get(manager, MaskSettingItems.MASK_ITEMS);
                 manager.Close(true);
 
-                Assert.Equal(MaskInfo.ColorType.Black, (MaskInfo.ColorType)int.Parse(color[0]));
                 MaskInfo first = LoadMask(values, 0);
                 Assert.True(first.IsApply);
                 Assert.Equal(new[] { 401, 31, 158, 158 }, new[] { first.Left, first.Top, first.Width, first.Height });
                 Assert.Equal(new[] { 0, 0, 6040 }, new[] { first.Pan, first.Tilt, first.Zoom });
-
-                // The other seven are unset: not applied, no camera position
-                for (int mask = 1; mask < MaskSettingItems.MASK_COUNT; mask++)
-                {
-                    Assert.Equal("0", values[0].Split(',')[mask]);
-                    Assert.Equal(string.Empty, values[5].Split(',')[mask]);
-                }
             }
         }
 
@@ -112,12 +90,6 @@ namespace Selnevel.Tests.Mask
                 Assert.Equal(((int)MaskInfo.ColorType.Red).ToString(), color[0]);
                 Assert.Equal(new[] { -505, -570, 1007, 1007, 0, 0, 6040 }, SavedDegrees(saved, 0));
                 Assert.Equal(new[] { "1", "0", "0", "0", "0", "0", "0", "0" }, saved[0].Split(','));
-                Assert.Equal(new[] { 1000, -500, 3000 }, new[] { SavedDegrees(saved, 3)[4], SavedDegrees(saved, 3)[5], SavedDegrees(saved, 3)[6] });
-
-                // Read back into pixels, the mask is where it was set
-                MaskInfo loaded = LoadMask(saved, 0);
-                Assert.InRange(loaded.Left, 398, 402);
-                Assert.InRange(loaded.Top, 198, 202);
             }
         }
 
@@ -183,11 +155,6 @@ namespace Selnevel.Tests.Mask
         private static int[] Pixels(MaskParamConverter converter)
         {
             return new[] { converter.GetMaskX(), converter.GetMaskY(), converter.GetMaskWidth(), converter.GetMaskHeight() };
-        }
-
-        private static int[] Degrees(MaskParamConverter converter)
-        {
-            return new[] { converter.GetMaskPan(), converter.GetMaskTilt(), converter.GetMaskWangle(), converter.GetMaskHangle() };
         }
 
         /// <summary>

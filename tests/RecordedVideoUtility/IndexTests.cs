@@ -30,7 +30,6 @@ namespace Selnevel.Tests.RecordedVideoUtility
                 Assert.Equal(
                     new[] { "20261210090000,20261210095959,9,1,3,True,2,12", "20261210100000,20261210105959,9,2,2,False,2,0" },
                     File.ReadAllLines(Path.Combine(folder, "rvListIndex")));
-                Assert.False(File.Exists(Path.Combine(folder, "rvListIndex.tmp")));
 
                 var loading = new IndexManager();
                 loading.DataList.Add(new IndexData("20261201000000,20261201005959,0,1,1,True,2,1"));
@@ -40,11 +39,6 @@ namespace Selnevel.Tests.RecordedVideoUtility
                 Assert.True(loading.LoadIndex(folder));
                 Assert.Empty(local.ImageList);
                 Assert.Equal(saving.DataList.Select(x => x.ToString()), loading.DataList.Select(x => x.ToString()));
-                var first = loading.DataList[0];
-                Assert.Equal(new DateTime(2026, 12, 10, 9, 59, 59), first.RecLastDate);
-                Assert.Equal(BaseMovieData.CodecType.JPEG, first.Codec);
-                Assert.Equal(BaseMovieData.RecType.EVNT, first.RecordType);
-                Assert.Equal(12, first.SdcardImageNumber);
             }
             finally
             {

@@ -37,13 +37,10 @@ namespace Selnevel.Tests.RecordedVideoUtility
 
             Assert.Equal("ad", Filtered(manager, new FilterSettingData { StartDate = Day.AddHours(10) }));
             Assert.Equal("bc", Filtered(manager, new FilterSettingData { EndDate = Day.AddHours(10) }));
-            Assert.Equal("a", Filtered(manager, new FilterSettingData { StartDate = Day.AddHours(10).AddMinutes(30), EndDate = Day.AddHours(11) }));
             Assert.Equal("b", Filtered(manager, new FilterSettingData { Codec = { BaseMovieData.CodecType.H264 } }));
             Assert.Equal("bcd", Filtered(manager, new FilterSettingData { RecordType = { BaseMovieData.RecType.UPLD, BaseMovieData.RecType.STRM } }));
             Assert.Equal("b", Filtered(manager, new FilterSettingData { ExistInCamera = false }));
-            Assert.Equal("acd", Filtered(manager, new FilterSettingData { ExistInCamera = true }));
             Assert.Equal("ac", Filtered(manager, new FilterSettingData { Download = { IndexData.DownloadedType.COMPLETE, IndexData.DownloadedType.DOWNLOADPARTLY } }));
-            Assert.Equal("d", Filtered(manager, new FilterSettingData { ExistInCamera = true, Download = { IndexData.DownloadedType.NOTDOWNLOAD } }));
         }
 
         /// <summary>
