@@ -25,11 +25,7 @@ namespace Selnevel.Common.Tools
         /// </summary>
         public static void SetWindowOption()
         {
-            NavigationWindow window = Application.Current.MainWindow as NavigationWindow;
-            if (window != null)
-            {
-                window.ShowsNavigationUI = false;
-            }
+            ((NavigationWindow)Application.Current.MainWindow).ShowsNavigationUI = false;
         }
 
         /// <summary>
