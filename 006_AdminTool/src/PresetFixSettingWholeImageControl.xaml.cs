@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Selnevel.Common.NetWork.WVHttp;
 
@@ -162,12 +163,13 @@ namespace Selnevel.AdminTool.PresetFix
         }
 
         /// <summary>
-        /// Shows or hides the frame.
+        /// Shows by the frame's colour whether the frame lies in the movable area (red) or not (gray); the frame
+        /// that the preset setting operates is always red, whatever the preset tour tells.
         /// </summary>
-        /// <param name="isVisible">Whether the frame is shown.</param>
-        public void SetOperationFrameStatus(bool isVisible)
+        /// <param name="isInMovableArea">Whether the frame lies in the movable area.</param>
+        public void SetOperationFrameStatus(bool isInMovableArea)
         {
-            this.Control_Rectangle_PreviewFrame.Opacity = isVisible ? 1.0 : 0.0;
+            this.Control_Rectangle_PreviewFrame.Stroke = isInMovableArea || (this.IsPresetMode != null && this.IsPresetMode()) ? Brushes.Red : Brushes.Gray;
         }
 
         /// <summary>

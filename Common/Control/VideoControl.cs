@@ -37,6 +37,12 @@ namespace Selnevel.Common.Control
         public ControlCameraDelegate ControlCamera;
 
         /// <summary>
+        /// The camera-information keys of the pan, tilt and zoom that a click moves from: the view in the
+        /// whole image (w.1, which PresetFix shows) unless the caller gives the camera's own (c.1, Mask).
+        /// </summary>
+        public string[] PositionKeys = { "w.1.pan", "w.1.tilt", "w.1.zoom" };
+
+        /// <summary>
         /// The image the frames are shown in.
         /// </summary>
         private Image Control_Image_Video = new Image();
@@ -174,7 +180,7 @@ namespace Selnevel.Common.Control
             CameraInformation.CameraOperator[] operators;
             object[] values = this.GetLastCameraInformationArray(
                 this.cameraInformation,
-                new string[] { "c.1.pan", "c.1.tilt", "c.1.zoom" },
+                this.PositionKeys,
                 new Type[] { typeof(int), typeof(int), typeof(int) },
                 out operators);
             if (values[0] == null || values[1] == null || values[2] == null)

@@ -107,6 +107,7 @@ namespace Selnevel.AdminTool.Mask
             this.GotKeyboardFocus += this.Control_UserControl_MaskVideo.OnGotKeyboardFocus;
             this.Control_UserControl_MaskVideo.Control_CommonControl_Video.GetLastCameraInformationArray += wvHttpMan.GetLastCameraInformationArray;
             this.Control_UserControl_MaskVideo.Control_CommonControl_Video.ControlCamera += wvHttpMan.ControlCamera;
+            this.Control_UserControl_MaskVideo.Control_CommonControl_Video.PositionKeys = new string[] { "c.1.pan", "c.1.tilt", "c.1.zoom" };
 
             // Admin settings
             adminSetMan.OpenCompleted += this.AdminSetOpenCompleted;
