@@ -1,6 +1,7 @@
 // STAND-IN: the camera's H.264 decoder download, for the Recorded Video Utility's in-app H.264 playback.
 // The decoder (H264DecodeController.dll) is the camera's native Windows library and is not rebuilt:
-// the file served is the state folder's admin/tools/H264DecodeController.dll, a placeholder by default.
+// the file served is the state folder's admin/tools/H264DecodeController.dll, by default the decoder
+// stand-in built from stubs/H264Decoder for 64-bit Windows.
 //
 // Protocol (H264DecDownloader.StartDownloadH264Decoder):
 //   GET /admin/tools/H264DecodeController.dll     administrator only (401 challenge / 403)

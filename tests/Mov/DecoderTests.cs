@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using Selnevel.Common.NetWork;
 using Selnevel.Common.Tools;
+using Selnevel.RecordedVideoUtility.Logic.Mov;
 using Xunit;
 
 namespace Selnevel.Tests.Mov
@@ -38,6 +40,67 @@ namespace Selnevel.Tests.Mov
                 {
                     downloader.DeleteH264Decoder();
                 }
+            }
+        }
+
+        /// <summary>
+        /// The decoder downloaded from the camera plays its H.264 recording (10 frames of 200 ms, key frames 1 and 6)
+        /// frame by frame, across the second key frame, then on to the end: each picture of the recording's size
+        /// with its time. (Mono loads the decoder stand-in built for this machine, which the camera serves.)
+        /// </summary>
+        [Fact]
+        public void DownloadedDecoderPlaysRecording()
+        {
+            using (var camera = new TestCamera())
+            {
+                string linuxDecoder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "linux", "H264DecodeController.dll");
+                if (File.Exists(linuxDecoder))
+                {
+                    File.Copy(linuxDecoder, Path.Combine(camera.StateFolder, "admin", "tools", "H264DecodeController.dll"), true);
+                }
+
+                var downloader = new H264DecDownloader();
+                downloader.DeleteH264Decoder();
+                Assert.Equal(H264DecDownloader.DownloadResult.Success, Download(downloader, camera, "camera"));
+
+                var pictures = new List<string>();
+                var pictureCame = new AutoResetEvent(false);
+                H264DecoderManager manager = null;
+                manager = new H264DecoderManager(image =>
+                {
+                    lock (pictures)
+                    {
+                        pictures.Add(string.Format("{0}x{1} {2}", image.width, image.height, (manager.GetFrameTimeList()[manager.CurrentFrameCount++] - manager.GetVideoStartTime()).TotalMilliseconds));
+                    }
+
+                    pictureCame.Set();
+                });
+                Assert.True(manager.AnalyzeData(File.ReadAllBytes(Path.Combine(camera.StateFolder, "sdcard", "M00_001.mov")), "M00_001"));
+
+                Func<bool, int, string[]> play = (started, count) =>
+                {
+                    Assert.True(started);
+                    while (pictures.Count < count && pictureCame.WaitOne(5000))
+                    {
+                    }
+
+                    Thread.Sleep(100);
+                    manager.StopDecode();
+                    lock (pictures)
+                    {
+                        string[] played = pictures.ToArray();
+                        pictures.Clear();
+                        return played;
+                    }
+                };
+                Assert.Equal(new[] { "160x90 0" }, play(manager.WriteFirstFrame(), 1));
+                for (int frame = 1; frame < 7; ++frame)
+                {
+                    Assert.Equal(new[] { "160x90 " + (frame * 200) }, play(manager.WriteNextFrame(), 1));
+                }
+
+                Assert.Equal(new[] { "160x90 1400", "160x90 1600", "160x90 1800" }, play(manager.WriteFrameAdd(), 3));
+                downloader.DeleteH264Decoder();
             }
         }
 
