@@ -37,22 +37,15 @@ typedef struct
 
 typedef void (*DecodedImageAndTimeCallback)(DecodedImageInfo imageInfo);
 
-/* A queued NAL unit. */
-typedef struct
-{
-    unsigned char *data;
-    int size;
-} Unit;
-
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_cond_t changed = PTHREAD_COND_INITIALIZER;
 static pthread_t thread;
 static int isThreadRunning;
 static DecodedImageAndTimeCallback callback;
-static Unit *queue;              /* ring buffer of queueCapacity units */
-static int queueCapacity, queueHead, queueCount;
+static int queueCapacity;        /* 0 until DecodeInit */
+static int queueCount;           /* the NAL units queued and not taken yet (their bytes make no picture here) */
 static unsigned char *sps, *pps;
-static int spsSize, ppsSize;
+static int spsSize;
 static int width, height;
 static int startIndex, decodeLength;
 static int status;               /* 0 stopped, 1 decoding, -1 failed */
@@ -202,8 +195,6 @@ static void *DecodeThread(void *argument)
             pthread_cond_wait(&changed, &lock);
             continue;
         }
-        Unit unit = queue[queueHead];
-        queueHead = (queueHead + 1) % queueCapacity;
         queueCount--;
         pthread_mutex_unlock(&lock);
         if (index >= startIndex)
@@ -216,7 +207,6 @@ static void *DecodeThread(void *argument)
                 callback(info);
             }
         }
-        free(unit.data);
         index++;
         pthread_mutex_lock(&lock);
     }
@@ -225,16 +215,6 @@ static void *DecodeThread(void *argument)
     free(info.imageBuffer);
     (void)argument;
     return NULL;
-}
-
-/* Empties the queue; the lock is held. */
-static void ClearQueue(void)
-{
-    for (; queueCount > 0; queueCount--)
-    {
-        free(queue[queueHead].data);
-        queueHead = (queueHead + 1) % queueCapacity;
-    }
 }
 
 EXPORT void StopDecode(void)
@@ -266,12 +246,7 @@ EXPORT void DecodeTerm(void)
 {
     StopDecode();
     pthread_mutex_lock(&lock);
-    if (queue != NULL)
-    {
-        ClearQueue();
-        free(queue);
-        queue = NULL;
-    }
+    queueCapacity = queueCount = 0;
     free(sps);
     free(pps);
     sps = pps = NULL;
@@ -288,22 +263,24 @@ EXPORT int DecodeInit(int queueSize)
 {
     DecodeTerm();
     pthread_mutex_lock(&lock);
-    queue = calloc(queueSize, sizeof(Unit));
     queueCapacity = queueSize;
-    queueHead = queueCount = 0;
     status = 0;
     pthread_mutex_unlock(&lock);
-    return queue != NULL;
+    return queueSize > 0;
 }
 
 EXPORT void PutSPSPPSData_Rec(const unsigned char *buf, int size)
 {
-    unsigned char **target = (size > 0 && (buf[0] & 0x1F) == 7) ? &sps : &pps;
+    int isSps = size > 0 && (buf[0] & 0x1F) == 7;
+    unsigned char **target = isSps ? &sps : &pps;
     pthread_mutex_lock(&lock);
     free(*target);
     *target = malloc(size);
     memcpy(*target, buf, size);
-    *(target == &sps ? &spsSize : &ppsSize) = size;
+    if (isSps)
+    {
+        spsSize = size;
+    }
     pthread_mutex_unlock(&lock);
 }
 
@@ -321,12 +298,8 @@ EXPORT void DecodeSPSPPS(void)
 EXPORT void PutData(const unsigned char *buf, int index, int size)
 {
     pthread_mutex_lock(&lock);
-    if (queue != NULL && queueCount < queueCapacity)
+    if (queueCount < queueCapacity)
     {
-        Unit *unit = &queue[(queueHead + queueCount) % queueCapacity];
-        unit->data = malloc(size);
-        memcpy(unit->data, buf + index, size);
-        unit->size = size;
         queueCount++;
         pthread_cond_broadcast(&changed);
     }
@@ -337,7 +310,7 @@ EXPORT int StartDecodeIndex(int startFrameIndex, int decodeFrameLength)
 {
     StopDecode();
     pthread_mutex_lock(&lock);
-    if (queue == NULL || width <= 0 || height <= 0)
+    if (queueCapacity == 0 || width <= 0 || height <= 0)
     {
         status = -1;
         pthread_mutex_unlock(&lock);
