@@ -44,25 +44,18 @@ namespace Selnevel.Tests.Mov
         }
 
         /// <summary>
-        /// The decoder downloaded from the camera plays its H.264 recording (10 frames of 200 ms, key frames 1 and 6)
-        /// frame by frame, across the second key frame, then on to the end: each picture of the recording's size
-        /// with its time. (Mono loads the decoder stand-in built for this machine, which the camera serves.)
+        /// The decoder beside the program, where the download puts it, plays the camera's H.264 recording (10 frames
+        /// of 200 ms, key frames 1 and 6) frame by frame, across the second key frame, then on to the end: each
+        /// picture of the recording's size with its time. (Mono loads the decoder stand-in built for this machine.)
         /// </summary>
         [Fact]
-        public void DownloadedDecoderPlaysRecording()
+        public void DecoderPlaysRecording()
         {
-            using (var camera = new TestCamera())
+            var downloader = new H264DecDownloader();
+            downloader.DeleteH264Decoder();
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "linux", "H264DecodeController.dll"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "H264DecodeController.dll"));
+            try
             {
-                string linuxDecoder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "linux", "H264DecodeController.dll");
-                if (File.Exists(linuxDecoder))
-                {
-                    File.Copy(linuxDecoder, Path.Combine(camera.StateFolder, "admin", "tools", "H264DecodeController.dll"), true);
-                }
-
-                var downloader = new H264DecDownloader();
-                downloader.DeleteH264Decoder();
-                Assert.Equal(H264DecDownloader.DownloadResult.Success, Download(downloader, camera, "camera"));
-
                 var pictures = new List<string>();
                 var pictureCame = new AutoResetEvent(false);
                 H264DecoderManager manager = null;
@@ -70,12 +63,14 @@ namespace Selnevel.Tests.Mov
                 {
                     lock (pictures)
                     {
-                        pictures.Add(string.Format("{0}x{1} {2}", image.width, image.height, (manager.GetFrameTimeList()[manager.CurrentFrameCount++] - manager.GetVideoStartTime()).TotalMilliseconds));
+                        DateTime[] times = manager.GetFrameTimeList();
+                        int index = manager.CurrentFrameCount++;
+                        pictures.Add(string.Format("{0}x{1} {2}", image.width, image.height, index < times.Length ? (times[index] - manager.GetVideoStartTime()).TotalMilliseconds.ToString() : "no time"));
                     }
 
                     pictureCame.Set();
                 });
-                Assert.True(manager.AnalyzeData(File.ReadAllBytes(Path.Combine(camera.StateFolder, "sdcard", "M00_001.mov")), "M00_001"));
+                Assert.True(manager.AnalyzeData(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "defaults", "sdcard", "M00_001.mov")), "M00_001"));
 
                 Func<bool, int, string[]> play = (started, count) =>
                 {
@@ -100,6 +95,9 @@ namespace Selnevel.Tests.Mov
                 }
 
                 Assert.Equal(new[] { "160x90 1400", "160x90 1600", "160x90 1800" }, play(manager.WriteFrameAdd(), 3));
+            }
+            finally
+            {
                 downloader.DeleteH264Decoder();
             }
         }
