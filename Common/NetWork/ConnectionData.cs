@@ -1,4 +1,6 @@
 using System;
+using System.Security.Cryptography;
+using System.Text;
 using Microsoft.Win32;
 using Selnevel.Common.Tools;
 
@@ -6,7 +8,8 @@ namespace Selnevel.Common.NetWork
 {
     /// <summary>
     /// The connection to the camera: address, protocol, credentials and camera type.
-    /// The launcher stores it in the registry (HKCU, the tools' own key); each tool reads it back.
+    /// The launcher stores it in the registry (HKCU, the tools' own key; the passwords encrypted for the
+    /// current user); each tool reads it back.
     /// </summary>
     public class ConnectionData
     {
@@ -82,9 +85,9 @@ namespace Selnevel.Common.NetWork
         {
             this.HostName = this.Read("HostName");
             this.UserName = this.Read("UserName");
-            this.Password = this.Read("Password");
+            this.Password = Unprotect(this.Read("Password"));
             this.ProxyUserName = this.Read("ProxyUserName");
-            this.ProxyPassword = this.Read("ProxyPassword");
+            this.ProxyPassword = Unprotect(this.Read("ProxyPassword"));
             int value;
             this.ConnectType = int.TryParse(this.Read("ConnectType"), out value) ? (ConnectionType)value : ConnectionType.HTTP;
             this.CamType = int.TryParse(this.Read("CamType"), out value) ? (CameraType)value : CameraType.SelnevelVBH41;
@@ -178,9 +181,9 @@ namespace Selnevel.Common.NetWork
                 key.SetValue("ConnectType", ((int)this.ConnectType).ToString());
                 key.SetValue("CamType", ((int)this.CamType).ToString());
                 key.SetValue("UserName", this.UserName ?? string.Empty);
-                key.SetValue("Password", this.Password ?? string.Empty);
+                key.SetValue("Password", Protect(this.Password));
                 key.SetValue("ProxyUserName", this.ProxyUserName ?? string.Empty);
-                key.SetValue("ProxyPassword", this.ProxyPassword ?? string.Empty);
+                key.SetValue("ProxyPassword", Protect(this.ProxyPassword));
             }
         }
 
@@ -202,6 +205,33 @@ namespace Selnevel.Common.NetWork
         public void ClearConnectionData()
         {
             Registry.CurrentUser.DeleteSubKeyTree(REGISTRY_SUB_KEY, false);
+        }
+
+        /// <summary>
+        /// Encrypts a password for the current user (DPAPI) as it is stored.
+        /// </summary>
+        /// <param name="value">The password, or null.</param>
+        /// <returns>The encrypted password in Base64, or "" for none.</returns>
+        private static string Protect(string value)
+        {
+            return string.IsNullOrEmpty(value) ? string.Empty : Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>
+        /// Decrypts a stored password; one stored unencrypted is read as it is.
+        /// </summary>
+        /// <param name="value">The stored value.</param>
+        /// <returns>The password, or "" for none.</returns>
+        private static string Unprotect(string value)
+        {
+            try
+            {
+                return value.Length == 0 ? string.Empty : Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception ex) when (ex is FormatException || ex is CryptographicException)
+            {
+                return value;
+            }
         }
 
         /// <summary>

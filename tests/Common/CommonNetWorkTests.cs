@@ -14,7 +14,8 @@ namespace Selnevel.Tests.Common
     public class CommonNetWorkTests
     {
         /// <summary>
-        /// The launcher stores its login and a tool's new ConnectionData reads it back; clearing removes it.
+        /// The launcher stores its login, the passwords not as they are, and a tool's new ConnectionData reads
+        /// it back; clearing removes it.
         /// </summary>
         [Fact]
         public void ConnectionDataIsStoredAndReadBack()
@@ -32,6 +33,7 @@ namespace Selnevel.Tests.Common
             stored.SetConnectionData();
             try
             {
+                Assert.NotEqual("camera", RegistryControlForVBAdminTools.ReadRegistryValue(RegistryControlForVBAdminTools.REGISTRY_SUB_KEY + @"\ConnectionData", "Password"));
                 var read = new ConnectionData();
                 Assert.True(read.IsConnectionData());
                 Assert.Equal("camera.example:8080", read.HostName);
