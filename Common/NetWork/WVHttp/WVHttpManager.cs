@@ -45,6 +45,11 @@ namespace Selnevel.Common.NetWork.WVHttp
         private readonly object sessionLock = new object();
 
         /// <summary>
+        /// Guards the merge of an answer into the camera information last received.
+        /// </summary>
+        private readonly object informationLock = new object();
+
+        /// <summary>
         /// The session, or null.
         /// </summary>
         private string sessionId;
@@ -410,9 +415,13 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// <returns>The information.</returns>
         private CameraInformation ReadCameraInformation(string command)
         {
-            CameraInformation info = new CameraInformation(this.Request(command), this.lastCameraInformation);
-            this.lastCameraInformation = info;
-            return info;
+            string answer = this.Request(command);
+            lock (this.informationLock)
+            {
+                CameraInformation info = new CameraInformation(answer, this.lastCameraInformation);
+                this.lastCameraInformation = info;
+                return info;
+            }
         }
 
         /// <summary>
