@@ -52,7 +52,8 @@ namespace Selnevel.Tests.CommonCamera
         }
 
         /// <summary>
-        /// The launcher's login: a wrong password and a user who is not the administrator give their codes.
+        /// The launcher's login: a wrong password and a user who is not the administrator give their codes;
+        /// a save in a session of its own that can't open reports it as the open's failure, as a get does.
         /// </summary>
         [Fact]
         public void AdminSetAuthenticationCodes()
@@ -61,6 +62,7 @@ namespace Selnevel.Tests.CommonCamera
             {
                 var wrong = new AdminSetManager(Connect(cam, "root", "wrong"), true);
                 Assert.Equal(AdminSetManager.Code.ERR_UNAUTHORIZED_2, Await<AdminSetManager.Code>(done => wrong.OpenExcept += code => done(code), () => wrong.Get(new[] { "ra00" })));
+                Assert.Equal(AdminSetManager.Code.ERR_UNAUTHORIZED_2, Await<AdminSetManager.Code>(done => wrong.OpenExcept += code => done(code), wrong.Save));
 
                 var guest = new AdminSetManager(Connect(cam, "guest", "guest"));
                 Assert.Equal(AdminSetManager.Code.WrongSpec, Await<AdminSetManager.Code>(done => guest.OpenExcept += code => done(code), guest.Open));

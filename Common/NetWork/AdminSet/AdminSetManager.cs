@@ -193,7 +193,7 @@ namespace Selnevel.Common.NetWork.AdminSet
             CameraRequest.Run(
                 () => this.Send(closes, () => this.InSession(ref isOpenFailed, () => GetCode(this.Request("save", string.Empty), null))),
                 code => (isOpenFailed ? this.OpenExcept : this.SaveCompleted)?.Invoke(code),
-                ex => this.Except?.Invoke(GetErrorCode(ex)));
+                ex => (isOpenFailed ? this.OpenExcept : this.Except)?.Invoke(GetErrorCode(ex)));
         }
 
         /// <summary>
