@@ -231,6 +231,11 @@ namespace Selnevel.Common.Tools
                     this.AddButton(window, buttons, "Yes", MessageBoxResult.Yes);
                     this.AddButton(window, buttons, "No", MessageBoxResult.No);
                     break;
+                case MessageBoxButton.YesNoCancel:
+                    this.AddButton(window, buttons, "Yes", MessageBoxResult.Yes);
+                    this.AddButton(window, buttons, "No", MessageBoxResult.No);
+                    this.AddButton(window, buttons, "Cancel", MessageBoxResult.Cancel);
+                    break;
                 default:
                     this.AddButton(window, buttons, okButtonText ?? "OK", MessageBoxResult.OK);
                     break;
