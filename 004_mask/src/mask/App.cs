@@ -31,6 +31,7 @@ namespace Selnevel.AdminTool.Mask
   {
     private bool isShowMessage;
     private bool isSSLChecked;
+    private string acceptedCertificateHash;
     private bool isShowVersion;
     private ManagementEventWatcher powerModeChangedEventWatcher;
     public bool IsDisconnecting;
@@ -369,7 +370,9 @@ namespace Selnevel.AdminTool.Mask
           SslPolicyErrors sslPolicyErrors
       )
     {
-      if (SslPolicyErrors.None == sslPolicyErrors || isSSLChecked)
+      string certHash = (certificate != null) ? certificate.GetCertHashString() : null;
+      if (SslPolicyErrors.None == sslPolicyErrors ||
+          (certHash != null && String.Equals(certHash, acceptedCertificateHash, StringComparison.OrdinalIgnoreCase)))
       {
         return true;
       }
@@ -379,6 +382,10 @@ namespace Selnevel.AdminTool.Mask
           MaskMessageBox.ShowMessage((Application.Current as App).MsgBoxEx,
                   MaskMessageBox.MessageCode.Error_ConnectionDestinationNotSafe,
                   null));
+      if (isSSLChecked && certHash != null)
+      {
+        acceptedCertificateHash = certHash;
+      }
       return isSSLChecked;
     }
 

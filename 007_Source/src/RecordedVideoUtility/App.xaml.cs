@@ -68,6 +68,11 @@ namespace Selnevel.RecordedVideoUtility
         private bool isSSLChecked;
 
         /// 
+        /// ユーザが接続を許可した証明書のハッシュ
+        /// 
+        private string acceptedCertificateHash;
+
+        /// 
         /// バージョンを表示するかのフラグ
         /// 
         private bool isShowVersion;
@@ -307,14 +312,16 @@ namespace Selnevel.RecordedVideoUtility
         /// 
         private bool OnRemoteCertificateValidationCallback(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
+            string certHash = (certificate != null) ? certificate.GetCertHashString() : null;
+
             // 検証結果に異常がない
             if (sslPolicyErrors == SslPolicyErrors.None)
             {
                 // 認証成功 
                 return true;
             }
-            // SSL証明書確認済み
-            else if (this.isSSLChecked)
+            // 同じSSL証明書を確認済み
+            else if (certHash != null && string.Equals(certHash, this.acceptedCertificateHash, StringComparison.OrdinalIgnoreCase))
             {
                 // 認証成功
                 return true;
@@ -325,6 +332,10 @@ namespace Selnevel.RecordedVideoUtility
                 == SDCardMessageBox.ShowMessage(
                 ((App)System.Windows.Application.Current).MsgBoxEx,
                     SDCardMessageBox.MessageCode.Error_ConnectionDestinationNotSafe);
+            if (this.isSSLChecked && certHash != null)
+            {
+                this.acceptedCertificateHash = certHash;
+            }
             // ユーザによる続行の指示があった
             return this.isSSLChecked;
         }

@@ -45,8 +45,11 @@ namespace Selnevel.AdminTool.AdminTools
         /// <summary>メッセージ表示切り替え用(2重ポスト防止のため)</summary>
         private bool isShowMessage;
 
-        /// <summary>SSL証明書切り替え用( 2重チェック防止のため)</summary>
+        /// <summary>SSL証明書の確認結果(接続を許可した場合true)</summary>
         private bool isSSLChecked;
+
+        /// <summary>接続を許可した証明書のハッシュ( 2重チェック防止のため)</summary>
+        private string acceptedCertificateHash;
 
         /// <summary>表示言語</summary>
         public string DisplayCulture { get; set; }
@@ -268,15 +271,21 @@ namespace Selnevel.AdminTool.AdminTools
         /// <returns>接続を許可する場合はtrue</returns>
         private bool OnRemoteCertificateValidationCallback(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            // SSLPolicyErrorsが発生しない場合もしくは最初のチェックで
+            string certHash = (certificate != null) ? certificate.GetCertHashString() : null;
+
+            // SSLPolicyErrorsが発生しない場合もしくは同じ証明書で
             // OKが押された場合は何もしない
-            if (sslPolicyErrors == SslPolicyErrors.None || this.isSSLChecked)
+            if (sslPolicyErrors == SslPolicyErrors.None || (certHash != null && string.Equals(certHash, this.acceptedCertificateHash, StringComparison.OrdinalIgnoreCase)))
             {
                 return true;
             }
 
             this.isSSLChecked = (MessageBoxResult.Yes == AdminToolsMessageBox.ShowMessage(((App)Application.Current).MsgBoxEx
                                      , AdminToolsMessageBox.MessageCode.Error_ConnectionDestinationNotSafe));
+            if (this.isSSLChecked && certHash != null)
+            {
+                this.acceptedCertificateHash = certHash;
+            }
             return this.isSSLChecked;
         }
 

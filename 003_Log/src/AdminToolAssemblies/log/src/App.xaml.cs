@@ -28,6 +28,8 @@ namespace Selnevel.AdminTool.Log
 
         //SSL communication check
         private bool isSSLChecked = false;
+        //hash of the certificate the user accepted
+        private string acceptedCertificateHash;
         private bool isShowVersion = false;
 
         private delegate void ShowMessageAndShutdownDelegate(MessageCode msgCode);
@@ -272,12 +274,17 @@ namespace Selnevel.AdminTool.Log
 
         private bool OnRemoteCertificateValidationCallback(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            if (sslPolicyErrors == SslPolicyErrors.None || isSSLChecked)
+            string certHash = (certificate != null) ? certificate.GetCertHashString() : null;
+            if (sslPolicyErrors == SslPolicyErrors.None || (certHash != null && string.Equals(certHash, acceptedCertificateHash, StringComparison.OrdinalIgnoreCase)))
             {
                 return true;
             }
 
             isSSLChecked = MessageBoxResult.Yes == LogMessageBox.ShowMessage(((App)App.Current).MsgBoxEx, MessageCode.Error_ConnectionDestinationNotSafe);
+            if (isSSLChecked && certHash != null)
+            {
+                acceptedCertificateHash = certHash;
+            }
             return isSSLChecked;
         }
     }
