@@ -204,7 +204,7 @@ namespace Selnevel.AdminTool.AdminTools
 
         // 別スレッドからデリゲートを使ってShowMessageAndShutdonを呼び出す場合
         // delegate メソッドが使用できないため                    
-        delegate void ShowMessageAndShutdownDelegate(AdminToolsMessageBox.MessageCode msgCode);
+        delegate void ShowMessageAndShutdownDelegate(AdminToolsMessageBox.MessageCode msgCode, string errorInfo);
 
         /// <summary>
         /// メッセージを表示してアプリケーションを落とす
@@ -219,7 +219,7 @@ namespace Selnevel.AdminTool.AdminTools
                 System.Threading.Thread.CurrentThread.IsBackground == true)
             {
                 this.Dispatcher.Invoke(
-                    new ShowMessageAndShutdownDelegate(this.ShowMessageAndShutdown), msgCode);
+                    new ShowMessageAndShutdownDelegate(this.ShowMessageAndShutdown), msgCode, errorInfo);
                 return;
             }
 
