@@ -1007,8 +1007,14 @@ namespace Selnevel.AdminTool.AdminTools
                                 Script.GetType().InvokeMember("OpenToolWindow", BindingFlags.InvokeMethod, null, Script, new object[] { addr });
                             }
                         }
-                        catch
+                        catch (Exception exception)
                         {
+                            // 開けなかったツールの起動中状態を戻してエラーを表示する
+                            isAdminToolOpening &= (wwst != searchWindowTimer);
+                            isLogOpening &= (wwst != searchWindowTimerForLog);
+                            isRecordOpening &= (wwst != searchWindowTimerForRecord);
+                            SetEnableAdminToolButtons();
+                            AdminToolsMessageBox.ShowMessageWithErrorInfo(((App)Application.Current).MsgBoxEx, AdminToolsMessageBox.MessageCode.Warning_OpenFailed, exception.Message);
                         }
                     }
                     else

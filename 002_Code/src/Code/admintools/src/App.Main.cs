@@ -69,8 +69,9 @@ namespace Selnevel.AdminTool.AdminTools
                     Process.Start(e.Uri.AbsoluteUri);
                 }
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                AdminToolsMessageBox.ShowMessageWithErrorInfo(((App)Application.Current).MsgBoxEx, AdminToolsMessageBox.MessageCode.Warning_OpenFailed, exception.Message);
             }
         }
     }

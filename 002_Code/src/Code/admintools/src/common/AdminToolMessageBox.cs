@@ -35,7 +35,9 @@ namespace Selnevel.AdminTool.AdminTools
             /// <summary>接続エラー</summary>
             Error_Connection,
             /// <summary>設定ファイル読込エラー</summary>
-            Error_LoadSettings
+            Error_LoadSettings,
+            /// <summary>ツール・ページを開けない</summary>
+            Warning_OpenFailed
         }
 
         /// <summary>
