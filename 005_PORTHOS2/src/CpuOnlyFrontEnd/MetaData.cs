@@ -993,7 +993,7 @@ class FOP_TrackDecoder
         {
             int listNum, valueLength, num, num2, i;
             byte tagNum = jpegData[p++];
-            byte tagLength = jpegData[p++];
+            int tagLength = jpegData[p++];
             switch (tagNum)
             {
                 case 1: //Get Frame Number
