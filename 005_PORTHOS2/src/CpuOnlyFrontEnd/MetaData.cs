@@ -328,7 +328,7 @@ public class FOP_Decoder
         {
             case 13:
                 if ((length != 18 + 13 * objectCount)
-                    || (m_JpegLengthAll != p + offset * objectCount))
+                    || (start + length != p + offset * objectCount))
                 {
                     return false;
                 }
@@ -336,7 +336,7 @@ public class FOP_Decoder
 
             case 14:
                 if ((length != 18 + 14 * objectCount)
-                    || (m_JpegLengthAll != p + offset * objectCount))
+                    || (start + length != p + offset * objectCount))
                 {
                     return false;
                 }
@@ -344,7 +344,7 @@ public class FOP_Decoder
 
             case 16:
                 if ((length != 18 + 16 * objectCount)
-                    || (m_JpegLengthAll != p + offset * objectCount))
+                    || (start + length != p + offset * objectCount))
                 {
                     return false;
                 }
