@@ -579,7 +579,7 @@ public class FOP_Decoder
 
     public int[] GetMask()
     {
-        return (int[])m_Mask.Clone();
+        return m_Mask == null ? null : (int[])m_Mask.Clone();
     }
 
 };

@@ -513,7 +513,7 @@ namespace PORTHOS2
                 m_maskError = (UInt32)PORTHOS2_ErrorCode.PTS2_ErrorCodes_t.PTS_Success;
             }
 
-            m_mask = new List<int>(tempMask.ToArray());
+            m_mask = tempMask == null ? null : new List<int>(tempMask.ToArray());
         }
 
         public List<UInt32> GetTrackIDList()
