@@ -146,7 +146,7 @@ namespace Selnevel.Tests.Log
             var time = "Dec  1 08:00:00";
             Assert.True(LogUtility.IsCorrectTimeFormat(ref time));
             Assert.Equal("12/01 08:00:00", time);
-            foreach (var wrong in new[] { "--- -- --:--:--", "Feb 30 08:00:00", "Dec  1 24:00:00" })
+            foreach (var wrong in new[] { "--- -- --:--:--", "Feb 30 08:00:00", "Dec  1 24:00:00", "Dec  1 08:00" })
             {
                 var value = wrong;
                 Assert.False(LogUtility.IsCorrectTimeFormat(ref value), wrong);

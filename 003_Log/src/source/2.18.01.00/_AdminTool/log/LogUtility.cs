@@ -21,7 +21,7 @@ namespace Selnevel.AdminTool.Log
             string hour = string.Empty;
             string minute = string.Empty;
             string second = string.Empty;
-            if (timeStr.Length == 0)
+            if (timeStr.Length < (int)LogData.LogDataSize.SizeTime)
             {
                 return false;
             }
