@@ -240,10 +240,10 @@ namespace Selnevel.AdminTool.Log
 
 					if (strTemp.Substring(0, 15).Equals("--- -- --:--:--"))
 					{
-						locIndex = strTemp.IndexOf(':', 16);
+						locIndex = strTemp.IndexOf(':', Math.Min(16, strTemp.Length));
 						if (locIndex < 0)
 						{
-							LogMessage = strTemp.Substring(16, strTemp.Length - 15 - 1);
+							LogMessage = strTemp.Substring(Math.Min(16, strTemp.Length));
 						}
 						
 						else if (locIndex + 2 >= strTemp.Length)
@@ -261,10 +261,10 @@ namespace Selnevel.AdminTool.Log
 				else
 				{
 					LogDateAndTime = strTemp.Substring(0, (int)LogData.LogDataSize.SizeTime);
-					locIndex = strTemp.IndexOf(':', 16);
+					locIndex = strTemp.IndexOf(':', Math.Min(16, strTemp.Length));
 					if (locIndex < 0)
 					{
-						LogMessage = strTemp.Substring(16, strTemp.Length - 15 - 1);
+						LogMessage = strTemp.Substring(Math.Min(16, strTemp.Length));
 					}
 					else if (locIndex + 2 >= strTemp.Length)
 					{
