@@ -297,6 +297,7 @@ namespace Selnevel.AdminTool.Log
 
 			if (strLine.Length >
 					((int)LogData.LogDataSize.SizeCode
+							+ 3	// the level ("Inf", "War" or "Err")
 							+ (int)LogData.LogDataSize.SizeTime
 							+ (int)LogData.LogDataSize.SizeMsg
 							+ 5))	// 4 times \t and the end of the string
