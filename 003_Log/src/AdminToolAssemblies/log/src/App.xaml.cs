@@ -30,7 +30,7 @@ namespace Selnevel.AdminTool.Log
         private bool isSSLChecked = false;
         private bool isShowVersion = false;
 
-        private delegate void ShowMessageAndShutdownDelegate(MessageCode msgCode);
+        private delegate void ShowMessageAndShutdownDelegate(MessageCode msgCode, string errorInfo);
 
         [DllImport("user32", CharSet = CharSet.Auto)]
         static extern IntPtr GetAncestor(IntPtr hwnd, int flags);
@@ -232,7 +232,7 @@ namespace Selnevel.AdminTool.Log
                 && Thread.CurrentThread != this.Dispatcher.Thread
                 && Thread.CurrentThread.IsBackground)
             {
-                this.Dispatcher.Invoke(new ShowMessageAndShutdownDelegate(ShowMessageAndShutdown), msgCode);
+                this.Dispatcher.Invoke(new ShowMessageAndShutdownDelegate(ShowMessageAndShutdown), msgCode, errorInfo);
                 return;
             }
 
