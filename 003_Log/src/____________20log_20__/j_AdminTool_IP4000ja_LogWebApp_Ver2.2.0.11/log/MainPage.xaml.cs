@@ -923,6 +923,7 @@ namespace Selnevel.AdminTool.Log
                 };
 
                 App.Current.MainWindow.Title = App.Current.MsgBoxEx.Caption + " - " + this.connectionDataForReconnect.HostNameForWindowTitle;
+                this.Control_DownloadProcess_Progress.DownloadCancelledEvent -= new DownloadProcess.DownloadCancelledEventHandler(App.Current.DownloadInfo.DownloadStop);
                 App.Current.DownloadInfo = new DownloadInfoManagement(this.connectionDataForReconnect);
 
                 App.Current.DownloadInfo.LogFileDataGet.FileDataGetProgressChanged += new FileDataGet.FileDataGetProgressChangedDelegate(this.Control_DownloadProcess_Progress.ProgressChanged);
