@@ -846,7 +846,7 @@ namespace Selnevel.AdminTool.Log
                     i++;
                     continue;
                 }
-                if (string.Compare(saveFileName, 0, Buffer.ToString() + @"\", 0, Buffer.Length + 1) == 0)
+                if (string.Compare(saveFileName, 0, Buffer.ToString() + @"\", 0, Buffer.Length + 1, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     return false;
                 }
@@ -855,7 +855,7 @@ namespace Selnevel.AdminTool.Log
                     string.Compare(Buffer.ToString().Substring(Buffer.Length - X86_LEN, X86_LEN), STR_X86) == 0)
                 {
                     string WithoutX86 = Buffer.ToString().Substring(0, Buffer.Length - X86_LEN);
-                    if (string.Compare(saveFileName, 0, WithoutX86 + @"\", 0, WithoutX86.Length + 1) == 0)
+                    if (string.Compare(saveFileName, 0, WithoutX86 + @"\", 0, WithoutX86.Length + 1, StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         return false;
                     }
@@ -869,7 +869,7 @@ namespace Selnevel.AdminTool.Log
                         string Drive = AliasNameCommonAppData.Substring(0, DRIVE_LEN);
                         AliasNameCommonAppData = Drive + STR_APP_DATA;
 
-                        if (string.Compare(saveFileName, 0, AliasNameCommonAppData + @"\", 0, AliasNameCommonAppData.Length + 1) == 0)
+                        if (string.Compare(saveFileName, 0, AliasNameCommonAppData + @"\", 0, AliasNameCommonAppData.Length + 1, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             return false;
                         }
