@@ -328,7 +328,7 @@ public class FOP_Decoder
         {
             case 13:
                 if ((length != 18 + 13 * objectCount)
-                    || (m_JpegLengthAll != p + offset * objectCount))
+                    || (start + length != p + offset * objectCount))
                 {
                     return false;
                 }
@@ -336,7 +336,7 @@ public class FOP_Decoder
 
             case 14:
                 if ((length != 18 + 14 * objectCount)
-                    || (m_JpegLengthAll != p + offset * objectCount))
+                    || (start + length != p + offset * objectCount))
                 {
                     return false;
                 }
@@ -344,7 +344,7 @@ public class FOP_Decoder
 
             case 16:
                 if ((length != 18 + 16 * objectCount)
-                    || (m_JpegLengthAll != p + offset * objectCount))
+                    || (start + length != p + offset * objectCount))
                 {
                     return false;
                 }
@@ -579,7 +579,7 @@ public class FOP_Decoder
 
     public int[] GetMask()
     {
-        return (int[])m_Mask.Clone();
+        return m_Mask == null ? null : (int[])m_Mask.Clone();
     }
 
 };
@@ -993,7 +993,7 @@ class FOP_TrackDecoder
         {
             int listNum, valueLength, num, num2, i;
             byte tagNum = jpegData[p++];
-            byte tagLength = jpegData[p++];
+            int tagLength = jpegData[p++];
             switch (tagNum)
             {
                 case 1: //Get Frame Number

@@ -32,7 +32,7 @@ namespace Selnevel.AdminTool.Log
         private string acceptedCertificateHash;
         private bool isShowVersion = false;
 
-        private delegate void ShowMessageAndShutdownDelegate(MessageCode msgCode);
+        private delegate void ShowMessageAndShutdownDelegate(MessageCode msgCode, string errorInfo);
 
         [DllImport("user32", CharSet = CharSet.Auto)]
         static extern IntPtr GetAncestor(IntPtr hwnd, int flags);
@@ -234,7 +234,7 @@ namespace Selnevel.AdminTool.Log
                 && Thread.CurrentThread != this.Dispatcher.Thread
                 && Thread.CurrentThread.IsBackground)
             {
-                this.Dispatcher.Invoke(new ShowMessageAndShutdownDelegate(ShowMessageAndShutdown), msgCode);
+                this.Dispatcher.Invoke(new ShowMessageAndShutdownDelegate(ShowMessageAndShutdown), msgCode, errorInfo);
                 return;
             }
 
