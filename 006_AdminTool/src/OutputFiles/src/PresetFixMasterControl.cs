@@ -290,7 +290,7 @@ namespace Selnevel.AdminTool.PresetFix
                 }
             }
             // when preset tour setting is not saved
-            else if ((saveStateForSave & SavedSettingState.PresetTour) == SavedSettingState.None)
+            if ((saveStateForSave & SavedSettingState.PresetTour) == SavedSettingState.None)
             {
                 saveStateForSave |= SavedSettingState.PresetTour;
                 var info = this.Control_UserControl_PresetFixTourSettingCtrl.GetCurrentPresetTourInfo();
