@@ -1104,6 +1104,9 @@ namespace Selnevel.AdminTool.PresetFix
 
                 Control_Canvas_Main.IsEnabled = false;
 
+                // The new admin session is opened again by the next camera information.
+                this.isSendStartSession = false;
+
                 Page_Title_Main_Loaded(null, null);
             }
             else
