@@ -345,7 +345,7 @@ namespace Selnevel.AdminTool.PresetFix
                 }
 
                 // アイテム数が表示可能数以内ならスクロールリストを先頭表示にする
-                if (isExistItemCalc && Control_ListView_PresetTour.Items.Count <= listViewItemCount)
+                if (isExistItemCalc && 0 < Control_ListView_PresetTour.Items.Count && Control_ListView_PresetTour.Items.Count <= listViewItemCount)
                 {
                     Control_ListView_PresetTour.ScrollIntoView(Control_ListView_PresetTour.Items.GetItemAt(0));
                 }
