@@ -390,7 +390,8 @@ namespace Selnevel.AdminTool.PresetFix
         private void TimerTick(object sender, EventArgs e)
         {
             // リスト内の要素の高さ取得
-            Double ctrlHeight = ((ListViewItem)(Control_ListView_PresetTour.ItemContainerGenerator.ContainerFromIndex(Control_ListView_PresetTour.SelectedIndex))).ActualHeight;
+            ListViewItem selectedItem = Control_ListView_PresetTour.ItemContainerGenerator.ContainerFromIndex(Control_ListView_PresetTour.SelectedIndex) as ListViewItem;
+            Double ctrlHeight = (selectedItem != null) ? selectedItem.ActualHeight : 0;
             
             if (ctrlHeight <= 0)
             {
