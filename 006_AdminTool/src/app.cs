@@ -371,7 +371,7 @@ namespace Selnevel.AdminTool.PresetFix
                 !Thread.CurrentThread.Equals(this.Dispatcher.Thread) &&
                 Thread.CurrentThread.IsBackground)
             {
-                this.Dispatcher.Invoke(new ShowMessageAndShutdownDelegate(ShowMessageAndShutdown), msgCode);
+                this.Dispatcher.Invoke(new ShowMessageAndShutdownDelegate(ShowMessageAndShutdown), msgCode, errorInfo);
                 return;
             }
 
@@ -465,7 +465,7 @@ namespace Selnevel.AdminTool.PresetFix
         /// <summary>
         /// MessageBoxを表示する処理を呼び出すためのデリゲート
         /// </summary>
-        private delegate void ShowMessageAndShutdownDelegate(PresetFixMessageBox.MessageCode msgCode);
+        private delegate void ShowMessageAndShutdownDelegate(PresetFixMessageBox.MessageCode msgCode, String errorInfo);
         #endregion
     }
 }
