@@ -256,7 +256,7 @@ namespace Selnevel.AdminTool.PresetFix
 
             if (2 == msgCode)
             {
-                ShowMessageWithErrorInfo(msgBoxEx, (MessageCode)msgCode, "test");
+                ShowMessageWithErrorInfo(msgBoxEx, (MessageCode)msgCode, statusMessage);
                 return MessageBoxResult.OK;
             }
             return ShowMessage(msgBoxEx, (MessageCode)msgCode, statusMessage);
