@@ -33,6 +33,7 @@ namespace Selnevel.AdminTool.Mask
     private bool isSSLChecked;
     private bool isShowVersion;
     private ManagementEventWatcher powerModeChangedEventWatcher;
+    private readonly object closeCameraServerLock = new object();
     public bool IsDisconnecting;
 
     public AdminSetManager AdminSetMan { get; set; }
@@ -268,11 +269,15 @@ namespace Selnevel.AdminTool.Mask
         AdminSetMan.Close(true);
       }
 
-      if (WVHttpMan != null)
+      // サスペンド（監視スレッド）と終了（UIスレッド）が重なっても、切断して null にするのは一方だけ
+      lock (this.closeCameraServerLock)
       {
-        WVHttpMan.StopGetCameraInformationStream();
-        WVHttpMan.CloseCameraServer();
-        WVHttpMan = null;
+        if (WVHttpMan != null)
+        {
+          WVHttpMan.StopGetCameraInformationStream();
+          WVHttpMan.CloseCameraServer();
+          WVHttpMan = null;
+        }
       }
     }
 
