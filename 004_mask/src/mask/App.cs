@@ -305,7 +305,7 @@ namespace Selnevel.AdminTool.Mask
     /// MessageBox.Show 実行中は、呼出し元アプリケーションの操作がブロックされてしまう
     /// この為、ユーザに見える再制御として、ウィンドウを disable する対応を施した。
     /// </summary>
-    private delegate void ShowMessageAndShutdownDelegate(MaskMessageBox.MessageCode msgCode);
+    private delegate void ShowMessageAndShutdownDelegate(MaskMessageBox.MessageCode msgCode, string errorInfo);
 
     public void ShowMessageAndShutdown(MaskMessageBox.MessageCode msgCode)
     {
@@ -321,7 +321,7 @@ namespace Selnevel.AdminTool.Mask
          (Thread.CurrentThread != Dispatcher.Thread) && 
          (Thread.CurrentThread.IsBackground == true))
       {
-        this.Dispatcher.Invoke(new ShowMessageAndShutdownDelegate(ShowMessageAndShutdown), msgCode);
+        this.Dispatcher.Invoke(new ShowMessageAndShutdownDelegate(ShowMessageAndShutdown), msgCode, errorInfo);
         return;
       }
 
