@@ -40,6 +40,8 @@ namespace Selnevel.AdminTool.PresetFix
 
         private ManagementEventWatcher powerModeChangedEventWatcher;
 
+        private readonly object closeCameraServerLock = new object();
+
         private System.Windows.Size displayImageSize = new System.Windows.Size();
 
         public bool IsDisconnecting;
@@ -315,12 +317,15 @@ namespace Selnevel.AdminTool.PresetFix
                 AdminSetMan.Close(true);
             }
 
-            //切断処理を実施
-            if (WVHttpMan != null)
+            //切断処理を実施（サスペンドと終了が重なっても、切断して null にするのは一方だけ）
+            lock (this.closeCameraServerLock)
             {
-                WVHttpMan.StopGetCameraInformationStream();
-                WVHttpMan.CloseCameraServer();
-                WVHttpMan = null;
+                if (WVHttpMan != null)
+                {
+                    WVHttpMan.StopGetCameraInformationStream();
+                    WVHttpMan.CloseCameraServer();
+                    WVHttpMan = null;
+                }
             }
         }
 
