@@ -29,6 +29,20 @@ namespace Selnevel.Tests.Mask
         }
 
         /// <summary>
+        /// A wide-angle maximum set after the constructor is the one whose in-view limit the pixels-to-degrees search uses.
+        /// </summary>
+        [Fact]
+        public void ConverterUsesTheWideMaximumSetLater()
+        {
+            var converter = new MaskParamConverter();
+            converter.SetWideMax(12000);
+            converter.SetCamParam(0, 0, 6040);
+            converter.SetMaskParamPixels(0, 0, 100, 100);
+            Assert.True(converter.ConvertPixelsToDeg());
+            Assert.Equal(new[] { -2999, 918 }, new[] { converter.GetMaskPan(), converter.GetMaskTilt() });
+        }
+
+        /// <summary>
         /// The first converter of a program already has its in-view limit (its table is filled before the limit).
         /// </summary>
         [Fact]

@@ -123,6 +123,7 @@ namespace Selnevel.AdminTool.Mask {
         }
         public bool SetWideMax(int wide_max) {
             this.cam_wide_max = wide_max;
+            this.dx_limit = (Cos1000(((this.cam_wide_max * 9) / 16) >> 1) * Cos1000(4500) * Cos1000(10140 - (this.cam_wide_max >> 1)) + Sin1000(((this.cam_wide_max * 9) / 16) >> 1) * Sin1000(4500) * MaskParamConverter.ATAN_VALUE_PRECISION) / 1000000;
             return true;
         }
         public bool SetMaskParamDeg(int pan, int tilt, int wangle, int hangle) {
