@@ -43,6 +43,15 @@ namespace Selnevel.Tests.Mask
         }
 
         /// <summary>
+        /// A mask of no width at the right edge grows to one pixel that stays inside the picture.
+        /// </summary>
+        [Fact]
+        public void MaskOfNoWidthAtTheRightEdgeStaysInThePicture()
+        {
+            Assert.Equal(new[] { 959, 0, 1, 10 }, new MaskInfo().GetRoundMaskSize(new[] { 960, 0, 0, 10 }));
+        }
+
+        /// <summary>
         /// The first converter of a program already has its in-view limit (its table is filled before the limit).
         /// </summary>
         [Fact]

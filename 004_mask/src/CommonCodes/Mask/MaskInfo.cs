@@ -589,6 +589,16 @@ namespace Selnevel.AdminTool.Mask
 			int w_width  = oldMask[2];
 			int w_height = oldMask[3];
 
+			//Width
+			if (w_width <= 0)
+			{
+				w_width = 1;
+			}
+			//Height
+			if (w_height <= 0)
+			{
+				w_height = 1;
+			}
 			//マスク座標値を最小値：0 最大値：解像度 範囲内に制限
 			//Left
 			if (w_left < 0)
@@ -615,16 +625,6 @@ namespace Selnevel.AdminTool.Mask
 					w_height = MAX_TOP_HEIGHT_VALUE;
 				}
 				w_top = MAX_TOP_HEIGHT_VALUE - w_height;
-			}
-			//Width
-			if (w_width <= 0)
-			{
-				w_width = 1;
-			}
-			//Height
-			if (w_height <= 0)
-			{
-				w_height = 1;
 			}
             int[] maskinfo = new int[4] {
 				w_left,
