@@ -131,6 +131,18 @@ namespace Selnevel.Tests.Mask
         }
 
         /// <summary>
+        /// No masks array (allowed for no mask) sets every mask empty.
+        /// </summary>
+        [Fact]
+        public void NoMasksSetEveryMaskEmpty()
+        {
+            string[] items;
+            string[] values;
+            Assert.Equal(-1, MaskSettingItems.GetSetValues(null, MaskInfo.ColorType.Black, 0, out items, out values));
+            Assert.Equal("0,0,0,0,0,0,0,0", values[1]);
+        }
+
+        /// <summary>
         /// Turns one mask of the items' values into a MaskInfo as the panorama does (GetMaskInfosFromCameraReply).
         /// </summary>
         private static MaskInfo LoadMask(string[] values, int mask)

@@ -49,7 +49,7 @@ namespace Selnevel.AdminTool.Mask
 
             for (int mask = 0; mask < MASK_COUNT; mask++)
             {
-                MaskInfo info = (mask < masks.Length) ? masks[mask] : null;
+                MaskInfo info = (masks != null && mask < masks.Length) ? masks[mask] : null;
                 if (info == null || info.IsEmpty)
                 {
                     // No mask: not applied, position 0, no camera position
