@@ -17,7 +17,7 @@ namespace Selnevel.AdminTool.Mask
         private static readonly string[] CAMERA_INFO_KEYS =
         {
             "c.1.pan", "c.1.tilt", "c.1.zoom",
-            "c.1.pan.limit.min", "c.1.tilt.limit.min", "c.1.zoom.d",
+            "c.1.pan.limit.min", "c.1.tilt.limit.min", "c.1.zoom.limit.min",
             "c.1.pan.limit.max", "c.1.tilt.limit.max", "c.1.zoom.limit.max"
         };
 
