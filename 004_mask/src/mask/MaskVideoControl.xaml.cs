@@ -106,7 +106,7 @@ namespace Selnevel.AdminTool.Mask {
                                 this.currentZoom = (int)infoArray[i];
                                 break;
 
-                            case "c.1.zoom.d":
+                            case "c.1.zoom.limit.min":
                                 this.currentZoomLimitMin = (int)infoArray[i];
                                 break;
 

@@ -553,7 +553,7 @@ namespace Selnevel.AdminTool.Mask
                             case "c.1.is":  // 防振機能の状態
                                 exist_zoomd = string.Copy((string)responseTypeValues[i]);
                                 break;
-                            case "c.1.zoom.d":  // ズーム値下限値
+                            case "c.1.zoom.limit.min":  // ズーム値下限値
                                 this.currentZoomLimitMin = (int)responseTypeValues[i];
                                 movableArea.ZoomMin = (int)responseTypeValues[i];
                                 break;
