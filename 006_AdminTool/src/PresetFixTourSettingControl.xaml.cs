@@ -345,7 +345,7 @@ namespace Selnevel.AdminTool.PresetFix
                 }
 
                 // アイテム数が表示可能数以内ならスクロールリストを先頭表示にする
-                if (isExistItemCalc && Control_ListView_PresetTour.Items.Count <= listViewItemCount)
+                if (isExistItemCalc && 0 < Control_ListView_PresetTour.Items.Count && Control_ListView_PresetTour.Items.Count <= listViewItemCount)
                 {
                     Control_ListView_PresetTour.ScrollIntoView(Control_ListView_PresetTour.Items.GetItemAt(0));
                 }
@@ -390,7 +390,8 @@ namespace Selnevel.AdminTool.PresetFix
         private void TimerTick(object sender, EventArgs e)
         {
             // リスト内の要素の高さ取得
-            Double ctrlHeight = ((ListViewItem)(Control_ListView_PresetTour.ItemContainerGenerator.ContainerFromIndex(Control_ListView_PresetTour.SelectedIndex))).ActualHeight;
+            ListViewItem selectedItem = Control_ListView_PresetTour.ItemContainerGenerator.ContainerFromIndex(Control_ListView_PresetTour.SelectedIndex) as ListViewItem;
+            Double ctrlHeight = (selectedItem != null) ? selectedItem.ActualHeight : 0;
             
             if (ctrlHeight <= 0)
             {

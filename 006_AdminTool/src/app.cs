@@ -40,6 +40,8 @@ namespace Selnevel.AdminTool.PresetFix
 
         private ManagementEventWatcher powerModeChangedEventWatcher;
 
+        private readonly object closeCameraServerLock = new object();
+
         private System.Windows.Size displayImageSize = new System.Windows.Size();
 
         public bool IsDisconnecting;
@@ -315,12 +317,15 @@ namespace Selnevel.AdminTool.PresetFix
                 AdminSetMan.Close(true);
             }
 
-            //切断処理を実施
-            if (WVHttpMan != null)
+            //切断処理を実施（サスペンドと終了が重なっても、切断して null にするのは一方だけ）
+            lock (this.closeCameraServerLock)
             {
-                WVHttpMan.StopGetCameraInformationStream();
-                WVHttpMan.CloseCameraServer();
-                WVHttpMan = null;
+                if (WVHttpMan != null)
+                {
+                    WVHttpMan.StopGetCameraInformationStream();
+                    WVHttpMan.CloseCameraServer();
+                    WVHttpMan = null;
+                }
             }
         }
 
@@ -371,7 +376,7 @@ namespace Selnevel.AdminTool.PresetFix
                 !Thread.CurrentThread.Equals(this.Dispatcher.Thread) &&
                 Thread.CurrentThread.IsBackground)
             {
-                this.Dispatcher.Invoke(new ShowMessageAndShutdownDelegate(ShowMessageAndShutdown), msgCode);
+                this.Dispatcher.Invoke(new ShowMessageAndShutdownDelegate(ShowMessageAndShutdown), msgCode, errorInfo);
                 return;
             }
 
@@ -465,7 +470,7 @@ namespace Selnevel.AdminTool.PresetFix
         /// <summary>
         /// MessageBoxを表示する処理を呼び出すためのデリゲート
         /// </summary>
-        private delegate void ShowMessageAndShutdownDelegate(PresetFixMessageBox.MessageCode msgCode);
+        private delegate void ShowMessageAndShutdownDelegate(PresetFixMessageBox.MessageCode msgCode, String errorInfo);
         #endregion
     }
 }

@@ -29,6 +29,29 @@ namespace Selnevel.Tests.Mask
         }
 
         /// <summary>
+        /// A wide-angle maximum set after the constructor is the one whose in-view limit the pixels-to-degrees search uses.
+        /// </summary>
+        [Fact]
+        public void ConverterUsesTheWideMaximumSetLater()
+        {
+            var converter = new MaskParamConverter();
+            converter.SetWideMax(12000);
+            converter.SetCamParam(0, 0, 6040);
+            converter.SetMaskParamPixels(0, 0, 100, 100);
+            Assert.True(converter.ConvertPixelsToDeg());
+            Assert.Equal(new[] { -2999, 918 }, new[] { converter.GetMaskPan(), converter.GetMaskTilt() });
+        }
+
+        /// <summary>
+        /// A mask of no width at the right edge grows to one pixel that stays inside the picture.
+        /// </summary>
+        [Fact]
+        public void MaskOfNoWidthAtTheRightEdgeStaysInThePicture()
+        {
+            Assert.Equal(new[] { 959, 0, 1, 10 }, new MaskInfo().GetRoundMaskSize(new[] { 960, 0, 0, 10 }));
+        }
+
+        /// <summary>
         /// The first converter of a program already has its in-view limit (its table is filled before the limit).
         /// </summary>
         [Fact]
@@ -105,6 +128,18 @@ namespace Selnevel.Tests.Mask
             string[] items;
             string[] values;
             Assert.Equal(2, MaskSettingItems.GetSetValues(masks, MaskInfo.ColorType.Black, 0, out items, out values));
+        }
+
+        /// <summary>
+        /// No masks array (allowed for no mask) sets every mask empty.
+        /// </summary>
+        [Fact]
+        public void NoMasksSetEveryMaskEmpty()
+        {
+            string[] items;
+            string[] values;
+            Assert.Equal(-1, MaskSettingItems.GetSetValues(null, MaskInfo.ColorType.Black, 0, out items, out values));
+            Assert.Equal("0,0,0,0,0,0,0,0", values[1]);
         }
 
         /// <summary>

@@ -34,6 +34,7 @@ namespace Selnevel.AdminTool.Mask
     private string acceptedCertificateHash;
     private bool isShowVersion;
     private ManagementEventWatcher powerModeChangedEventWatcher;
+    private readonly object closeCameraServerLock = new object();
     public bool IsDisconnecting;
 
     public AdminSetManager AdminSetMan { get; set; }
@@ -269,11 +270,15 @@ namespace Selnevel.AdminTool.Mask
         AdminSetMan.Close(true);
       }
 
-      if (WVHttpMan != null)
+      // サスペンド（監視スレッド）と終了（UIスレッド）が重なっても、切断して null にするのは一方だけ
+      lock (this.closeCameraServerLock)
       {
-        WVHttpMan.StopGetCameraInformationStream();
-        WVHttpMan.CloseCameraServer();
-        WVHttpMan = null;
+        if (WVHttpMan != null)
+        {
+          WVHttpMan.StopGetCameraInformationStream();
+          WVHttpMan.CloseCameraServer();
+          WVHttpMan = null;
+        }
       }
     }
 
@@ -301,7 +306,7 @@ namespace Selnevel.AdminTool.Mask
     /// MessageBox.Show 実行中は、呼出し元アプリケーションの操作がブロックされてしまう
     /// この為、ユーザに見える再制御として、ウィンドウを disable する対応を施した。
     /// </summary>
-    private delegate void ShowMessageAndShutdownDelegate(MaskMessageBox.MessageCode msgCode);
+    private delegate void ShowMessageAndShutdownDelegate(MaskMessageBox.MessageCode msgCode, string errorInfo);
 
     public void ShowMessageAndShutdown(MaskMessageBox.MessageCode msgCode)
     {
@@ -317,7 +322,7 @@ namespace Selnevel.AdminTool.Mask
          (Thread.CurrentThread != Dispatcher.Thread) && 
          (Thread.CurrentThread.IsBackground == true))
       {
-        this.Dispatcher.Invoke(new ShowMessageAndShutdownDelegate(ShowMessageAndShutdown), msgCode);
+        this.Dispatcher.Invoke(new ShowMessageAndShutdownDelegate(ShowMessageAndShutdown), msgCode, errorInfo);
         return;
       }
 
