@@ -211,11 +211,12 @@ namespace Selnevel.RecordedVideoUtility.Logic.Mov
         {
             if (null != this.h264DecControl)
             {
-                if (null != this.backgroundWorker)
+                BackgroundWorker worker = this.backgroundWorker;
+                if (null != worker)
                 {
-                    if (backgroundWorker.IsBusy)
+                    if (worker.IsBusy)
                     {
-                        backgroundWorker.CancelAsync();
+                        worker.CancelAsync();
                     }
 
                     this.backgroundWorker = null;
@@ -830,7 +831,8 @@ namespace Selnevel.RecordedVideoUtility.Logic.Mov
                 }
 
                 // データがなかったら
-                if (this.frames == null)
+                H264DataExtractor.Frame[] frames = this.frames;
+                if (frames == null)
                 {
                     Thread.Sleep(10);
                     continue;
@@ -897,17 +899,19 @@ namespace Selnevel.RecordedVideoUtility.Logic.Mov
         public void UpdateOneImage(DecodedImageInfo imageInfo)
         {
             // 停止しかかっていたら、表示を更新しない
-            if (null != this.backgroundWorker)
+            BackgroundWorker worker = this.backgroundWorker;
+            if (null != worker)
             {
                 imageInfo.imageBuffer = this.CopyMemory(imageInfo.imageBuffer, imageInfo.imageSize);
 
-                this.dispOneImageBackgroundWorker = new BackgroundWorker();
-                this.dispOneImageBackgroundWorker.WorkerSupportsCancellation = true;
+                BackgroundWorker dispWorker = new BackgroundWorker();
+                this.dispOneImageBackgroundWorker = dispWorker;
+                dispWorker.WorkerSupportsCancellation = true;
 
-                this.dispOneImageBackgroundWorker.DoWork += new DoWorkEventHandler(this.DispOneImageWorker);
-                this.dispOneImageBackgroundWorker.RunWorkerAsync(imageInfo);
+                dispWorker.DoWork += new DoWorkEventHandler(this.DispOneImageWorker);
+                dispWorker.RunWorkerAsync(imageInfo);
 
-                this.backgroundWorker.CancelAsync();
+                worker.CancelAsync();
                 this.backgroundWorker = null;
             }
         }
