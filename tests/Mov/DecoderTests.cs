@@ -103,6 +103,51 @@ namespace Selnevel.Tests.Mov
         }
 
         /// <summary>
+        /// A frame forward from the last frame of the recording shows the last frame (1800 ms) again.
+        /// </summary>
+        [Fact]
+        public void NextFrameAfterTheLastShowsTheLast()
+        {
+            var downloader = new H264DecDownloader();
+            downloader.DeleteH264Decoder();
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "linux", "H264DecodeController.dll"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "H264DecodeController.dll"));
+            try
+            {
+                var times = new List<double>();
+                var pictureCame = new AutoResetEvent(false);
+                H264DecoderManager manager = null;
+                manager = new H264DecoderManager(image =>
+                {
+                    lock (times)
+                    {
+                        DateTime[] list = manager.GetFrameTimeList();
+                        int index = manager.CurrentFrameCount++;
+                        times.Add(list != null && index < list.Length ? (list[index] - manager.GetVideoStartTime()).TotalMilliseconds : -1);
+                    }
+
+                    pictureCame.Set();
+                });
+                Assert.True(manager.AnalyzeData(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "defaults", "sdcard", "M00_001.mov")), "M00_001"));
+                foreach (Func<bool> write in new Func<bool>[] { manager.WriteLastFrame, manager.WriteNextFrame })
+                {
+                    Assert.True(write());
+                    Assert.True(pictureCame.WaitOne(5000));
+                    Thread.Sleep(100);
+                    manager.StopDecode();
+                    lock (times)
+                    {
+                        Assert.Equal(new double[] { 1800 }, times);
+                        times.Clear();
+                    }
+                }
+            }
+            finally
+            {
+                downloader.DeleteH264Decoder();
+            }
+        }
+
+        /// <summary>
         /// A user registers while the licence's five users are not reached, and unregisters.
         /// </summary>
         [Fact]

@@ -445,6 +445,11 @@ namespace Selnevel.RecordedVideoUtility.Logic.Mov
                 return false;
             }
 
+            if (this.DisplayedFrameCount >= frames.Length)
+            {
+                this.DisplayedFrameCount = frames.Length - 1;
+            }
+
             int index = Math.Max(this.DisplayedFrameCount, 0);
 
             // 表示したフレーム数
