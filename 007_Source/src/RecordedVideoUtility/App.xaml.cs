@@ -286,10 +286,10 @@ namespace Selnevel.RecordedVideoUtility
                 case 4:
                     // 定期ACK送信を止める
                     this.backgroundAckWorker.CancelAsync();
-                    RiUtilityGlobal.Instance.CameraCommunicator.Unlock();
+                    RiUtilityGlobal.Instance.CameraCommunicator?.Unlock();
                 
                     //インデックス情報保存（RecUtility終了時）
-                    RiUtilityGlobal.Instance.IndexMng.SaveIndex(RiUtilityGlobal.Instance.HostDownloadFolderPath);
+                    RiUtilityGlobal.Instance.IndexMng?.SaveIndex(RiUtilityGlobal.Instance.HostDownloadFolderPath);
 
                     // アプリケーションを終わらせない
 
