@@ -543,6 +543,10 @@ namespace Selnevel.RecordedVideoUtility.UI
             {
                 value = MIN_YEAR;
             }
+            else if (value > MAX_YEAR)
+            {
+                value = MAX_YEAR;
+            }
 
             if (DateTime.IsLeapYear(value))
             {
