@@ -329,8 +329,11 @@ namespace Selnevel.RecordedVideoUtility
                     }
                     catch
                     {
-                        fs.SetLength(0);
-                        fs.Close();
+                        if (fs.CanWrite)
+                        {
+                            fs.SetLength(0);
+                            fs.Close();
+                        }
                         fs = null;
                     }
 
