@@ -25,7 +25,7 @@
 //     (data: 321), card not mounted: result=310 (data: 321)
 //   -wvdata-/ExFileList?type=U|E|M|T[&date=<from14>:<to14>]   root; "<id> JPEG|H264 <yyyyMMddHHmmss> 0"
 //                                            a recording (UTC, oldest first); nothing without a mounted card
-//   -wvdata-/ExFileData?ID=<id>              root; the .jpg (image/jpeg) or .mov (application/octet_stream); 404
+//   -wvdata-/ExFileData?ID=<id>              root; the .jpg (image/jpeg) or .mov (application/octet-stream); 404
 //   -wvdata-/ExFileDelete?type=U|E|M|T&date=<from14>:<to14>   root; deletes that type's recordings of the range
 //   cgi-bin/cardctrl?i=1                     any user; lines "sdst <v>", "sdac", "sdmi", "sdcc", "sduc" (bytes
 //                                            of the recordings), "sddr"
@@ -243,7 +243,7 @@ namespace Selnevel.Stubs.Camera
                 var file = this.StatePath(CardFolder + "/" + id + extension);
                 if (RecordingName.IsMatch(id + extension) && File.Exists(file) && this.ReadItems("card.txt")["sdst"] == "2")
                 {
-                    this.WriteBytes(context, File.ReadAllBytes(file), extension == ".jpg" ? "image/jpeg" : "application/octet_stream");
+                    this.WriteBytes(context, File.ReadAllBytes(file), extension == ".jpg" ? "image/jpeg" : "application/octet-stream");
                     return;
                 }
             }

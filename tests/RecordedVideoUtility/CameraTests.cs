@@ -145,6 +145,21 @@ namespace Selnevel.Tests.RecordedVideoUtility
         }
 
         /// <summary>
+        /// Download of a .mov: the card's movie (sent as application/octet-stream) is written as the card holds it.
+        /// </summary>
+        [Fact]
+        public void DownloadWritesAMovie()
+        {
+            using (var camera = new TestCamera())
+            {
+                var communicator = Start(camera);
+                var path = Path.Combine(camera.StateFolder, "-002000-M00_001.mov");
+                Assert.True(communicator.GetFileData(BaseMovieData.RecType.MANL, "M00_001", path));
+                Assert.Equal(CardFile(camera, "M00_001.mov"), File.ReadAllBytes(path));
+            }
+        }
+
+        /// <summary>
         /// Download errors as the job shows them: a recording gone from the card (ExFileData 404,
         /// exmem result=410), a changed password, a lost session.
         /// </summary>

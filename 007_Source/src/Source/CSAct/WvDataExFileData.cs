@@ -312,7 +312,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                 return true;
             }
 
-            if (contentType.Equals("application/octet_stream") && dstPath.IndexOf(".mov") >= 0)
+            if (contentType.Equals("application/octet-stream") && dstPath.IndexOf(".mov") >= 0)
             {
                 return true;
             }
