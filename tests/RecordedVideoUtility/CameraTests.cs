@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Threading;
 using Selnevel.Common.NetWork;
 using Selnevel.RecordedVideoUtility;
 using Selnevel.RecordedVideoUtility.Data;
@@ -156,6 +157,34 @@ namespace Selnevel.Tests.RecordedVideoUtility
                 var path = Path.Combine(camera.StateFolder, "-002000-M00_001.mov");
                 Assert.True(communicator.GetFileData(BaseMovieData.RecType.MANL, "M00_001", path));
                 Assert.Equal(CardFile(camera, "M00_001.mov"), File.ReadAllBytes(path));
+            }
+        }
+
+        /// <summary>
+        /// The background fetch of a recording delivers it and completes once a start, also when started again.
+        /// </summary>
+        [Fact]
+        public void BackgroundFetchDeliversOnceAStart()
+        {
+            using (var camera = new TestCamera())
+            {
+                var fetch = new WvDataExFileData(Connection(camera, "root", "camera"));
+                var events = new List<string>();
+                var completed = new AutoResetEvent(false);
+                fetch.ExFileDataGetProgressChanged = (id, data) => { lock (events) { events.Add(id + " " + data.Length); } };
+                fetch.ExFileDataGetCompleted = () => { lock (events) { events.Add("completed"); } completed.Set(); };
+                var expected = new[] { "E00_001 " + CardFile(camera, "E00_001.jpg").Length, "completed" };
+                for (int start = 0; start < 2; ++start)
+                {
+                    fetch.StartGetData(new List<string> { "E00_001" });
+                    Assert.True(completed.WaitOne(5000));
+                    Thread.Sleep(200);
+                    lock (events)
+                    {
+                        Assert.Equal(expected, events);
+                        events.Clear();
+                    }
+                }
             }
         }
 

@@ -67,6 +67,8 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
         {
             // BackgroundWorkerのコンストラクタにバックグラウンドで行う処理を行います宣言する必要があります。
             backgroundWorker = new BackgroundWorker();
+            backgroundWorker.DoWork += new DoWorkEventHandler(ExFileDataGetWorker);
+            backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ExFileDataGetWorkerCompleted);
 
             requestSettings.ConnectTimeout = 300000;
             requestSettings.ReadTimeout = 300000;
@@ -84,9 +86,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                 return;
             }
 
-            backgroundWorker.DoWork += new DoWorkEventHandler(ExFileDataGetWorker);
             backgroundWorker.WorkerSupportsCancellation = true;
-            backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ExFileDataGetWorkerCompleted);
             backgroundWorker.WorkerReportsProgress = true;
             ExFileDataParameter parameter = new ExFileDataParameter(idList);
             backgroundWorker.RunWorkerAsync(new object[] { parameter });
@@ -103,9 +103,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                 return;
             }
 
-            backgroundWorker.DoWork += new DoWorkEventHandler(ExFileDataGetWorker);
             backgroundWorker.WorkerSupportsCancellation = true;
-            backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ExFileDataGetWorkerCompleted);
             backgroundWorker.WorkerReportsProgress = true;
             ExFileDataParameter parameter = new ExFileDataParameter(type, fromDate, toDate);
             backgroundWorker.RunWorkerAsync(new object[] { parameter });
@@ -447,10 +445,6 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
             }
             finally
             {
-                if (ExFileDataGetCompleted != null)
-                {
-                    ExFileDataGetCompleted();
-                }
                 Disconnect();
             }
         }
