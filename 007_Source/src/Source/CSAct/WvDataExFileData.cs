@@ -280,6 +280,8 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                             cameraCommunicationResult = CameraCommunicator.CameraCommunicationResult.FileTypeChange;
                             return false;
                         }
+
+                        return true;
                     }
                 }
                 catch (Exception ex)
@@ -291,7 +293,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                     Disconnect();
                 }
 
-                return true;
+                return false;
             }
         }
 
