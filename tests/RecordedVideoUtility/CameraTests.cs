@@ -161,6 +161,24 @@ namespace Selnevel.Tests.RecordedVideoUtility
         }
 
         /// <summary>
+        /// Download of a stream image to a file and a buffer: both get the card's JPEG.
+        /// </summary>
+        [Fact]
+        public void DownloadFillsTheBufferOfAStreamImage()
+        {
+            using (var camera = new TestCamera())
+            {
+                var communicator = Start(camera);
+                Assert.Equal(0, communicator.Lock());
+                var path = Path.Combine(camera.StateFolder, "-000001-00_002.jpg");
+                byte[] data = null;
+                Assert.True(communicator.GetFileData(BaseMovieData.RecType.STRM, "00_002", path, ref data));
+                Assert.Equal(CardFile(camera, "00_002.jpg"), data);
+                Assert.Equal(data, File.ReadAllBytes(path));
+            }
+        }
+
+        /// <summary>
         /// The background fetch of a recording delivers it and completes once a start, also when started again.
         /// </summary>
         [Fact]

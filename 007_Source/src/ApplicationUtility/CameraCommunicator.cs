@@ -208,7 +208,7 @@ namespace Selnevel.RecordedVideoUtility.Logic
             {
                 if (type == BaseMovieData.RecType.STRM)
                 {
-                    ret = Exmem.GetFile(id, dstFilePath);
+                    ret = Exmem.GetFile(id, dstFilePath) && Exmem.GetFile(id, ref imageData);
                 }
                 else
                 {
