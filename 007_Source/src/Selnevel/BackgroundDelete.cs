@@ -115,7 +115,7 @@ namespace Selnevel.RecordedVideoUtility.Logic
                     result = controller.DeleteMovie(indexData.RecordType, beginTime, endTime);
                     if (false == result)
                     {
-                        break;
+                        return false;
                     }
 
                     // Index情報を更新
