@@ -58,6 +58,7 @@ namespace Selnevel.RecordedVideoUtility.Logic
             {
                 movieGrid.IsEnabled = false;
             }));
+            bool result = true;
             try
             {
                 if (indexData.LocalIndexData.Load(worker))
@@ -82,12 +83,13 @@ namespace Selnevel.RecordedVideoUtility.Logic
             catch (Exception ex)
             {
                 LoadLocalExcept(ex);
+                result = false;
             }
             movieGrid.Dispatcher.Invoke(DispatcherPriority.Input, new Action(() =>
             {
                 movieGrid.IsEnabled = true;
             }));
-            return true;
+            return result;
         }
 
         /// <summary>
