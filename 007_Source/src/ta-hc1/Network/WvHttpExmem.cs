@@ -424,6 +424,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                             }
                             break;
                         case ExmemResponce.CODE_LOCKED:
+                            ((App)Application.Current).StopSendingAck = false;
                             return ErrorCode.CODE_ERROR_204;
                         case ExmemResponce.CODE_NOTINSERT_SDCARD:
                         case ExmemResponce.CODE_NOTMOUNT_SDCARD:
@@ -513,7 +514,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                 ((App)Application.Current).StopSendingAck = false;
                 throw ex;
             }
-            return (ErrorCode)lineCode;
+            return lineCode == ExmemResponce.CODE_NORMAL ? ErrorCode.CODE_NORMAL : (ErrorCode)lineCode;
         }
 
         /// <summary>
