@@ -488,7 +488,7 @@ namespace Selnevel.RecordedVideoUtility
                             getFileresult = this.h264DecoderManager.AnalyzeData(data, imageId.Id);
                             if (getFileresult)
                             {
-                                DateTime TimeStart = this.h264DecoderManager.GetVideoEndTime();
+                                DateTime TimeStart = this.h264DecoderManager.GetVideoStartTime();
                                 if (TimeStart == DateTime.MinValue)
                                 {
                                     getFileresult = false;
