@@ -661,7 +661,7 @@ namespace Selnevel.RecordedVideoUtility
                 string filePath = string.Empty;
 
                 // ファイル名例：20150117132020-202759-15070000_000.JPG
-                filePath = Path.Combine(targetDirecotryName, filePathList[0]);
+                filePath = latestFile;
 
                 // 処理の中断リクエスト確認。リクエストがあったら、処理を中断する。
                 if (bgWorker.CancellationPending)
