@@ -227,7 +227,7 @@ namespace Selnevel.RecordedVideoUtility.UI
 	        ShowMessageWithErrorInfo(msgBoxEx, (MessageCode)msgCode, "test");
 		return(MessageBoxResult.OK);
 	    }else{
-                return ShowMessage(msgBoxEx, (MessageCode)msgCode);
+                return ShowMessage(msgBoxEx, (MessageCode)msgCode, statusMessage);
 	    }
         }
 
