@@ -122,6 +122,20 @@ namespace Selnevel.Tests.RecordedVideoUtility
         }
 
         /// <summary>
+        /// A recording's times: an hour without images yet spans no time; an image's difference to a time is
+        /// the same before and after it, and an image without a readable time doesn't fail.
+        /// </summary>
+        [Fact]
+        public void RecordingTimesOfFewOrUnreadableImages()
+        {
+            Assert.Equal(0, new SdMoiveData().TotalTime);
+            var image = new JpegImageInfo("00_001", "20260101000000");
+            Assert.Equal(new DateTime(TimeSpan.TicksPerSecond), image.Sabun(new DateTime(2026, 1, 1, 0, 0, 1)));
+            Assert.Equal(new DateTime(TimeSpan.TicksPerSecond), image.Sabun(new DateTime(2025, 12, 31, 23, 59, 59)));
+            Assert.Equal(new DateTime(2026, 1, 1), new JpegImageInfo("00_001", "unreadable").Sabun(new DateTime(2026, 1, 1)));
+        }
+
+        /// <summary>
         /// Download: a stream JPEG (exmem data) and an event JPEG (ExFileData) are written as the card
         /// holds them; a recording asked for in another format is refused as overwritten.
         /// </summary>

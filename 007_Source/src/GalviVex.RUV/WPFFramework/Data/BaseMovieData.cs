@@ -49,6 +49,11 @@ namespace Selnevel.RecordedVideoUtility.Data
         {
             get
             {
+                if (ImageList.Count == 0)
+                {
+                    return 0;
+                }
+
                 long start = ImageList.Min(x => x.Date.Ticks);
                 long end = ImageList.Max(x => x.Date.Ticks);
 

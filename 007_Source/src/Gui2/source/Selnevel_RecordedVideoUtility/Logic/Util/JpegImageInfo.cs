@@ -68,7 +68,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Util
         /// <param name="dt">比較日時</param>
         public DateTime Sabun(DateTime dt)
         {
-            return new DateTime(GetSavedDateTime().ToFileTime() - dt.ToFileTime());
+            return new DateTime(Math.Abs(GetSavedDateTime().Ticks - dt.Ticks));
         }
     }
 }
