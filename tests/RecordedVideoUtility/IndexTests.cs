@@ -45,5 +45,31 @@ namespace Selnevel.Tests.RecordedVideoUtility
                 Directory.Delete(folder, true);
             }
         }
+
+        /// <summary>
+        /// Loading a recording's folder again after its images were replaced by as many others reads the new images.
+        /// </summary>
+        [Fact]
+        public void LoadReadsImagesReplacedByAsManyOthers()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "rvu-" + Guid.NewGuid().ToString("N"));
+            var card = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "defaults", "sdcard");
+            try
+            {
+                Directory.CreateDirectory(folder);
+                File.Copy(Path.Combine(card, "00_001.jpg"), Path.Combine(folder, "20260101090000-090000-00_001.jpg"));
+                var local = new LocalMovieData { Codec = BaseMovieData.CodecType.JPEG, PcFolderPath = folder };
+                Assert.True(local.Load(null));
+
+                File.Delete(Path.Combine(folder, "20260101090000-090000-00_001.jpg"));
+                File.Copy(Path.Combine(card, "00_002.jpg"), Path.Combine(folder, "20260101090001-090001-00_002.jpg"));
+                Assert.True(local.Load(null));
+                Assert.Equal("20260101090001-090001-00_002", local.ImageList.Single().Id);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }

@@ -106,7 +106,7 @@ namespace Selnevel.RecordedVideoUtility.Data
 
                             for (int i = 0; i < ImageList.Count; i++)
                             {
-                                if (!ImageList[i].Id.Equals(imageListTemp[i].Id))
+                                if (!filePaths.Any(x => Path.GetFileNameWithoutExtension(x).Equals(ImageList[i].Id)))
                                 { query = true; break; }
                             }
                         }
