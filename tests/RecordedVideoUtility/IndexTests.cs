@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using Selnevel.Common.NetWork;
+using Selnevel.RecordedVideoUtility;
 using Selnevel.RecordedVideoUtility.Data;
 using Selnevel.RecordedVideoUtility.Logic;
 using Xunit;
@@ -70,6 +72,20 @@ namespace Selnevel.Tests.RecordedVideoUtility
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        /// <summary>
+        /// Two cameras at compressed IPv6 addresses (no port) get their own download folders.
+        /// </summary>
+        [Fact]
+        public void CompressedIPv6HostsGetTheirOwnFolders()
+        {
+            var global = RiUtilityGlobal.Instance;
+            global.DownloadRootFolderPath = Path.GetTempPath();
+            global.ConnectionData = new ConnectionData { HostName = "fe80::1" };
+            string first = global.HostDownloadFolderPath;
+            global.ConnectionData = new ConnectionData { HostName = "fe80::2" };
+            Assert.NotEqual(first, global.HostDownloadFolderPath);
         }
     }
 }

@@ -78,7 +78,7 @@ namespace Selnevel.RecordedVideoUtility
                     // ダウンロード先フォルダのフォルダ名用
                     string hostName = string.Empty;
                     string[] array_hostName = ConnectionData.HostName.Split(':');
-                    if (array_hostName.Length >= 8)
+                    if (array_hostName.Length > 2 && !ConnectionData.HostName.StartsWith("["))
                     {
                         hostName = array_hostName.Length > 8 ? string.Join(string.Empty, array_hostName, 0, array_hostName.Length - 1) : ConnectionData.HostName;
                     }
