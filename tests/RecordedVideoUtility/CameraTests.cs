@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Threading;
 using Selnevel.Common.NetWork;
 using Selnevel.RecordedVideoUtility;
 using Selnevel.RecordedVideoUtility.Data;
@@ -121,6 +122,20 @@ namespace Selnevel.Tests.RecordedVideoUtility
         }
 
         /// <summary>
+        /// A recording's times: an hour without images yet spans no time; an image's difference to a time is
+        /// the same before and after it, and an image without a readable time doesn't fail.
+        /// </summary>
+        [Fact]
+        public void RecordingTimesOfFewOrUnreadableImages()
+        {
+            Assert.Equal(0, new SdMoiveData().TotalTime);
+            var image = new JpegImageInfo("00_001", "20260101000000");
+            Assert.Equal(new DateTime(TimeSpan.TicksPerSecond), image.Sabun(new DateTime(2026, 1, 1, 0, 0, 1)));
+            Assert.Equal(new DateTime(TimeSpan.TicksPerSecond), image.Sabun(new DateTime(2025, 12, 31, 23, 59, 59)));
+            Assert.Equal(new DateTime(2026, 1, 1), new JpegImageInfo("00_001", "unreadable").Sabun(new DateTime(2026, 1, 1)));
+        }
+
+        /// <summary>
         /// Download: a stream JPEG (exmem data) and an event JPEG (ExFileData) are written as the card
         /// holds them; a recording asked for in another format is refused as overwritten.
         /// </summary>
@@ -141,6 +156,67 @@ namespace Selnevel.Tests.RecordedVideoUtility
 
                 Assert.False(communicator.GetFileData(BaseMovieData.RecType.MANL, "M00_001", Path.Combine(folder, "-002000-M00_001.jpg")));
                 Assert.Equal(CameraCommunicator.CameraCommunicationResult.FileTypeChange, communicator.cameraCommunicationResult);
+            }
+        }
+
+        /// <summary>
+        /// Download of a .mov: the card's movie (sent as application/octet-stream) is written as the card holds it.
+        /// </summary>
+        [Fact]
+        public void DownloadWritesAMovie()
+        {
+            using (var camera = new TestCamera())
+            {
+                var communicator = Start(camera);
+                var path = Path.Combine(camera.StateFolder, "-002000-M00_001.mov");
+                Assert.True(communicator.GetFileData(BaseMovieData.RecType.MANL, "M00_001", path));
+                Assert.Equal(CardFile(camera, "M00_001.mov"), File.ReadAllBytes(path));
+            }
+        }
+
+        /// <summary>
+        /// Download of a stream image to a file and a buffer: both get the card's JPEG.
+        /// </summary>
+        [Fact]
+        public void DownloadFillsTheBufferOfAStreamImage()
+        {
+            using (var camera = new TestCamera())
+            {
+                var communicator = Start(camera);
+                Assert.Equal(0, communicator.Lock());
+                var path = Path.Combine(camera.StateFolder, "-000001-00_002.jpg");
+                byte[] data = null;
+                Assert.True(communicator.GetFileData(BaseMovieData.RecType.STRM, "00_002", path, ref data));
+                Assert.Equal(CardFile(camera, "00_002.jpg"), data);
+                Assert.Equal(data, File.ReadAllBytes(path));
+            }
+        }
+
+        /// <summary>
+        /// The background fetch of a recording delivers it and completes once a start, also when started again.
+        /// </summary>
+        [Fact]
+        public void BackgroundFetchDeliversOnceAStart()
+        {
+            using (var camera = new TestCamera())
+            {
+                var fetch = new WvDataExFileData(Connection(camera, "root", "camera"));
+                var events = new List<string>();
+                var completed = new AutoResetEvent(false);
+                fetch.ExFileDataGetProgressChanged = (id, data) => { lock (events) { events.Add(id + " " + data.Length); } };
+                fetch.ExFileDataGetCompleted = () => { lock (events) { events.Add("completed"); } completed.Set(); };
+                var expected = new[] { "E00_001 " + CardFile(camera, "E00_001.jpg").Length, "completed" };
+                for (int start = 0; start < 2; ++start)
+                {
+                    fetch.StartGetData(new List<string> { "E00_001" });
+                    Assert.True(completed.WaitOne(5000));
+                    Thread.Sleep(200);
+                    lock (events)
+                    {
+                        Assert.Equal(expected, events);
+                        events.Clear();
+                    }
+                }
             }
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using Selnevel.Common.NetWork;
+using Selnevel.RecordedVideoUtility;
 using Selnevel.RecordedVideoUtility.Data;
 using Selnevel.RecordedVideoUtility.Logic;
 using Xunit;
@@ -44,6 +46,46 @@ namespace Selnevel.Tests.RecordedVideoUtility
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        /// <summary>
+        /// Loading a recording's folder again after its images were replaced by as many others reads the new images.
+        /// </summary>
+        [Fact]
+        public void LoadReadsImagesReplacedByAsManyOthers()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "rvu-" + Guid.NewGuid().ToString("N"));
+            var card = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "defaults", "sdcard");
+            try
+            {
+                Directory.CreateDirectory(folder);
+                File.Copy(Path.Combine(card, "00_001.jpg"), Path.Combine(folder, "20260101090000-090000-00_001.jpg"));
+                var local = new LocalMovieData { Codec = BaseMovieData.CodecType.JPEG, PcFolderPath = folder };
+                Assert.True(local.Load(null));
+
+                File.Delete(Path.Combine(folder, "20260101090000-090000-00_001.jpg"));
+                File.Copy(Path.Combine(card, "00_002.jpg"), Path.Combine(folder, "20260101090001-090001-00_002.jpg"));
+                Assert.True(local.Load(null));
+                Assert.Equal("20260101090001-090001-00_002", local.ImageList.Single().Id);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>
+        /// Two cameras at compressed IPv6 addresses (no port) get their own download folders.
+        /// </summary>
+        [Fact]
+        public void CompressedIPv6HostsGetTheirOwnFolders()
+        {
+            var global = RiUtilityGlobal.Instance;
+            global.DownloadRootFolderPath = Path.GetTempPath();
+            global.ConnectionData = new ConnectionData { HostName = "fe80::1" };
+            string first = global.HostDownloadFolderPath;
+            global.ConnectionData = new ConnectionData { HostName = "fe80::2" };
+            Assert.NotEqual(first, global.HostDownloadFolderPath);
         }
     }
 }

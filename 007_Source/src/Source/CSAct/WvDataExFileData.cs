@@ -67,6 +67,8 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
         {
             // BackgroundWorkerのコンストラクタにバックグラウンドで行う処理を行います宣言する必要があります。
             backgroundWorker = new BackgroundWorker();
+            backgroundWorker.DoWork += new DoWorkEventHandler(ExFileDataGetWorker);
+            backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ExFileDataGetWorkerCompleted);
 
             requestSettings.ConnectTimeout = 300000;
             requestSettings.ReadTimeout = 300000;
@@ -84,9 +86,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                 return;
             }
 
-            backgroundWorker.DoWork += new DoWorkEventHandler(ExFileDataGetWorker);
             backgroundWorker.WorkerSupportsCancellation = true;
-            backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ExFileDataGetWorkerCompleted);
             backgroundWorker.WorkerReportsProgress = true;
             ExFileDataParameter parameter = new ExFileDataParameter(idList);
             backgroundWorker.RunWorkerAsync(new object[] { parameter });
@@ -103,9 +103,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                 return;
             }
 
-            backgroundWorker.DoWork += new DoWorkEventHandler(ExFileDataGetWorker);
             backgroundWorker.WorkerSupportsCancellation = true;
-            backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ExFileDataGetWorkerCompleted);
             backgroundWorker.WorkerReportsProgress = true;
             ExFileDataParameter parameter = new ExFileDataParameter(type, fromDate, toDate);
             backgroundWorker.RunWorkerAsync(new object[] { parameter });
@@ -282,6 +280,8 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                             cameraCommunicationResult = CameraCommunicator.CameraCommunicationResult.FileTypeChange;
                             return false;
                         }
+
+                        return true;
                     }
                 }
                 catch (Exception ex)
@@ -293,7 +293,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                     Disconnect();
                 }
 
-                return true;
+                return false;
             }
         }
 
@@ -312,7 +312,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                 return true;
             }
 
-            if (contentType.Equals("application/octet_stream") && dstPath.IndexOf(".mov") >= 0)
+            if (contentType.Equals("application/octet-stream") && dstPath.IndexOf(".mov") >= 0)
             {
                 return true;
             }
@@ -354,45 +354,42 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                         if (1 < cnt)
                         {
                             line = ReadLine();
-                            if (line.CompareTo("boundary") == 0)
+                            if (line.CompareTo("--boundary--") == 0)
                             {
-                                if (line.CompareTo("--boundary--") == 0)
-                                {
-                                    retry = false;
-                                    break;
-                                }
-                                else if (line.CompareTo("--boundary") != 0)
-                                {
-                                    break;
-                                }
-                                contentType = ReadLine();
-                                if (contentType.CompareTo(CONTENT_TYPE_IMAGE) != 0)
-                                {
-                                    break;
-                                }
-                                contentLength = ReadLine();
-                                int length = GetImageSizeByContentLength(contentLength);
-                                if (length <= 0)
-                                {
-                                    break;
-                                }
-
-                                // 空白取得
-                                ReadLine();
-
-                                // ファイルのbyte取得
-                                byte[] data = ReadByte(length);
-                                if (data == null)
-                                {
-                                    break;
-                                }
-
-                                if (ExFileDataGetProgressChanged != null)
-                                {
-                                    ExFileDataGetProgressChanged("", data);
-                                }
-                                imageListCnt++;
+                                retry = false;
+                                break;
                             }
+                            else if (line.CompareTo("--boundary") != 0)
+                            {
+                                break;
+                            }
+                            contentType = ReadLine();
+                            if (contentType.CompareTo(CONTENT_TYPE_IMAGE) != 0)
+                            {
+                                break;
+                            }
+                            contentLength = ReadLine();
+                            int length = GetImageSizeByContentLength(contentLength);
+                            if (length <= 0)
+                            {
+                                break;
+                            }
+
+                            // 空白取得
+                            ReadLine();
+
+                            // ファイルのbyte取得
+                            byte[] data = ReadByte(length);
+                            if (data == null)
+                            {
+                                break;
+                            }
+
+                            if (ExFileDataGetProgressChanged != null)
+                            {
+                                ExFileDataGetProgressChanged("", data);
+                            }
+                            imageListCnt++;
                         }
                         else
                         {
@@ -447,10 +444,6 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
             }
             finally
             {
-                if (ExFileDataGetCompleted != null)
-                {
-                    ExFileDataGetCompleted();
-                }
                 Disconnect();
             }
         }
