@@ -64,6 +64,22 @@ namespace Selnevel.Tests.RecordedVideoUtility
         }
 
         /// <summary>
+        /// Start: a zone that the camera doesn't answer (here it has gone) fails the start instead of
+        /// reading as 0 h.
+        /// </summary>
+        [Fact]
+        public void ZoneReadFailsWhenTheCameraIsGone()
+        {
+            CameraCommunicator communicator;
+            using (var camera = new TestCamera())
+            {
+                communicator = Start(camera);
+            }
+
+            Assert.Throws<WebException>(() => communicator.GetGMTOffset());
+        }
+
+        /// <summary>
         /// The SD card's state: mounted and normal, else the message of the first fault; the status
         /// window's capacity in KB and the writable types.
         /// </summary>

@@ -276,8 +276,10 @@ namespace Selnevel.RecordedVideoUtility.Logic
             {
                 gmt = double.Parse(Admin.GetGMTOffset());
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                // System exception
+                throw e;
             }
 
             return gmt;
