@@ -45,5 +45,37 @@ namespace Selnevel.Tests.RecordedVideoUtility
                 Directory.Delete(folder, true);
             }
         }
+
+        /// <summary>
+        /// A half-hour zone's entry (+5.5 h) written and read back under a culture with a decimal comma
+        /// keeps its offset and the fields after it.
+        /// </summary>
+        [Fact]
+        public void HalfHourOffsetReadsBackUnderADecimalComma()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var entry = new IndexData
+                {
+                    RecStartDate = new DateTime(2026, 12, 10, 9, 0, 0),
+                    RecLastDate = new DateTime(2026, 12, 10, 9, 59, 59),
+                    DateOffset = 5.5,
+                    Codec = BaseMovieData.CodecType.H264,
+                    RecordType = BaseMovieData.RecType.EVNT,
+                    SdCardExist = true,
+                    PcExist = IndexData.DownloadedType.DOWNLOADPARTLY,
+                    SdcardImageNumber = 4,
+                };
+                var read = new IndexData(entry.ToString());
+                Assert.Equal(5.5, read.DateOffset);
+                Assert.Equal(entry.ToString(), read.ToString());
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
     }
 }

@@ -168,7 +168,7 @@ namespace Selnevel.RecordedVideoUtility.Data
                     this.RecLastDate = tempLastDate;
                 }
 
-                this.DateOffset = Convert.ToDouble(splitted[2]);
+                this.DateOffset = Convert.ToDouble(splitted[2], System.Globalization.CultureInfo.InvariantCulture);
                 this.Codec = (BaseMovieData.CodecType)Convert.ToInt32(splitted[3]);
                 this.RecordType = (BaseMovieData.RecType)Convert.ToInt32(splitted[4]);
                 bool sdExist = false;
@@ -206,7 +206,7 @@ namespace Selnevel.RecordedVideoUtility.Data
         public override string ToString()
         {
             //文字への変換規則はindex_---.datを参照
-            string text = string.Format("{0},{1},{2}", RecStartDate.ToString("yyyyMMddHHmmss"), RecLastDate.ToString("yyyyMMddHHmmss"), DateOffset.ToString());
+            string text = string.Format("{0},{1},{2}", RecStartDate.ToString("yyyyMMddHHmmss"), RecLastDate.ToString("yyyyMMddHHmmss"), DateOffset.ToString(System.Globalization.CultureInfo.InvariantCulture));
             text = string.Format("{0},{1},{2}", text, Convert.ToString((int)Codec), Convert.ToString((int)RecordType));
             text = string.Format("{0},{1},{2}", text, SdCardExist.ToString(), Convert.ToString((int)PcExist));
             text = string.Format("{0},{1}", text, SdcardImageNumber.ToString());
