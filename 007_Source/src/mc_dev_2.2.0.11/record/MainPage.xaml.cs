@@ -20,6 +20,11 @@ namespace Selnevel.RecordedVideoUtility
 {
     public partial class MainPage : Page
     {
+        /// <summary>
+        /// h264DecoderManagerの作成と破棄の排他用
+        /// </summary>
+        private readonly object h264DecoderManagerLock = new object();
+
 #region Button event handler
 
         private void Control_ListView_MovieList_SelectionChanged(object sender,
@@ -54,11 +59,14 @@ namespace Selnevel.RecordedVideoUtility
             }
 
             // H264の再生コールバックイベントを停止する
-            if (h264DecoderManager != null)
+            lock (this.h264DecoderManagerLock)
             {
-                h264DecoderManager.StopDecode();
-                h264DecoderManager = null;
-                OperatePlayH264CheckBoxEnable();
+                if (h264DecoderManager != null)
+                {
+                    h264DecoderManager.StopDecode();
+                    h264DecoderManager = null;
+                    OperatePlayH264CheckBoxEnable();
+                }
             }
 
             // コントロールの表示を初期状態に戻す。
@@ -336,6 +344,7 @@ namespace Selnevel.RecordedVideoUtility
             else
             {
                 bool isCreateImage = false;
+                H264DecoderManager decoderManager = null;
                 int index = 0;
                 while (index < imageIdList.Count)
                 {
@@ -359,19 +368,24 @@ namespace Selnevel.RecordedVideoUtility
                                 bool result = false;
 
                                 // 処理の中断リクエスト確認。リクエストがあったら、処理を中断する。
-                                if (bgWorker.CancellationPending)
+                                // 選択変更での破棄（UIスレッド）と排他にして、中断後には作成しない。
+                                lock (this.h264DecoderManagerLock)
                                 {
-                                    return;
-                                }
+                                    if (bgWorker.CancellationPending)
+                                    {
+                                        return;
+                                    }
 
-                                if (h264DecoderManager == null)
-                                {
-                                    h264DecoderManager = new H264DecoderManager(new DecodedImageAndTimeCallback(UpdateImage));
+                                    if (h264DecoderManager == null)
+                                    {
+                                        h264DecoderManager = new H264DecoderManager(new DecodedImageAndTimeCallback(UpdateImage));
+                                    }
+                                    decoderManager = h264DecoderManager;
                                 }
 
                                 // H264ファイルを解析し、先頭フレームのsps、フレーム情報一覧の取得を行う。
                                 // これがないと、再生できない。
-                                result = h264DecoderManager.AnalyzeData(br.ReadBytes((int)fileinfo.Length), imageIdList[index].Id);
+                                result = decoderManager.AnalyzeData(br.ReadBytes((int)fileinfo.Length), imageIdList[index].Id);
 
                                 if (result)
                                 {
@@ -380,7 +394,7 @@ namespace Selnevel.RecordedVideoUtility
                                     {
                                         return;
                                     }
-                                    DateTime videoEndTime = h264DecoderManager.GetVideoEndTime();
+                                    DateTime videoEndTime = decoderManager.GetVideoEndTime();
                                     if (videoEndTime == DateTime.MinValue)
                                     {
                                         result = false;
@@ -416,7 +430,7 @@ namespace Selnevel.RecordedVideoUtility
                                 {
                                     if (h264DecoderManager != null)
                                     {
-                                        result = h264DecoderManager.UpdateFrameInfo(index);
+                                        result = decoderManager.UpdateFrameInfo(index);
                                     }
                                     else
                                     {
@@ -444,7 +458,7 @@ namespace Selnevel.RecordedVideoUtility
                     index++;
                 }
 
-                if (h264DecoderManager == null || h264DecoderManager.GetVideoFileCount() <= 0)
+                if (h264DecoderManager == null || decoderManager == null || decoderManager.GetVideoFileCount() <= 0)
                 {
                     // 時刻変更してデコード成功したファイルが無かったら、UIスレッド経由でエラー表示する。
                     this.Dispatcher.Invoke(new Action(delegate()
