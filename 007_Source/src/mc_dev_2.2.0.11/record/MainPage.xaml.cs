@@ -538,7 +538,7 @@ namespace Selnevel.RecordedVideoUtility
             Regex reg = new Regex("^[0-9]{14}-[0-9]{6}-[E|M|U|T]{0,1}[0-9]{2}_[0-9]{3}." + extention);
 
             // 表示用に選択した最新時刻のファイルを取得
-            filePathList.OrderBy(x => x.ToString());
+            filePathList = filePathList.OrderBy(x => x.ToString()).ToArray();
             string latestFile = string.Empty;
             foreach (string filePath in filePathList)
             {
