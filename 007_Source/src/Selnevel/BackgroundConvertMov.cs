@@ -489,8 +489,9 @@ namespace Selnevel.RecordedVideoUtility.Logic
             }
             catch
             {
+                // 空き容量を取得できない保存先（ネットワーク共有など）では容量不足としない
             }
-            return 0;
+            return long.MaxValue;
         }
 
 
