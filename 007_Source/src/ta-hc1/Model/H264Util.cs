@@ -32,7 +32,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Util
                     {
                         // 固定値 ヘッダ終点の探知
                         UInt32 byLong1 = 0x6D;      //mvhd
-                        UInt32 byLong2 = 0x64;
+                        UInt32 byLong2 = 0x76;
                         UInt32 byLong3 = 0x68;
                         UInt32 byLong4 = 0x64;      //mvhd
 
