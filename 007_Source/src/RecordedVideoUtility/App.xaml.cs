@@ -446,7 +446,7 @@ namespace Selnevel.RecordedVideoUtility
                 && Thread.CurrentThread != this.Dispatcher.Thread
                 && Thread.CurrentThread.IsBackground)
             {
-                this.Dispatcher.Invoke(new ShowMessageAndDisabledDelegate(ShowMessageAndDisabled), new object[] { msgCode });
+                this.Dispatcher.Invoke(new ShowMessageAndDisabledDelegate(ShowMessageAndDisabled), new object[] { msgCode, errorInfo });
                 return;
             }
             if (!isShowMessage)
@@ -470,6 +470,6 @@ namespace Selnevel.RecordedVideoUtility
             }
         }
 
-        private delegate void ShowMessageAndDisabledDelegate(SDCardMessageBox.MessageCode msgCode);
+        private delegate void ShowMessageAndDisabledDelegate(SDCardMessageBox.MessageCode msgCode, string errorInfo);
     }
 }
