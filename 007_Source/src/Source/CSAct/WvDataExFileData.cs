@@ -228,6 +228,10 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                             }
                         }
                     }
+                    else
+                    {
+                        return false;
+                    }
                 }
                 catch (Exception ex)
                 {
