@@ -828,7 +828,7 @@ namespace Selnevel.RecordedVideoUtility.UI
         {
             int iKeyValue = (int)key;
             if (((iKeyValue < (int)Key.D0)
-                || ((iKeyValue > (int)Key.D9) && (iKeyValue < (int)Key.Sleep))
+                || ((iKeyValue > (int)Key.D9) && (iKeyValue < (int)Key.NumPad0))
                 || (iKeyValue > (int)Key.NumPad9)))
             {
                 return false;
