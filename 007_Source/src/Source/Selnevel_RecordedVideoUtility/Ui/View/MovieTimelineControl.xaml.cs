@@ -34,7 +34,7 @@ namespace Selnevel.RecordedVideoUtility.UI
         {
             InitializeComponent();
             //スライダーの目盛単位を1にする
-            this.Control_Slider_Timeline.Interval = 1;
+            this.Control_Slider_Timeline.TickFrequency = 1;
             //スライダーのショートカットを1に設定
             this.Control_Slider_Timeline.SmallChange = 1;
             //IsSnapToTickEnabledを強制にTrueにする
