@@ -510,69 +510,71 @@ namespace Selnevel.RecordedVideoUtility
         /// <returns>Result</returns>
         private bool SelectDownloadFolder()
         {
-            System.Windows.Forms.FolderBrowserDialog dlg =
-                new System.Windows.Forms.FolderBrowserDialog();
-            dlg.SelectedPath = Directory.Exists(RiUtilityGlobal.Instance.DownloadRootFolderPath)
-                ? RiUtilityGlobal.Instance.DownloadRootFolderPath
-                : System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyComputer);
-            dlg.Description = UtilFunction.GetResourceString("Warning_DownloadFolder");
-            dlg.RootFolder = System.Environment.SpecialFolder.MyComputer;
-
-            string CurrentDownloadFolderPath = RiUtilityGlobal.Instance.DownloadRootFolderPath;
-
-            if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (System.Windows.Forms.FolderBrowserDialog dlg =
+                new System.Windows.Forms.FolderBrowserDialog())
             {
-                if (string.Compare(RiUtilityGlobal.Instance.DownloadRootFolderPath, dlg.SelectedPath, true) == 0)
+                dlg.SelectedPath = Directory.Exists(RiUtilityGlobal.Instance.DownloadRootFolderPath)
+                    ? RiUtilityGlobal.Instance.DownloadRootFolderPath
+                    : System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyComputer);
+                dlg.Description = UtilFunction.GetResourceString("Warning_DownloadFolder");
+                dlg.RootFolder = System.Environment.SpecialFolder.MyComputer;
+
+                string CurrentDownloadFolderPath = RiUtilityGlobal.Instance.DownloadRootFolderPath;
+
+                if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    return true;
-                }
-
-                // Make download folder.
-
-                bool isCreateHostDir = true;
-
-                RiUtilityGlobal.Instance.DownloadRootFolderPath = dlg.SelectedPath;
-
-                int addPathLen = Path.GetFileName(RiUtilityGlobal.Instance.HostDownloadFolderPath).Length + BELOW_HOSTDIR_MAX_PATH;
-                if (!string.IsNullOrEmpty(RiUtilityGlobal.Instance.DownloadRootFolderPath) &&
-                    RiUtilityGlobal.Instance.DownloadRootFolderPath.Length + addPathLen < MAX_PATH &&
-                    this.IsValidFolder( RiUtilityGlobal.Instance.HostDownloadFolderPath ) )
-                {
-                    try
+                    if (string.Compare(RiUtilityGlobal.Instance.DownloadRootFolderPath, dlg.SelectedPath, true) == 0)
                     {
-                        if (!Directory.Exists(RiUtilityGlobal.Instance.HostDownloadFolderPath))
+                        return true;
+                    }
+
+                    // Make download folder.
+
+                    bool isCreateHostDir = true;
+
+                    RiUtilityGlobal.Instance.DownloadRootFolderPath = dlg.SelectedPath;
+
+                    int addPathLen = Path.GetFileName(RiUtilityGlobal.Instance.HostDownloadFolderPath).Length + BELOW_HOSTDIR_MAX_PATH;
+                    if (!string.IsNullOrEmpty(RiUtilityGlobal.Instance.DownloadRootFolderPath) &&
+                        RiUtilityGlobal.Instance.DownloadRootFolderPath.Length + addPathLen < MAX_PATH &&
+                        this.IsValidFolder( RiUtilityGlobal.Instance.HostDownloadFolderPath ) )
+                    {
+                        try
                         {
-                            Directory.CreateDirectory(RiUtilityGlobal.Instance.HostDownloadFolderPath);
+                            if (!Directory.Exists(RiUtilityGlobal.Instance.HostDownloadFolderPath))
+                            {
+                                Directory.CreateDirectory(RiUtilityGlobal.Instance.HostDownloadFolderPath);
+                            }
+                        }
+                        catch (Exception)
+                        {
                         }
                     }
-                    catch (Exception)
+                    else
                     {
+                        isCreateHostDir = false;
                     }
+
+                    // If a destination folder or the host folder is missing, an error.
+                    if (!isCreateHostDir || !Directory.Exists(RiUtilityGlobal.Instance.HostDownloadFolderPath))
+                    {
+                        RiUtilityGlobal.Instance.DownloadRootFolderPath = CurrentDownloadFolderPath;
+                        SDCardMessageBox.ShowMessage(((App)System.Windows.Application.Current).MsgBoxEx , SDCardMessageBox.MessageCode.Error_DownloadFolderCreateFailed);
+                        return false;
+                    }
+
+                    this.Control_TextBox_DownloadFolder.Text = RiUtilityGlobal.Instance.DownloadRootFolderPath;
+
+                    // Register registry.
+                    UtilFunction.SetDownloadFolderPathToRegistry(dlg.SelectedPath);
+
+                    // Update file
+                    ReloadFunction(ProgressControl.Type.UpdateDownloadStatus, false, true, true, null);
+
+                    return true;
                 }
-                else
-                {
-                    isCreateHostDir = false;
-                }
-
-                // If a destination folder or the host folder is missing, an error.
-                if (!isCreateHostDir || !Directory.Exists(RiUtilityGlobal.Instance.HostDownloadFolderPath))
-                {
-                    RiUtilityGlobal.Instance.DownloadRootFolderPath = CurrentDownloadFolderPath;
-                    SDCardMessageBox.ShowMessage(((App)System.Windows.Application.Current).MsgBoxEx , SDCardMessageBox.MessageCode.Error_DownloadFolderCreateFailed);
-                    return false;
-                }
-
-                this.Control_TextBox_DownloadFolder.Text = RiUtilityGlobal.Instance.DownloadRootFolderPath;
-
-                // Register registry.
-                UtilFunction.SetDownloadFolderPathToRegistry(dlg.SelectedPath);
-
-                // Update file
-                ReloadFunction(ProgressControl.Type.UpdateDownloadStatus, false, true, true, null);
-
-                return true;
+                return false;
             }
-            return false;
         }
 
         #endregion method
