@@ -226,6 +226,10 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                             }
                         }
                     }
+                    else
+                    {
+                        return false;
+                    }
                 }
                 catch (Exception ex)
                 {
