@@ -151,7 +151,7 @@ namespace Selnevel.AdminTool.AdminTools
         {
             if (msgCode == (int)AdminToolsMessageBox.MessageCode.Error_Other)
             {
-                ShowMessageWithErrorInfo(msgBoxEx, (MessageCode)(msgCode), "test");
+                ShowMessageWithErrorInfo(msgBoxEx, (MessageCode)(msgCode), statusMessage ?? "test");
                 return MessageBoxResult.OK;
             }
             else

@@ -256,7 +256,7 @@ namespace Selnevel.AdminTool.PresetFix
 
             if (2 == msgCode)
             {
-                ShowMessageWithErrorInfo(msgBoxEx, (MessageCode)msgCode, statusMessage);
+                ShowMessageWithErrorInfo(msgBoxEx, (MessageCode)msgCode, statusMessage ?? "test");
                 return MessageBoxResult.OK;
             }
             return ShowMessage(msgBoxEx, (MessageCode)msgCode, statusMessage);

@@ -224,7 +224,7 @@ namespace Selnevel.RecordedVideoUtility.UI
         public static System.Windows.MessageBoxResult ShowMessage(MessageBoxEx msgBoxEx, int msgCode, string statusMessage)
         {
 	    if(msgCode == (int)MessageCode.Error_Other){
-	        ShowMessageWithErrorInfo(msgBoxEx, (MessageCode)msgCode, "test");
+	        ShowMessageWithErrorInfo(msgBoxEx, (MessageCode)msgCode, statusMessage ?? "test");
 		return(MessageBoxResult.OK);
 	    }else{
                 return ShowMessage(msgBoxEx, (MessageCode)msgCode, statusMessage);
