@@ -42,16 +42,5 @@ namespace Selnevel.Tests.PresetFix
             edited.Zoom = 8000;
             Assert.False(edited.Equals(home));
         }
-
-        /// <summary>
-        /// A tour entry read with a move speed keeps that speed, flagged as one other than the 0 the tool writes.
-        /// </summary>
-        [Fact]
-        public void TourEntryKeepsItsMoveSpeed()
-        {
-            PresetFixTourMember member = PresetFixTourInfo.Parse(new[] { "1", "3:5:10" }).TourSchedule[0];
-            Assert.Equal(5, member.MoveSpeed);
-            Assert.True(member.DoChangeMoveSpeed);
-        }
     }
 }

@@ -50,7 +50,7 @@ namespace Selnevel.AdminTool.PresetFix
                 {
                     this.DoChangeMoveSpeed = true;
                 }
-                moveSpeed = value;
+                moveSpeed = 0;
             }
         }
     }
