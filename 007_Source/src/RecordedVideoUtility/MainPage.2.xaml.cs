@@ -510,71 +510,71 @@ namespace Selnevel.RecordedVideoUtility
         /// <returns>Result</returns>
         private bool SelectDownloadFolder()
         {
-            using (System.Windows.Forms.FolderBrowserDialog dlg =
-                new System.Windows.Forms.FolderBrowserDialog())
+            System.Windows.Forms.FolderBrowserDialog dlg =
+                new System.Windows.Forms.FolderBrowserDialog();
+            dlg.SelectedPath = Directory.Exists(RiUtilityGlobal.Instance.DownloadRootFolderPath)
+                ? RiUtilityGlobal.Instance.DownloadRootFolderPath
+                : System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyComputer);
+            dlg.Description = UtilFunction.GetResourceString("Warning_DownloadFolder");
+            dlg.RootFolder = System.Environment.SpecialFolder.MyComputer;
+
+            string CurrentDownloadFolderPath = RiUtilityGlobal.Instance.DownloadRootFolderPath;
+
+            System.Windows.Forms.DialogResult dialogResult = dlg.ShowDialog();
+            dlg.Dispose(); // SelectedPath stays readable after Dispose
+            if (dialogResult == System.Windows.Forms.DialogResult.OK)
             {
-                dlg.SelectedPath = Directory.Exists(RiUtilityGlobal.Instance.DownloadRootFolderPath)
-                    ? RiUtilityGlobal.Instance.DownloadRootFolderPath
-                    : System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyComputer);
-                dlg.Description = UtilFunction.GetResourceString("Warning_DownloadFolder");
-                dlg.RootFolder = System.Environment.SpecialFolder.MyComputer;
-
-                string CurrentDownloadFolderPath = RiUtilityGlobal.Instance.DownloadRootFolderPath;
-
-                if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                if (string.Compare(RiUtilityGlobal.Instance.DownloadRootFolderPath, dlg.SelectedPath, true) == 0)
                 {
-                    if (string.Compare(RiUtilityGlobal.Instance.DownloadRootFolderPath, dlg.SelectedPath, true) == 0)
-                    {
-                        return true;
-                    }
-
-                    // Make download folder.
-
-                    bool isCreateHostDir = true;
-
-                    RiUtilityGlobal.Instance.DownloadRootFolderPath = dlg.SelectedPath;
-
-                    int addPathLen = Path.GetFileName(RiUtilityGlobal.Instance.HostDownloadFolderPath).Length + BELOW_HOSTDIR_MAX_PATH;
-                    if (!string.IsNullOrEmpty(RiUtilityGlobal.Instance.DownloadRootFolderPath) &&
-                        RiUtilityGlobal.Instance.DownloadRootFolderPath.Length + addPathLen < MAX_PATH &&
-                        this.IsValidFolder( RiUtilityGlobal.Instance.HostDownloadFolderPath ) )
-                    {
-                        try
-                        {
-                            if (!Directory.Exists(RiUtilityGlobal.Instance.HostDownloadFolderPath))
-                            {
-                                Directory.CreateDirectory(RiUtilityGlobal.Instance.HostDownloadFolderPath);
-                            }
-                        }
-                        catch (Exception)
-                        {
-                        }
-                    }
-                    else
-                    {
-                        isCreateHostDir = false;
-                    }
-
-                    // If a destination folder or the host folder is missing, an error.
-                    if (!isCreateHostDir || !Directory.Exists(RiUtilityGlobal.Instance.HostDownloadFolderPath))
-                    {
-                        RiUtilityGlobal.Instance.DownloadRootFolderPath = CurrentDownloadFolderPath;
-                        SDCardMessageBox.ShowMessage(((App)System.Windows.Application.Current).MsgBoxEx , SDCardMessageBox.MessageCode.Error_DownloadFolderCreateFailed);
-                        return false;
-                    }
-
-                    this.Control_TextBox_DownloadFolder.Text = RiUtilityGlobal.Instance.DownloadRootFolderPath;
-
-                    // Register registry.
-                    UtilFunction.SetDownloadFolderPathToRegistry(dlg.SelectedPath);
-
-                    // Update file
-                    ReloadFunction(ProgressControl.Type.UpdateDownloadStatus, false, true, true, null);
-
                     return true;
                 }
-                return false;
+
+                // Make download folder.
+
+                bool isCreateHostDir = true;
+
+                RiUtilityGlobal.Instance.DownloadRootFolderPath = dlg.SelectedPath;
+
+                int addPathLen = Path.GetFileName(RiUtilityGlobal.Instance.HostDownloadFolderPath).Length + BELOW_HOSTDIR_MAX_PATH;
+                if (!string.IsNullOrEmpty(RiUtilityGlobal.Instance.DownloadRootFolderPath) &&
+                    RiUtilityGlobal.Instance.DownloadRootFolderPath.Length + addPathLen < MAX_PATH &&
+                    this.IsValidFolder( RiUtilityGlobal.Instance.HostDownloadFolderPath ) )
+                {
+                    try
+                    {
+                        if (!Directory.Exists(RiUtilityGlobal.Instance.HostDownloadFolderPath))
+                        {
+                            Directory.CreateDirectory(RiUtilityGlobal.Instance.HostDownloadFolderPath);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+                else
+                {
+                    isCreateHostDir = false;
+                }
+
+                // If a destination folder or the host folder is missing, an error.
+                if (!isCreateHostDir || !Directory.Exists(RiUtilityGlobal.Instance.HostDownloadFolderPath))
+                {
+                    RiUtilityGlobal.Instance.DownloadRootFolderPath = CurrentDownloadFolderPath;
+                    SDCardMessageBox.ShowMessage(((App)System.Windows.Application.Current).MsgBoxEx , SDCardMessageBox.MessageCode.Error_DownloadFolderCreateFailed);
+                    return false;
+                }
+
+                this.Control_TextBox_DownloadFolder.Text = RiUtilityGlobal.Instance.DownloadRootFolderPath;
+
+                // Register registry.
+                UtilFunction.SetDownloadFolderPathToRegistry(dlg.SelectedPath);
+
+                // Update file
+                ReloadFunction(ProgressControl.Type.UpdateDownloadStatus, false, true, true, null);
+
+                return true;
             }
+            return false;
         }
 
         #endregion method
