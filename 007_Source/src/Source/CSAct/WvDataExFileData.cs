@@ -358,42 +358,49 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                         if (1 < cnt)
                         {
                             line = ReadLine();
-                            if (line.CompareTo("--boundary--") == 0)
+                            if (line.StartsWith("--boundary"))
                             {
-                                retry = false;
-                                break;
-                            }
-                            else if (line.CompareTo("--boundary") != 0)
-                            {
-                                break;
-                            }
-                            contentType = ReadLine();
-                            if (contentType.CompareTo(CONTENT_TYPE_IMAGE) != 0)
-                            {
-                                break;
-                            }
-                            contentLength = ReadLine();
-                            int length = GetImageSizeByContentLength(contentLength);
-                            if (length <= 0)
-                            {
-                                break;
-                            }
+                                if (line.CompareTo("--boundary--") == 0)
+                                {
+                                    retry = false;
+                                    break;
+                                }
+                                else if (line.CompareTo("--boundary") != 0)
+                                {
+                                    break;
+                                }
+                                contentType = ReadLine();
+                                if (contentType.CompareTo(CONTENT_TYPE_IMAGE) != 0)
+                                {
+                                    break;
+                                }
+                                contentLength = ReadLine();
+                                int length = GetImageSizeByContentLength(contentLength);
+                                if (length <= 0)
+                                {
+                                    break;
+                                }
 
-                            // 空白取得
-                            ReadLine();
+                                // 空白取得
+                                ReadLine();
 
-                            // ファイルのbyte取得
-                            byte[] data = ReadByte(length);
-                            if (data == null)
+                                // ファイルのbyte取得
+                                byte[] data = ReadByte(length);
+                                if (data == null)
+                                {
+                                    break;
+                                }
+
+                                if (ExFileDataGetProgressChanged != null)
+                                {
+                                    ExFileDataGetProgressChanged("", data);
+                                }
+                                imageListCnt++;
+                            }
+                            else
                             {
                                 break;
                             }
-
-                            if (ExFileDataGetProgressChanged != null)
-                            {
-                                ExFileDataGetProgressChanged("", data);
-                            }
-                            imageListCnt++;
                         }
                         else
                         {
