@@ -391,7 +391,7 @@ namespace Selnevel.RecordedVideoUtility
                     continue;
                 }
 
-                if (string.Compare(saveFileName, 0, pathStr.ToString() + @"\", 0, pathStr.Length + 1) == 0)
+                if (string.Compare(saveFileName, 0, pathStr.ToString() + @"\", 0, pathStr.Length + 1, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     return false;
                 }
@@ -399,7 +399,7 @@ namespace Selnevel.RecordedVideoUtility
                 if (csidl[index] == CSIDL_PROGRAM_FILES && pathStr.Length >= STR_X86.Length && string.Compare(pathStr.ToString().Substring(pathStr.Length - STR_X86.Length, STR_X86.Length), STR_X86) == 0)
                 {
                     string checkStr = pathStr.ToString().Substring(0, pathStr.Length - STR_X86.Length);
-                    if (string.Compare(saveFileName, 0, checkStr + @"\", 0, checkStr.Length + 1) == 0)
+                    if (string.Compare(saveFileName, 0, checkStr + @"\", 0, checkStr.Length + 1, StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         return false;
                     }
@@ -412,7 +412,7 @@ namespace Selnevel.RecordedVideoUtility
                     {
                         string root = checkStr.Substring(0, 3);
                         checkStr = root + STR_APP_DATA;
-                        if (string.Compare(saveFileName, 0, checkStr + @"\", 0, checkStr.Length + 1) == 0)
+                        if (string.Compare(saveFileName, 0, checkStr + @"\", 0, checkStr.Length + 1, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             return false;
                         }
