@@ -45,8 +45,9 @@ namespace Selnevel.Tests.Mov
 
         /// <summary>
         /// The decoder beside the program, where the download puts it, plays the camera's H.264 recording (10 frames
-        /// of 200 ms, key frames 1 and 6) frame by frame, across the second key frame, then on to the end: each
-        /// picture of the recording's size with its time. (Mono loads the decoder stand-in built for this machine.)
+        /// of 200 ms, key frames 1 and 6) frame by frame, across the second key frame, then on to the end; the last
+        /// frame, and a frame forward from it, show the last: each picture of the recording's size with its time.
+        /// (Mono loads the decoder stand-in built for this machine.)
         /// </summary>
         [Fact]
         public void DecoderPlaysRecording()
@@ -95,51 +96,8 @@ namespace Selnevel.Tests.Mov
                 }
 
                 Assert.Equal(new[] { "160x90 1400", "160x90 1600", "160x90 1800" }, play(manager.WriteFrameAdd(), 3));
-            }
-            finally
-            {
-                downloader.DeleteH264Decoder();
-            }
-        }
-
-        /// <summary>
-        /// A frame forward from the last frame of the recording shows the last frame (1800 ms) again.
-        /// </summary>
-        [Fact]
-        public void NextFrameAfterTheLastShowsTheLast()
-        {
-            var downloader = new H264DecDownloader();
-            downloader.DeleteH264Decoder();
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "linux", "H264DecodeController.dll"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "H264DecodeController.dll"));
-            try
-            {
-                var times = new List<double>();
-                var pictureCame = new AutoResetEvent(false);
-                H264DecoderManager manager = null;
-                manager = new H264DecoderManager(image =>
-                {
-                    lock (times)
-                    {
-                        DateTime[] list = manager.GetFrameTimeList();
-                        int index = manager.CurrentFrameCount++;
-                        times.Add(list != null && index < list.Length ? (list[index] - manager.GetVideoStartTime()).TotalMilliseconds : -1);
-                    }
-
-                    pictureCame.Set();
-                });
-                Assert.True(manager.AnalyzeData(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "defaults", "sdcard", "M00_001.mov")), "M00_001"));
-                foreach (Func<bool> write in new Func<bool>[] { manager.WriteLastFrame, manager.WriteNextFrame })
-                {
-                    Assert.True(write());
-                    Assert.True(pictureCame.WaitOne(5000));
-                    Thread.Sleep(100);
-                    manager.StopDecode();
-                    lock (times)
-                    {
-                        Assert.Equal(new double[] { 1800 }, times);
-                        times.Clear();
-                    }
-                }
+                Assert.Equal(new[] { "160x90 1800" }, play(manager.WriteLastFrame(), 1));
+                Assert.Equal(new[] { "160x90 1800" }, play(manager.WriteNextFrame(), 1));
             }
             finally
             {
