@@ -152,8 +152,9 @@ namespace Selnevel.Tests.RecordedVideoUtility
         }
 
         /// <summary>
-        /// Download: a stream JPEG (exmem data) and an event JPEG (ExFileData) are written as the card
-        /// holds them; a recording asked for in another format is refused as overwritten.
+        /// Download: a stream JPEG (exmem data, to a file and to a buffer), an event JPEG and a movie (ExFileData,
+        /// the .mov sent as application/octet-stream) are written as the card holds them; a recording asked for in
+        /// another format is refused as overwritten.
         /// </summary>
         [Fact]
         public void DownloadWritesTheRecordings()
@@ -169,42 +170,14 @@ namespace Selnevel.Tests.RecordedVideoUtility
                 Assert.True(communicator.GetFileData(BaseMovieData.RecType.EVNT, "E00_001", Path.Combine(folder, "-001000-E00_001.jpg")));
                 Assert.Equal(CardFile(camera, "00_002.jpg"), File.ReadAllBytes(Path.Combine(folder, "-000001-00_002.jpg")));
                 Assert.Equal(CardFile(camera, "E00_001.jpg"), File.ReadAllBytes(Path.Combine(folder, "-001000-E00_001.jpg")));
+                byte[] data = null;
+                Assert.True(communicator.GetFileData(BaseMovieData.RecType.STRM, "00_002", Path.Combine(folder, "-000001-00_002.jpg"), ref data));
+                Assert.Equal(CardFile(camera, "00_002.jpg"), data);
 
                 Assert.False(communicator.GetFileData(BaseMovieData.RecType.MANL, "M00_001", Path.Combine(folder, "-002000-M00_001.jpg")));
                 Assert.Equal(CameraCommunicator.CameraCommunicationResult.FileTypeChange, communicator.cameraCommunicationResult);
-            }
-        }
-
-        /// <summary>
-        /// Download of a .mov: the card's movie (sent as application/octet-stream) is written as the card holds it.
-        /// </summary>
-        [Fact]
-        public void DownloadWritesAMovie()
-        {
-            using (var camera = new TestCamera())
-            {
-                var communicator = Start(camera);
-                var path = Path.Combine(camera.StateFolder, "-002000-M00_001.mov");
-                Assert.True(communicator.GetFileData(BaseMovieData.RecType.MANL, "M00_001", path));
-                Assert.Equal(CardFile(camera, "M00_001.mov"), File.ReadAllBytes(path));
-            }
-        }
-
-        /// <summary>
-        /// Download of a stream image to a file and a buffer: both get the card's JPEG.
-        /// </summary>
-        [Fact]
-        public void DownloadFillsTheBufferOfAStreamImage()
-        {
-            using (var camera = new TestCamera())
-            {
-                var communicator = Start(camera);
-                Assert.Equal(0, communicator.Lock());
-                var path = Path.Combine(camera.StateFolder, "-000001-00_002.jpg");
-                byte[] data = null;
-                Assert.True(communicator.GetFileData(BaseMovieData.RecType.STRM, "00_002", path, ref data));
-                Assert.Equal(CardFile(camera, "00_002.jpg"), data);
-                Assert.Equal(data, File.ReadAllBytes(path));
+                Assert.True(communicator.GetFileData(BaseMovieData.RecType.MANL, "M00_001", Path.Combine(folder, "-002000-M00_001.mov")));
+                Assert.Equal(CardFile(camera, "M00_001.mov"), File.ReadAllBytes(Path.Combine(folder, "-002000-M00_001.mov")));
             }
         }
 
