@@ -14,14 +14,14 @@ namespace Selnevel.AdminTool.AdminTools
     public partial class App
     {
         /// <summary>
-        /// The tools' programs by the name of their XBAP: the part folder beside 002_Code and the program.
+        /// The tools' programs by the name of their XBAP: the part folder beside AdminTools and the program.
         /// </summary>
         private static readonly Dictionary<string, string[]> ToolPrograms = new Dictionary<string, string[]>()
         {
-            { "log", new[] { "003_Log", "Log.exe" } },
-            { "mask", new[] { "004_mask", "Mask.exe" } },
-            { "presetfix", new[] { "006_AdminTool", "PresetFix.exe" } },
-            { "record", new[] { "007_Source", "RecordedVideoUtility.exe" } },
+            { "log", new[] { "Log", "Log.exe" } },
+            { "mask", new[] { "Mask", "Mask.exe" } },
+            { "presetfix", new[] { "PresetFix", "PresetFix.exe" } },
+            { "record", new[] { "RecordedVideoUtility", "RecordedVideoUtility.exe" } },
         };
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Selnevel.AdminTool.AdminTools
             {
                 if (ToolPrograms.TryGetValue(page.EndsWith("40") ? page.Substring(0, page.Length - 2) : page, out tool))
                 {
-                    Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace("002_Code", tool[0]), tool[1]));
+                    Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace(Path.DirectorySeparatorChar + "AdminTools" + Path.DirectorySeparatorChar, Path.DirectorySeparatorChar + tool[0] + Path.DirectorySeparatorChar), tool[1]));
                 }
                 else if (!e.Uri.LocalPath.EndsWith(".xbap"))
                 {
