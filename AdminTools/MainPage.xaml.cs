@@ -160,8 +160,8 @@ namespace Selnevel.AdminTool.AdminTools
             {
                 if (CLRInfo.GetRuntimeMajorVersion() >= 4)
                 {
-                    Assembly aesInfo = Assembly.GetEntryAssembly();
-                    Assembly assemblyInfo = Assembly.LoadFrom(aesInfo.Location.Substring(0, aesInfo.Location.LastIndexOf(@"\")) + "/" + "JsXbapIF40.dll");
+                    Assembly entryAssembly = Assembly.GetEntryAssembly();
+                    Assembly assemblyInfo = Assembly.LoadFrom(entryAssembly.Location.Substring(0, entryAssembly.Location.LastIndexOf(@"\")) + "/" + "JsXbapIF40.dll");
 
                     Type CallJSFunction = assemblyInfo.GetType("JsXbapIF40.CallJSFunction");
                     object result = CallJSFunction.InvokeMember("InitInterface", BindingFlags.InvokeMethod, null, null, new object[] { new CallbackFromJS(this) });
@@ -417,8 +417,8 @@ namespace Selnevel.AdminTool.AdminTools
                 // focus() しても他のウインドウに呼び出し元が隠れてしまう場合があるので、改めて JavaScript から表示する
                 if (CLRInfo.GetRuntimeMajorVersion() >= 4)
                 {
-                    Assembly aesInfo = Assembly.GetEntryAssembly();
-                    Assembly assemblyInfo = Assembly.LoadFrom(aesInfo.Location.Substring(0, aesInfo.Location.LastIndexOf(@"\")) + "/" + "JsXbapIF40.dll");
+                    Assembly entryAssembly = Assembly.GetEntryAssembly();
+                    Assembly assemblyInfo = Assembly.LoadFrom(entryAssembly.Location.Substring(0, entryAssembly.Location.LastIndexOf(@"\")) + "/" + "JsXbapIF40.dll");
 
                     Type CallJSFunction = assemblyInfo.GetType("JsXbapIF40.CallJSFunction");
                     CallJSFunction.InvokeMember("SetWindowTitle", BindingFlags.InvokeMethod, null, null, new object[] { true, Control_UserControl_LoginControl.HostName, Control_UserControl_LoginControl.PortNumber, Control_UserControl_LoginControl.IsUseSSL });
@@ -819,9 +819,9 @@ namespace Selnevel.AdminTool.AdminTools
         /// <summary>ページへ遷移するリンクボタン押下時処理</summary>
         private void Control_Button_Click(object sender, RoutedEventArgs e)
         {
-            Button obj = (sender as Button);
+            Button button = (sender as Button);
 
-            if ((Application.Current != null) && (BrowserInteropHelper.Source != null) && (obj != null))
+            if ((Application.Current != null) && (BrowserInteropHelper.Source != null) && (button != null))
             {
                 // Main管の情報（改行、スペース、TAB除去済）
                 ConnectionData oriData = ((App)Application.Current).ConnectData;
@@ -847,28 +847,28 @@ namespace Selnevel.AdminTool.AdminTools
 
                 string page = string.Empty;
                 Hyperlink masterHyperlink = null;
-                WindowSearchTimer wwst = null;
-                switch (obj.Name)
+                WindowSearchTimer searchTimer = null;
+                switch (button.Name)
                 {
                     // マスク編集ページへ遷移する場合
                     case "Control_Button_Mask":
                         page = "mask.xbap";
                         masterHyperlink = Control_Hyperlink_Mask;
-                        wwst = searchWindowTimer;
+                        searchTimer = searchWindowTimer;
                         isAdminToolOpening = true;
                         break;
                     // パノラマ編集ページへ遷移する場合
                     case "Control_Button_Panorama":
                         page = "panorama.xbap";
                         masterHyperlink = Control_Hyperlink_Panorama;
-                        wwst = searchWindowTimer;
+                        searchTimer = searchWindowTimer;
                         isAdminToolOpening = true;
                         break;
                     // 利用範囲制限編集ページへ遷移する場合
                     case "Control_Button_ViewRestrict":
                         page = "viewrestrict.xbap";
                         masterHyperlink = Control_Hyperlink_ViewRestrict;
-                        wwst = searchWindowTimer;
+                        searchTimer = searchWindowTimer;
                         isAdminToolOpening = true;
                         break;
 
@@ -887,14 +887,14 @@ namespace Selnevel.AdminTool.AdminTools
                         }
 
                         masterHyperlink = Control_Hyperlink_Preset;
-                        wwst = searchWindowTimer;
+                        searchTimer = searchWindowTimer;
                         isAdminToolOpening = true;
                         break;
                     // インテリジェント編集
                     case "Control_Button_Intelligent":
                         page = "intelligent.xbap";
                         masterHyperlink = Control_Hyperlink_Intelligent;
-                        wwst = searchWindowTimer;
+                        searchTimer = searchWindowTimer;
                         isAdminToolOpening = true;
                         break;
 
@@ -902,14 +902,14 @@ namespace Selnevel.AdminTool.AdminTools
                     case "Control_Button_Log":
                         page = "log.xbap";
                         masterHyperlink = Control_Hyperlink_Log;
-                        wwst = searchWindowTimerForLog;
+                        searchTimer = searchWindowTimerForLog;
                         isLogOpening = true;
                         break;
                     // レコードエディタ
                     case "Control_Button_Record":
                         page = "record.xbap";
                         masterHyperlink = Control_Hyperlink_Record;
-                        wwst = searchWindowTimerForRecord;
+                        searchTimer = searchWindowTimerForRecord;
                         isRecordOpening = true;
                         break;
                     default:
@@ -992,8 +992,8 @@ namespace Selnevel.AdminTool.AdminTools
                             // window.open
                             if (CLRInfo.GetRuntimeMajorVersion() >= 4)
                             {
-                                Assembly aesInfo = Assembly.GetEntryAssembly();
-                                Assembly assemblyInfo = Assembly.LoadFrom(aesInfo.Location.Substring(0, aesInfo.Location.LastIndexOf(@"\")) + "/" + "JsXbapIF40.dll");
+                                Assembly entryAssembly = Assembly.GetEntryAssembly();
+                                Assembly assemblyInfo = Assembly.LoadFrom(entryAssembly.Location.Substring(0, entryAssembly.Location.LastIndexOf(@"\")) + "/" + "JsXbapIF40.dll");
 
                                 Type CallJSFunction = assemblyInfo.GetType("JsXbapIF40.CallJSFunction");
                                 CallJSFunction.InvokeMember("OpenToolWindow", BindingFlags.InvokeMethod, null, null, new object[] { addr });
@@ -1010,9 +1010,9 @@ namespace Selnevel.AdminTool.AdminTools
                         catch (Exception exception)
                         {
                             // 開けなかったツールの起動中状態を戻してエラーを表示する
-                            isAdminToolOpening &= (wwst != searchWindowTimer);
-                            isLogOpening &= (wwst != searchWindowTimerForLog);
-                            isRecordOpening &= (wwst != searchWindowTimerForRecord);
+                            isAdminToolOpening &= (searchTimer != searchWindowTimer);
+                            isLogOpening &= (searchTimer != searchWindowTimerForLog);
+                            isRecordOpening &= (searchTimer != searchWindowTimerForRecord);
                             SetEnableAdminToolButtons();
                             AdminToolsMessageBox.ShowMessageWithErrorInfo(((App)Application.Current).MsgBoxEx, AdminToolsMessageBox.MessageCode.Warning_OpenFailed, exception.Message);
                         }
@@ -1052,7 +1052,7 @@ namespace Selnevel.AdminTool.AdminTools
                             addr += BrowserInteropHelper.Source.IsFile ? "?" : "&";
                             addr += "pid=" + pID;
 
-                            string addString = obj.Name.Replace("Control_Button", string.Empty);
+                            string addString = button.Name.Replace("Control_Button", string.Empty);
                             string pageWidthKey = "Other_Width" + addString;
                             string pageHeightKey = "Other_Height" + addString;
 
@@ -1118,8 +1118,8 @@ namespace Selnevel.AdminTool.AdminTools
                             }
 
                             // window.open
-                            ((DispatcherTimer)wwst).Tag = new object[] { page, pID, AdminToolsString.GetString("Other" + addString + "ApplicationName"), host, width, height };
-                            ((DispatcherTimer)wwst).Start();
+                            ((DispatcherTimer)searchTimer).Tag = new object[] { page, pID, AdminToolsString.GetString("Other" + addString + "ApplicationName"), host, width, height };
+                            ((DispatcherTimer)searchTimer).Start();
                         }
 
                         // １つ目として情報を設定する
