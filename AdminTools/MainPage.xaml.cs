@@ -151,7 +151,7 @@ namespace Selnevel.AdminTool.AdminTools
             // ページを表示する場所がファイルでない場合は設定ページへのリンクボタンを表示
             if ((BrowserInteropHelper.Source != null) && !BrowserInteropHelper.Source.IsFile)
             {
-                ((UIElement)Control_Button_SettingPage).Visibility = Visibility.Visible;
+                Control_Button_SettingPage.Visibility = Visibility.Visible;
             }
 
             // 言語モードの設定
@@ -659,9 +659,9 @@ namespace Selnevel.AdminTool.AdminTools
                             break;
                         default:
                             {
-                                if (((WebException)exception).Message.StartsWith("Livescope-Status:"))
+                                if (exception.Message.StartsWith("Livescope-Status:"))
                                 {
-                                    string getSubs = ((WebException)exception).Message.Substring(17, 3);
+                                    string getSubs = exception.Message.Substring(17, 3);
                                     switch (getSubs)
                                     {
                                         // 最大接続数オーバー
@@ -1118,8 +1118,8 @@ namespace Selnevel.AdminTool.AdminTools
                             }
 
                             // window.open
-                            ((DispatcherTimer)searchTimer).Tag = new object[] { page, pID, AdminToolsString.GetString("Other" + addString + "ApplicationName"), host, width, height };
-                            ((DispatcherTimer)searchTimer).Start();
+                            searchTimer.Tag = new object[] { page, pID, AdminToolsString.GetString("Other" + addString + "ApplicationName"), host, width, height };
+                            searchTimer.Start();
                         }
 
                         // １つ目として情報を設定する
