@@ -74,28 +74,28 @@ namespace Selnevel.RecordedVideoUtility.Logic
                     return false;
                 }
 
-                foreach (var tmp in indexDataList)
+                foreach (var indexData in indexDataList)
                 {
                     LocalMovieData indexLocalData = new LocalMovieData();
-                    indexLocalData.Codec = tmp.Codec;
-                    indexLocalData.RecordType = tmp.RecordType;
-                    indexLocalData.DateOffset = tmp.DateOffset;
-                    indexLocalData.PcFolderPath = System.IO.Path.Combine(downloadFolderPath, UtilFunction.GetMoiveFolderName(tmp));
+                    indexLocalData.Codec = indexData.Codec;
+                    indexLocalData.RecordType = indexData.RecordType;
+                    indexLocalData.DateOffset = indexData.DateOffset;
+                    indexLocalData.PcFolderPath = System.IO.Path.Combine(downloadFolderPath, UtilFunction.GetMoiveFolderName(indexData));
                     indexLocalData.Load(worker);
                     RiUtilityGlobal.Instance.IndexMng.SetLocalIndexData(indexLocalData);
                 }
                 RiUtilityGlobal.Instance.IndexMng.Merge(true, true);
 
-                foreach (var tmp in indexDataList)
+                foreach (var indexData in indexDataList)
                 {
-                    tmp.GetDownloadableImageIdList();
+                    indexData.GetDownloadableImageIdList();
                 }
 
                 progressControl.Dispatcher.Invoke(DispatcherPriority.Input, new Action(() =>
                     {
                         progressControl.ProgressMaximum = indexDataList.Count;
                     }));
-                worker.ReportProgress(0);
+                worker.ReportProgress((int)ProgressReportType.INITIALIZE);
 
                 foreach (IndexData indexData in indexDataList)
                 {
@@ -128,8 +128,8 @@ namespace Selnevel.RecordedVideoUtility.Logic
                     }
                     LocalMovieData localData = indexData.LocalIndexData;
                     string localFileFullPath = string.Empty;
-                    string tempindexData = string.Empty;
-                    worker.ReportProgress(1);
+                    string fileNameBase = string.Empty;
+                    worker.ReportProgress((int)ProgressReportType.DOING);
                     foreach (var pullUpFileId in pullUpFileLists)
                     {
                         if (worker.CancellationPending)
@@ -137,12 +137,12 @@ namespace Selnevel.RecordedVideoUtility.Logic
                             break;
                         }
 
-                        tempindexData = "-";
-                        tempindexData += pullUpFileId.Date.ToString("HHmmss");
-                        tempindexData += "-";
-                        tempindexData += pullUpFileId.Id.ToString();
+                        fileNameBase = "-";
+                        fileNameBase += pullUpFileId.Date.ToString("HHmmss");
+                        fileNameBase += "-";
+                        fileNameBase += pullUpFileId.Id.ToString();
 
-                        localFileFullPath = System.IO.Path.Combine(saveFolderPath, tempindexData);
+                        localFileFullPath = System.IO.Path.Combine(saveFolderPath, fileNameBase);
 
                         if (indexData.Codec == BaseMovieData.CodecType.JPEG)
                         {
@@ -162,7 +162,7 @@ namespace Selnevel.RecordedVideoUtility.Logic
                             return false;
                         }
                         string searchPattern = "*";
-                        searchPattern += tempindexData;
+                        searchPattern += fileNameBase;
                         if (indexData.Codec == BaseMovieData.CodecType.H264)
                         {
                             searchPattern += ".mov";
@@ -187,8 +187,8 @@ namespace Selnevel.RecordedVideoUtility.Logic
                         }
                         else
                         {
-                            int dallCodeIndex = files[0].Name.IndexOf('.');
-                            tempindexData = files[0].Name.Substring(0, dallCodeIndex);
+                            int dotIndex = files[0].Name.IndexOf('.');
+                            fileNameBase = files[0].Name.Substring(0, dotIndex);
                             localFileFullPath = System.IO.Path.Combine(saveFolderPath, files[0].Name);
                         }
                         if (File.Exists(localFileFullPath) && CheckTimeRange(indexData, localFileFullPath) == false)
