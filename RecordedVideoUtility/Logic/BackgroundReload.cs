@@ -188,15 +188,15 @@ namespace Selnevel.RecordedVideoUtility.Logic
                 // IP接続のイベント検索を実施する
                 Network.WvHttpExmem exmem = RiUtilityGlobal.Instance.CameraCommunicator.Exmem;
                 List<TimeUnitObject> jpgObjectList = new List<TimeUnitObject>();
-                int httpStat = (int)exmem.GetFileList(ref jpgObjectList, worker);
+                Network.WvHttpExmem.ErrorCode fileListResult = exmem.GetFileList(ref jpgObjectList, worker);
 
-                if (httpStat == 301)
+                if (fileListResult == Network.WvHttpExmem.ErrorCode.CODE_ERROR_301)
                     {
                         this.ErrorMessageCode = UI.SDCardMessageBox.MessageCode.Warning_NoSd;
                         return false;
                     }
 
-                if (httpStat == 204)
+                if (fileListResult == Network.WvHttpExmem.ErrorCode.CODE_ERROR_204)
                     {
                         this.ErrorMessageCode = UI.SDCardMessageBox.MessageCode.Warning_UrgedRestart;
                         return false;
@@ -387,8 +387,8 @@ namespace Selnevel.RecordedVideoUtility.Logic
 
                         if (arr.Length >= 5)
                         {
-                            System.IO.FileInfo[] mp4FileArray = recFolder.GetFiles();
-                            if (mp4FileArray != null && mp4FileArray.Length > 0)
+                            System.IO.FileInfo[] movieFileArray = recFolder.GetFiles();
+                            if (movieFileArray != null && movieFileArray.Length > 0)
                             {
                                 string saveDate = arr[2];
                                 string recStr = arr[3].ToUpper();
