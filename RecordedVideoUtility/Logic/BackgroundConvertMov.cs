@@ -353,7 +353,7 @@ namespace Selnevel.RecordedVideoUtility.Logic
                         movConvertor = new MovConvertor();
 
                         // 時間指定を正しく行うために、timeOffsetを加算しておく。
-                        DateTime outputDate = imageId.Date.AddMinutes(indexData.DateOffset * Selnevel.Common.Constants.MinutesPerHour);;
+                        DateTime outputDate = imageId.Date.AddMinutes(indexData.DateOffset * Selnevel.Common.Constants.MinutesPerHour);
 
                         createFilePath = System.IO.Path.Combine(destination, String.Format("{0}.mov", outputDate.ToString(UtilFunction.GetResourceString("Format_Snapshot"))));
                         if ((260) <= createFilePath.Length) // Pathは259文字で終了(APIでは260文字扱い)
@@ -389,14 +389,14 @@ namespace Selnevel.RecordedVideoUtility.Logic
                         {
                             using (BinaryReader binaryRead = new BinaryReader(fileStream))
                             {
-                                using (H264DataExtractor crop = new H264DataExtractor())
+                                using (H264DataExtractor extractor = new H264DataExtractor())
                                 {
                                     if (null != fileStream && null != binaryRead)
                                     {
-                                        crop.AnalyzeMoov(binaryRead.ReadBytes((int)fileInfo.Length));
+                                        extractor.AnalyzeMoov(binaryRead.ReadBytes((int)fileInfo.Length));
 
                                         H264DataExtractor.Frame[] frames = null;
-                                        if (false == crop.GetVideoFrame(ref frames))
+                                        if (false == extractor.GetVideoFrame(ref frames))
                                         {
                                             return false;
                                         }
@@ -417,7 +417,7 @@ namespace Selnevel.RecordedVideoUtility.Logic
                                                 var nextId = imageIdList[j+1];
 
                                                 // 最終コマ->次のコマの目標までの時間を計算する。
-                                                var delayToNext = nextId.Date - crop.VideoEndTime;
+                                                var delayToNext = nextId.Date - extractor.VideoEndTime;
 
                                                 // 一コマを超える差分の時は、最終コマの表示を遅らせて補正する。
                                                 // 1/2 TPS(0.05 sec) の2コマごと次の動画になる場合でも、
