@@ -332,14 +332,14 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
         private void ExFileDataGetWorker(object sender, DoWorkEventArgs args)
         {
             object[] arguments = args.Argument as object[];
-            ExFileDataParameter type = (ExFileDataParameter)arguments[0];
+            ExFileDataParameter parameter = (ExFileDataParameter)arguments[0];
             BackgroundWorker worker = sender as BackgroundWorker;
 
             try
             {
                 // コマンドの送信
 
-                string command = GetCommandString(type);
+                string command = GetCommandString(parameter);
 
                 if (!(string.IsNullOrEmpty(command)) && Connect(command, requestSettings))
                 {
@@ -348,7 +348,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                     string line = string.Empty;
                     string contentType = string.Empty;
                     string contentLength = string.Empty;
-                    int cnt = type.idList != null ? type.idList.Count() : 0;
+                    int cnt = parameter.idList != null ? parameter.idList.Count() : 0;
                     int imageListCnt = 0;
 
                     while (true)
@@ -409,9 +409,9 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                             if (ExFileDataGetProgressChanged != null)
                             {
                                 string id = "";
-                                if (type.idList != null)
+                                if (parameter.idList != null)
                                 {
-                                    id = type.idList[0];
+                                    id = parameter.idList[0];
                                 }
 
                                 ExFileDataGetProgressChanged(id, data);

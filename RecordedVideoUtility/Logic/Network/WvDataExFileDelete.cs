@@ -77,13 +77,12 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                 return;
             }
 
-            List<String> idList = new List<string>();
             try
             {
                 // 通信処理
                 if (Connect(command, requestSettings))
                 {
-                    string line = ReadAllString();
+                    ReadAllString();
                 }
             }
             catch (Exception ex)

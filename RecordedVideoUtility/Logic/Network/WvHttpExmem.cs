@@ -487,9 +487,9 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                         {
                             continue;
                         }
-                        int ch = 0;
-                        int.TryParse(line.Substring(22, 1), out ch);
-                        lastEntry = new TimeUnitObject(dt.ToString("yyyyMMddHH"), ch);
+                        int summerTimeOffset = 0;
+                        int.TryParse(line.Substring(22, 1), out summerTimeOffset);
+                        lastEntry = new TimeUnitObject(dt.ToString("yyyyMMddHH"), summerTimeOffset);
                         
                         // リストの末尾（=最新の時刻）から走査
                         int i = timeUnitList.Count;
@@ -557,7 +557,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                 long imageSize = 0;
                 long dwordImageSize = 0;
 
-                byte[] data64 = command.ResponseResult as byte[];
+                byte[] imageData = command.ResponseResult as byte[];
 
                 // Get the size of the image to pick out the timestamp.
                 int indexImageNameStart = dstPath.IndexOf("\\-");
@@ -566,22 +566,22 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                 if ((indexImageNameStart > 0) && (dstPath.IndexOf(".jpg") > 0))
                 {
                     int seekOffset = 18;
-                    dwordImageSize = data64[seekOffset++];
+                    dwordImageSize = imageData[seekOffset++];
                     imageSize = (dwordImageSize << 24);
-                    dwordImageSize = data64[seekOffset++];
+                    dwordImageSize = imageData[seekOffset++];
                     imageSize += (dwordImageSize << 16);
-                    dwordImageSize = data64[seekOffset++];
+                    dwordImageSize = imageData[seekOffset++];
                     imageSize += (dwordImageSize << 8);
 
-                    imageSize += data64[seekOffset++];
+                    imageSize += imageData[seekOffset++];
 
                     DateTime dtStartPoint = new DateTime(1970, 1, 1, 0, 0, 0);
                     DateTime startTime = new DateTime(dtStartPoint.Ticks + imageSize * 10000000);
 
                     seekOffset += 18;
-                    dwordImageSize = data64[seekOffset++];
+                    dwordImageSize = imageData[seekOffset++];
                     imageSize = (dwordImageSize << 8);
-                    imageSize += data64[seekOffset++];
+                    imageSize += imageData[seekOffset++];
 
                     DateTime imageTime = new DateTime(startTime.Ticks + imageSize * 10000);
 
@@ -594,7 +594,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                     using (BinaryWriter bw = new BinaryWriter(fs))
                     {
                         // 一括で書き込みを行う。
-                        bw.Write(data64);
+                        bw.Write(imageData);
                     }
                 }
             }
