@@ -64,7 +64,7 @@ namespace Selnevel.RecordedVideoUtility.Logic
                 // Open exmem at first
                 if (!Exmem.Open())
                 {
-                    return 0x1F5;
+                    return (int)WvHttpExmem.ErrorCode.CODE_ERROR_501;
                 }
 
                 // Access block count information

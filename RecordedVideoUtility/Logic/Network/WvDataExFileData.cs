@@ -70,7 +70,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
             backgroundWorker.DoWork += new DoWorkEventHandler(ExFileDataGetWorker);
             backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ExFileDataGetWorkerCompleted);
 
-            requestSettings.ConnectTimeout = 300000;
+            requestSettings.ConnectTimeout = CameraCommunicator.CONNECT_TIMEOUT;
             requestSettings.ReadTimeout = 300000;
             requestSettings.WriteTimeout = 300000;
         }

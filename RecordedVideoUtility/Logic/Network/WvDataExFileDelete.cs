@@ -36,7 +36,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
             // BackgroundWorkerのコンストラクタにバックグラウンドで行う処理を行います宣言する必要があります。
             backgroundWorker = new BackgroundWorker();
 
-            requestSettings.ConnectTimeout = 300000;
+            requestSettings.ConnectTimeout = CameraCommunicator.CONNECT_TIMEOUT;
             requestSettings.ReadTimeout = 300000;
             requestSettings.WriteTimeout = 300000;
         }

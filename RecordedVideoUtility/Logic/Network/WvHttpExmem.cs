@@ -202,7 +202,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
 
             // 初期化
             requestSettings.KeepAlive = true;
-            requestSettings.ConnectTimeout = 300000;    // デフォルトブラウザと同じ
+            requestSettings.ConnectTimeout = CameraCommunicator.CONNECT_TIMEOUT;    // デフォルトブラウザと同じ
             requestSettings.ReadTimeout = 300000;
             requestSettings.WriteTimeout = 300000;
         }
