@@ -93,7 +93,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Util
                         dataTrans2 = br.ReadByte();
                         dataTrans = dataTrans + (dataTrans2 << 8);
                         dataTrans = dataTrans + br.ReadByte();
-                        UInt64 resultLong = (UInt64)dataTrans;
+                        UInt64 timeScale = (UInt64)dataTrans;
 
                         // 今の数（画像サイズ）
                         dataTrans2 = br.ReadByte();
@@ -103,9 +103,9 @@ namespace Selnevel.RecordedVideoUtility.Logic.Util
                         dataTrans2 = br.ReadByte();
                         dataTrans = dataTrans + (dataTrans2 << 8);
                         dataTrans = dataTrans + br.ReadByte();
-                        ulong circleCnt = (ulong)dataTrans;
+                        ulong durationUnits = (ulong)dataTrans;
                         // 現在画像サイズ/1秒間単位数
-                        duration = new TimeSpan((long)((ulong)circleCnt / resultLong) * 10000000);
+                        duration = new TimeSpan((long)(durationUnits / timeScale) * 10000000);
                     }
                 }
             }

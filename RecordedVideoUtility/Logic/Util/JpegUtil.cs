@@ -54,7 +54,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Util
 
                         dataTrans = dataTrans + br.ReadByte();
 
-                        DateTime startTime = new DateTime(dtStartPoint.Ticks + (long)((UInt64)dataTrans * 10000000));
+                        DateTime startTime = new DateTime(dtStartPoint.Ticks + (long)(dataTrans * 10000000));
 
                         dataTrans2 = br.ReadByte();
                         dataTrans = dataTrans2 << 8;
@@ -74,7 +74,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Util
 
                         dataTrans = dataTrans + br.ReadByte();
 
-                        date = new DateTime(startTime.Ticks + (long)((UInt64)dataTrans * 10000));
+                        date = new DateTime(startTime.Ticks + (long)(dataTrans * 10000));
                     }
                 }
             }
@@ -128,7 +128,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Util
 
                         dataTrans = dataTrans + br.ReadByte();
 
-                        DateTime startTime = new DateTime(dtStartPoint.Ticks + (long)((UInt64)dataTrans * 10000000));
+                        DateTime startTime = new DateTime(dtStartPoint.Ticks + (long)(dataTrans * 10000000));
 
                         dataTrans2 = br.ReadByte();
                         dataTrans = dataTrans2 << 8;
@@ -147,7 +147,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Util
                         dataTrans = dataTrans2 << 8;
                         dataTrans = dataTrans + br.ReadByte();
 
-                        date = new DateTime(startTime.Ticks + (long)((UInt64)dataTrans * 10000));
+                        date = new DateTime(startTime.Ticks + (long)(dataTrans * 10000));
                     }
                 }
             }

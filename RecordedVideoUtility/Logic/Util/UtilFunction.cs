@@ -52,7 +52,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Util
         {
             try
             {
-                Selnevel.Common.Tools.RegistryControlForVBAdminTools.WriteRegistryValue(PRESERVATIONDIR_SUB_KEY, PRESERVATIONDIR_KEY, (object)value, RegistryValueKind.String);
+                Selnevel.Common.Tools.RegistryControlForVBAdminTools.WriteRegistryValue(PRESERVATIONDIR_SUB_KEY, PRESERVATIONDIR_KEY, value, RegistryValueKind.String);
             }
             catch (Exception)
             {
@@ -350,12 +350,12 @@ namespace Selnevel.RecordedVideoUtility.Logic.Util
              }
 
              //データ選択状態復元
-             foreach (IndexData obj in selectedIndexList)
+             foreach (IndexData selected in selectedIndexList)
              {
-                 IndexData data = list.Find(x => System.DateTime.Compare(x.RecStartDate, obj.RecStartDate) == 0
-                                           && x.RecordType.CompareTo(obj.RecordType) == 0
-                                           && x.Codec.CompareTo(obj.Codec) == 0
-                                           && x.DateOffset == obj.DateOffset);
+                 IndexData data = list.Find(x => System.DateTime.Compare(x.RecStartDate, selected.RecStartDate) == 0
+                                           && x.RecordType.CompareTo(selected.RecordType) == 0
+                                           && x.Codec.CompareTo(selected.Codec) == 0
+                                           && x.DateOffset == selected.DateOffset);
 
                  if (listView_MovieList.Items.Contains(data))
                  {
