@@ -392,7 +392,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Mov
             // デコーダのクリア処理
             this.InitInfo();
 
-            this.frameTimeList = new DateTime[1]; ;
+            this.frameTimeList = new DateTime[1];
             this.frameTimeList[0] = this.h264Ext.VideoStartTime;
             // 再生対象のフレームインデックス情報を取得する
             H264DataExtractor.Frame[] frames = null;
@@ -852,21 +852,21 @@ namespace Selnevel.RecordedVideoUtility.Logic.Mov
                 }
 
                 // キューサイズが半分以上なら待機
-                if (150 <= H264DecControl.GetReaderQueueSize())
+                if (MAX_FRAME_QUEUE_SIZE / 2 <= H264DecControl.GetReaderQueueSize())
                 {
                     // 待機間隔の時間をあける
                     Thread.Sleep(10);
                     continue;
                 }
 
-                int ii = frames.Length;
-                if (ii - i > (MAX_FRAME_QUEUE_SIZE / 2))
+                int sendEnd = frames.Length;
+                if (sendEnd - i > (MAX_FRAME_QUEUE_SIZE / 2))
                 {
-                    ii = (MAX_FRAME_QUEUE_SIZE / 2) + i;
+                    sendEnd = (MAX_FRAME_QUEUE_SIZE / 2) + i;
                 }
 
                 // frames配列を最大キューサイズの半分まで送る
-                for (int j = i; j < ii; j++)
+                for (int j = i; j < sendEnd; j++)
                 {
                     H264DataExtractor.Frame frame = frames[j];
                     if (h264DecControl != null && frame.Data != null && 4 <= frame.Data.Length)
