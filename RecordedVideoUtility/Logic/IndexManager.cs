@@ -19,7 +19,7 @@ namespace Selnevel.RecordedVideoUtility.Logic
 
         private static readonly int SUMMER_TIME_OFFSET = 1;
         // liner search predicate
-        private static Predicate<IndexData> bl;
+        private static Predicate<IndexData> sameMovie;
         private Dictionary<IndexData, SdMoiveData> SdList { get; set; }
 
         private Dictionary<IndexData, LocalMovieData> LocalList { get; set; }
@@ -185,12 +185,12 @@ namespace Selnevel.RecordedVideoUtility.Logic
                 if (listdata.Count<KeyValuePair<IndexData, LocalMovieData>>() > 0)
                 {
                     // replace
-                    var sdListdata = LocalList.First(x =>
+                    var localListdata = LocalList.First(x =>
                                     (x.Key.RecStartDate.CompareTo(data.StartDate) == 0 &&
                                     x.Key.RecordType == data.RecordType &&
                                     x.Key.Codec == data.Codec && x.Key.DateOffset.CompareTo(data.DateOffset) == 0));
-                    LocalList[sdListdata.Key] = data;
-                    sdListdata.Key.LocalIndexData = data;
+                    LocalList[localListdata.Key] = data;
+                    localListdata.Key.LocalIndexData = data;
                 }
                 else // if not, add
                 {
@@ -429,10 +429,10 @@ namespace Selnevel.RecordedVideoUtility.Logic
             {
                 foreach (IndexData data in this.SdList.Keys)
                 {
-                    bl = (x => x.RecStartDate.CompareTo(data.RecStartDate) == 0 &&
+                    sameMovie = (x => x.RecStartDate.CompareTo(data.RecStartDate) == 0 &&
                             x.RecordType == data.RecordType &&
                             x.Codec == data.Codec && x.DateOffset.CompareTo(data.DateOffset) == 0);
-                    IndexData oldData = DataList.Find(bl);
+                    IndexData oldData = DataList.Find(sameMovie);
                     if (oldData != null)
                     {
                         oldData.SdCardExist = true;
@@ -462,10 +462,10 @@ namespace Selnevel.RecordedVideoUtility.Logic
 
                 foreach (IndexData data in LocalList.Keys)
                 {
-                    bl = (x => x.RecStartDate.CompareTo(data.RecStartDate) == 0 &&
+                    sameMovie = (x => x.RecStartDate.CompareTo(data.RecStartDate) == 0 &&
                             x.RecordType == data.RecordType &&
                             x.Codec == data.Codec && x.DateOffset.CompareTo(data.DateOffset) == 0);
-                    IndexData oldData = DataList.Find(bl);
+                    IndexData oldData = DataList.Find(sameMovie);
 
                     if (oldData != null)
                     {
@@ -512,7 +512,7 @@ namespace Selnevel.RecordedVideoUtility.Logic
                                     //    I did not use the file name sequence that you get directly from the card because there is a possibility to change it artificially.
                                     for (i = 0; i < oldData.SdIndexData.ImageList.Count; i++)
                                     {
-                                        Boolean able = false;
+                                        Boolean found = false;
 
                                         // Make a file name from the time, the id and the extension
                                         String strSdName = String.Empty;
@@ -526,12 +526,12 @@ namespace Selnevel.RecordedVideoUtility.Logic
                                             // compare file name
                                             if (0 <= finfos[j].Name.IndexOf(strSdName))
                                             {
-                                                able = true;
+                                                found = true;
                                                 break;
                                             }
                                         }
 
-                                        if (!able)
+                                        if (!found)
                                         {
                                             // set Download state
                                             oldData.PcExist = IndexData.DownloadedType.DOWNLOADPARTLY;
