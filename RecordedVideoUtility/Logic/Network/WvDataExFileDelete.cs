@@ -36,7 +36,7 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
             // BackgroundWorkerのコンストラクタにバックグラウンドで行う処理を行います宣言する必要があります。
             backgroundWorker = new BackgroundWorker();
 
-            requestSettings.ConnectTimeout = 300000;
+            requestSettings.ConnectTimeout = CameraCommunicator.CONNECT_TIMEOUT;
             requestSettings.ReadTimeout = 300000;
             requestSettings.WriteTimeout = 300000;
         }
@@ -77,13 +77,12 @@ namespace Selnevel.RecordedVideoUtility.Logic.Network
                 return;
             }
 
-            List<String> idList = new List<string>();
             try
             {
                 // 通信処理
                 if (Connect(command, requestSettings))
                 {
-                    string line = ReadAllString();
+                    ReadAllString();
                 }
             }
             catch (Exception ex)
