@@ -168,7 +168,7 @@ namespace Selnevel.AdminTool.Log
 
             DownloadInfo = new DownloadInfoManagement(connectData);
 
-            if ((Window)MainWindow != null)
+            if (MainWindow != null)
             {
                 MainPage mainPage = new MainPage();
                 string title = MsgBoxEx.Caption;
@@ -242,7 +242,7 @@ namespace Selnevel.AdminTool.Log
             {
                 isShowMessage = true;
 
-                if ((Window)MainWindow != null)
+                if (MainWindow != null)
                 {
                     MainWindow.IsEnabled = false;
                 }
@@ -264,7 +264,7 @@ namespace Selnevel.AdminTool.Log
 
         public void ApplicationShutdown()
         {
-            if ((Window)MainWindow != null)
+            if (MainWindow != null)
             {
                 WindowInteropHelper windows = new WindowInteropHelper(MainWindow);
                 IntPtr hWnd = GetAncestor(windows.Handle, 2);
@@ -280,7 +280,7 @@ namespace Selnevel.AdminTool.Log
                 return true;
             }
 
-            isSSLChecked = MessageBoxResult.Yes == LogMessageBox.ShowMessage(((App)App.Current).MsgBoxEx, MessageCode.Error_ConnectionDestinationNotSafe);
+            isSSLChecked = MessageBoxResult.Yes == LogMessageBox.ShowMessage(App.Current.MsgBoxEx, MessageCode.Error_ConnectionDestinationNotSafe);
             if (isSSLChecked && certHash != null)
             {
                 acceptedCertificateHash = certHash;

@@ -45,7 +45,7 @@ namespace Selnevel.AdminTool.Log
 			if (!GetFilterValue())
 			{
 				LogMessageBox.ShowMessage(
-					(App.Current as App).MsgBoxEx,
+					App.Current.MsgBoxEx,
 					LogMessageBox.MessageCode.Warning_LVTooEarlierDate);
 				return;
 			}
