@@ -91,10 +91,10 @@ namespace Selnevel.AdminTool.Log
 
             if (cultureset == false)
             {
-                string printerLanguage = LanguageModeOnRegistry.GetLanguageData();
-                if (!string.IsNullOrEmpty(printerLanguage))
+                string language = LanguageModeOnRegistry.GetLanguageData();
+                if (!string.IsNullOrEmpty(language))
                 {
-                    Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.CreateSpecificCulture(printerLanguage);
+                    Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.CreateSpecificCulture(language);
                 }
             }
 
