@@ -115,39 +115,39 @@ namespace Selnevel.AdminTool.Log
                 }
             }
 
-            string moduleTrimTimeStr = logData.LogDateAndTime;
+            string logTimeStr = logData.LogDateAndTime;
             if (HaveStartDateAndTime)
             {
-                if (moduleTrimTimeStr.Length == 0)
+                if (logTimeStr.Length == 0)
                 {
                     return false;
                 }
-                bool isCorrectTime = LogUtility.IsCorrectTimeFormat(ref moduleTrimTimeStr);
+                bool isCorrectTime = LogUtility.IsCorrectTimeFormat(ref logTimeStr);
                 if (isCorrectTime == false)
                 {
                     return false;
                 }
 
-                if (StartDateAndTime.CompareTo(moduleTrimTimeStr) > 0)
+                if (StartDateAndTime.CompareTo(logTimeStr) > 0)
                 {
                     return false;
                 }
             }
 
-            moduleTrimTimeStr = logData.LogDateAndTime;
+            logTimeStr = logData.LogDateAndTime;
             if (HaveEndDateAndTime)
             {
                 if (logData.LogDateAndTime.Length == 0)
                 {
                     return false;
                 }
-                bool isCorrectTime = LogUtility.IsCorrectTimeFormat(ref moduleTrimTimeStr);
+                bool isCorrectTime = LogUtility.IsCorrectTimeFormat(ref logTimeStr);
                 if (isCorrectTime == false)
                 {
                     return false;
                 }
 
-                if (EndDateAndTime.CompareTo(moduleTrimTimeStr) < 0)
+                if (EndDateAndTime.CompareTo(logTimeStr) < 0)
                 {
                     return false;
                 }
