@@ -188,13 +188,13 @@ namespace Selnevel.AdminTool.Log {
                         while ((tmpStr = sr.ReadLine()) != null) {
                             // ReadLine result must not be empty.
                             if (tmpStr.Length != 0) {
-                                LogData tmpSorter = new LogData();
+                                LogData logData = new LogData();
                                 if (LogDataFrom != LogDataFromEnum.FromLocal) {
                                     // If from camera.
-                                    tmpSorter.ProcessDownloadedLogDataLine(tmpStr);
+                                    logData.ProcessDownloadedLogDataLine(tmpStr);
                                 } else {
                                     // If from local file.
-                                    bool isSucceed = tmpSorter.ProcessLocalFileLogDataLine(tmpStr, ref errMsgCode);
+                                    bool isSucceed = logData.ProcessLocalFileLogDataLine(tmpStr, ref errMsgCode);
                                     if (!isSucceed) {
                                         if (logDataListFromFileOrCamera.Count != 0) {
                                             logDataListFromFileOrCamera.Clear();
@@ -203,7 +203,7 @@ namespace Selnevel.AdminTool.Log {
                                         break;
                                     }
                                 }
-                                logDataListFromFileOrCamera.Add(tmpSorter);
+                                logDataListFromFileOrCamera.Add(logData);
                             }
                         }
 
