@@ -410,11 +410,10 @@ namespace Selnevel.AdminTool.Log {
         }
 
         private Style GetColumnHeaderStyle(Nullable<bool> columnHeaderStatus) {
-            bool trueObj = true;
             if (columnHeaderStatus != null) {
                 if ((bool)columnHeaderStatus == false) {
                     return (Style)this.FindResource("GridViewColumnHeaderDown");
-                } else if ((bool)columnHeaderStatus == trueObj) {
+                } else if ((bool)columnHeaderStatus == true) {
                     return (Style)this.FindResource("GridViewColumnHeaderUp");
                 }
             }
