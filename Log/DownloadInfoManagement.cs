@@ -191,7 +191,7 @@ namespace Selnevel.AdminTool.Log
                 {
                     if (fileData.Length > LOGDATA_BYTE_COUNT)
                     {
-                        arr =(byte[]) Array.CreateInstance(typeof(byte), LOGDATA_BYTE_COUNT);
+                        arr = new byte[LOGDATA_BYTE_COUNT];
 
                         Array.Copy(fileData, 0, arr, 0, LOGDATA_BYTE_COUNT);
                         logStr = System.Text.Encoding.UTF8.GetString(arr);
