@@ -238,7 +238,7 @@ namespace Selnevel.AdminTool.Log
 					LogDateAndTime = string.Empty;
 					LogMessage = strTemp;
 
-					if (strTemp.Substring(0, 15).Equals("--- -- --:--:--"))
+					if (strTemp.Substring(0, (int)LogData.LogDataSize.SizeTime).Equals("--- -- --:--:--"))
 					{
 						locIndex = strTemp.IndexOf(':', Math.Min(16, strTemp.Length));
 						if (locIndex < 0)
@@ -372,7 +372,7 @@ namespace Selnevel.AdminTool.Log
 						ref string iconSourceName
 		)
 		{
-			if (4 == logCode.Length)
+			if ((int)LogData.LogDataSize.SizeCode == logCode.Length)
 			{
 				switch (logCode[1])
 				{

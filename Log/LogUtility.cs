@@ -27,7 +27,7 @@ namespace Selnevel.AdminTool.Log
             }
 
             //1.月変換
-            month = timeStr.Substring(0, 3);
+            month = timeStr.Substring(0, (int)LogData.LogDataSize.SizeMonth);
             Hashtable monthsTable = new Hashtable();
             MakeMonthsTable(ref monthsTable);
             if (monthsTable.ContainsKey(month))

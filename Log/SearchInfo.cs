@@ -82,7 +82,7 @@ namespace Selnevel.AdminTool.Log
                 {
                     StringBuilder logTimeStrBuilder = new StringBuilder();
                     //   3.1. 文字列検索用にログ時間を変換します。例：Nov/28 22:27:54.7710
-                    string logTimeStrKey = logData.LogDateAndTime.Substring(0, 3);
+                    string logTimeStrKey = logData.LogDateAndTime.Substring(0, (int)LogData.LogDataSize.SizeMonth);
                     Hashtable monthsTable = new Hashtable();
                     LogUtility.MakeMonthsTable(ref monthsTable);
                     if (monthsTable.ContainsKey(logTimeStrKey))
