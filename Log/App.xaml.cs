@@ -91,10 +91,10 @@ namespace Selnevel.AdminTool.Log
 
             if (cultureset == false)
             {
-                string printerLanguage = LanguageModeOnRegistry.GetLanguageData();
-                if (!string.IsNullOrEmpty(printerLanguage))
+                string language = LanguageModeOnRegistry.GetLanguageData();
+                if (!string.IsNullOrEmpty(language))
                 {
-                    Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.CreateSpecificCulture(printerLanguage);
+                    Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.CreateSpecificCulture(language);
                 }
             }
 
@@ -168,7 +168,7 @@ namespace Selnevel.AdminTool.Log
 
             DownloadInfo = new DownloadInfoManagement(connectData);
 
-            if ((Window)MainWindow != null)
+            if (MainWindow != null)
             {
                 MainPage mainPage = new MainPage();
                 string title = MsgBoxEx.Caption;
@@ -242,7 +242,7 @@ namespace Selnevel.AdminTool.Log
             {
                 isShowMessage = true;
 
-                if ((Window)MainWindow != null)
+                if (MainWindow != null)
                 {
                     MainWindow.IsEnabled = false;
                 }
@@ -264,7 +264,7 @@ namespace Selnevel.AdminTool.Log
 
         public void ApplicationShutdown()
         {
-            if ((Window)MainWindow != null)
+            if (MainWindow != null)
             {
                 WindowInteropHelper windows = new WindowInteropHelper(MainWindow);
                 IntPtr hWnd = GetAncestor(windows.Handle, 2);
@@ -280,7 +280,7 @@ namespace Selnevel.AdminTool.Log
                 return true;
             }
 
-            isSSLChecked = MessageBoxResult.Yes == LogMessageBox.ShowMessage(((App)App.Current).MsgBoxEx, MessageCode.Error_ConnectionDestinationNotSafe);
+            isSSLChecked = MessageBoxResult.Yes == LogMessageBox.ShowMessage(App.Current.MsgBoxEx, MessageCode.Error_ConnectionDestinationNotSafe);
             if (isSSLChecked && certHash != null)
             {
                 acceptedCertificateHash = certHash;
