@@ -192,7 +192,7 @@ namespace Selnevel.RecordedVideoUtility
                     }
                     else
                     {
-                        captureTime = captureTime.AddMinutes((double)capturedTimeInMinute);
+                        captureTime = captureTime.AddMinutes(capturedTimeInMinute);
                     }
                 }
                 else
@@ -225,7 +225,7 @@ namespace Selnevel.RecordedVideoUtility
                     }
                     else
                     {
-                        captureTime = captureTime.AddMinutes((double)capturedTimeInMinute);
+                        captureTime = captureTime.AddMinutes(capturedTimeInMinute);
                     }
                 }
             }
@@ -261,7 +261,7 @@ namespace Selnevel.RecordedVideoUtility
             string saveFileName = string.Empty;
             try
             {
-                if ((bool)!(bool)dialog.ShowDialog())
+                if (!(bool)dialog.ShowDialog())
                 {
                     return;
                 }
@@ -385,7 +385,7 @@ namespace Selnevel.RecordedVideoUtility
 
             while (csidl[index] != 0)
             {
-                if (SHGetFolderPath(IntPtr.Zero, csidl[index], IntPtr.Zero, 0, pathStr) != 0)
+                if (SHGetFolderPath(IntPtr.Zero, csidl[index], IntPtr.Zero, 0, pathStr) != S_OK)
                 {
                     ++index;
                     continue;
@@ -410,7 +410,7 @@ namespace Selnevel.RecordedVideoUtility
                     string checkStr = pathStr.ToString();
                     if (string.Compare(pathStr.ToString().Substring(pathStr.Length - PROGRAM_DATA_LEN, PROGRAM_DATA_LEN), STR_PROGRAM_DATA) == 0)
                     {
-                        string root = checkStr.Substring(0, 3);
+                        string root = checkStr.Substring(0, DRIVE_LEN);
                         checkStr = root + STR_APP_DATA;
                         if (string.Compare(saveFileName, 0, checkStr + @"\", 0, checkStr.Length + 1, StringComparison.OrdinalIgnoreCase) == 0)
                         {
@@ -527,7 +527,7 @@ namespace Selnevel.RecordedVideoUtility
             {
                 if (data.PcExist == IndexData.DownloadedType.COMPLETE)
                 {
-                    int thisFrame = (int)this.Control_Slider_Timeline.Value;
+                    int thisFrame = this.Control_Slider_Timeline.Value;
                     H264FrameInfo curFrame = this.h264DecoderManager.GetFrameInfo(thisFrame);
                     if (curFrame != null && curFrame.IsFreeTime)
                     {
