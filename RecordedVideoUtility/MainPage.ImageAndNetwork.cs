@@ -337,7 +337,7 @@ namespace Selnevel.RecordedVideoUtility
             }
             else
             {
-                Common.NetWork.ConnectionData demoConectionData = new Common.NetWork.ConnectionData()
+                Common.NetWork.ConnectionData connectionDataWithoutPasswords = new Common.NetWork.ConnectionData()
                 {
                     HostName = this.Control_UserControl_LoginControl.HostName + (string.IsNullOrEmpty(this.Control_UserControl_LoginControl.PortNumber) ? string.Empty : ":" + this.Control_UserControl_LoginControl.PortNumber),
                     ConnectType = this.Control_UserControl_LoginControl.IsUseSSL ? Common.NetWork.ConnectionData.ConnectionType.Https : Common.NetWork.ConnectionData.ConnectionType.Http,
@@ -346,7 +346,7 @@ namespace Selnevel.RecordedVideoUtility
                     ProxyUserName = this.Control_UserControl_LoginControl.ProxyUserName,
                     ProxyPassword = string.Empty,
                 };
-                demoConectionData.SetConnectionData();
+                connectionDataWithoutPasswords.SetConnectionData();
 
                 ((App)Application.Current).ShowMessageAndDisabled(SDCardMessageBox.MessageCode.Warning_UrgedRestart);
             }

@@ -792,9 +792,9 @@ namespace Selnevel.RecordedVideoUtility
                 }
 
                 List<IndexData> selectedItems = new List<IndexData>();
-                foreach (IndexData tmp in Control_ListView_MovieList.SelectedItems)
+                foreach (IndexData item in Control_ListView_MovieList.SelectedItems)
                 {
-                    selectedItems.Add(tmp);
+                    selectedItems.Add(item);
                 }
 
                 // 削除
@@ -810,8 +810,8 @@ namespace Selnevel.RecordedVideoUtility
                 }
 
                 // Mov変換
-                List<IndexData> tmplt = selectedItems.FindAll(x => x.PcExist == IndexData.DownloadedType.COMPLETE);
-                if (tmplt != null && tmplt.Count == selectedItems.Count)
+                List<IndexData> downloadedItems = selectedItems.FindAll(x => x.PcExist == IndexData.DownloadedType.COMPLETE);
+                if (downloadedItems != null && downloadedItems.Count == selectedItems.Count)
                 {
                     this.Control_Button_ConvertMov.IsEnabled = true;
                 }

@@ -313,8 +313,8 @@ namespace Selnevel.RecordedVideoUtility
                     }
 
                     // 撮影時刻が録画開始時刻からVIDEO_VALID_TIME_RANGE分を超過していたら表示対象なし
-                    TimeSpan sma = imageIdList[index].Date - indexData.RecStartDate.AddHours(indexData.DateOffset);
-                    if (sma.TotalMinutes <= BaseMovieData.VIDEO_VALID_TIME_RANGE)
+                    TimeSpan sinceRecStart = imageIdList[index].Date - indexData.RecStartDate.AddHours(indexData.DateOffset);
+                    if (sinceRecStart.TotalMinutes <= BaseMovieData.VIDEO_VALID_TIME_RANGE)
                     {
                         dispImageIndex = index;
                     }
@@ -556,9 +556,9 @@ namespace Selnevel.RecordedVideoUtility
 
             // 表示用対象の最新ファイル（JPG・mov）ファイルを取得
             // ファイル名例：20150117132020-202759-15070000_000.JPG
-            string no = Path.GetFileNameWithoutExtension(latestFile);
-            string dispTime = no.Split('-').Length > 1 ? no.Split('-')[1] : string.Empty;
-            string downloadTime = dispTime + "-" + no.Split('-').Last();
+            string latestFileName = Path.GetFileNameWithoutExtension(latestFile);
+            string dispTime = latestFileName.Split('-').Length > 1 ? latestFileName.Split('-')[1] : string.Empty;
+            string downloadTime = dispTime + "-" + latestFileName.Split('-').Last();
             if (bgWorker.CancellationPending)
             {
                 return;

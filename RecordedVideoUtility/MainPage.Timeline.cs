@@ -393,7 +393,7 @@ namespace Selnevel.RecordedVideoUtility
                     }
                     else
                     {
-                        bool canReadCache = false;
+                        bool mustFetchFile = false;
                         string localDirectory = string.Empty;
                         if (!string.IsNullOrEmpty(RiUtilityGlobal.Instance.HostDownloadFolderPath))
                         {
@@ -428,7 +428,7 @@ namespace Selnevel.RecordedVideoUtility
 
                         if (!this.h264DecoderManager.IsLoaded(imageId.Id))
                         {
-                            canReadCache = true;
+                            mustFetchFile = true;
                         }
                         else
                         {
@@ -436,16 +436,16 @@ namespace Selnevel.RecordedVideoUtility
                             {
                                 int posTag = localFileName.IndexOf(@"\-");
                                 DateTime dtStartDate = this.h264DecoderManager.GetVideoStartTime();
-                                string startTime = localFileName.Insert(posTag + 1, dtStartDate.ToString(UtilFunction.GetResourceString("Format_Snapshot")));
-                                if (!Directory.Exists(localDirectory) || !File.Exists(startTime))
+                                string downloadedFilePath = localFileName.Insert(posTag + 1, dtStartDate.ToString(UtilFunction.GetResourceString("Format_Snapshot")));
+                                if (!Directory.Exists(localDirectory) || !File.Exists(downloadedFilePath))
                                 {
-                                    canReadCache = true;
+                                    mustFetchFile = true;
                                 }
                             }
                         }
 
                         bool getFileresult = true;
-                        if (canReadCache)
+                        if (mustFetchFile)
                         {
                             if (!RiUtilityGlobal.Instance.CameraCommunicator.Exmem.CheckSession())
                             {
