@@ -143,8 +143,8 @@ namespace Selnevel.RecordedVideoUtility
             this.MsgBoxEx = new MessageBoxEx();
 
             // パワーモードイベントハンドラの作成
-            WqlEventQuery query2 = new WqlEventQuery("Win32_PowerManagementEvent");
-            this.powerModeChangedEventWatcher = new ManagementEventWatcher(query2);
+            WqlEventQuery powerEventQuery = new WqlEventQuery("Win32_PowerManagementEvent");
+            this.powerModeChangedEventWatcher = new ManagementEventWatcher(powerEventQuery);
             this.powerModeChangedEventWatcher.EventArrived += new EventArrivedEventHandler(SystemEvents_PowerModeChanged);
             this.powerModeChangedEventWatcher.Start();
 
@@ -360,11 +360,11 @@ namespace Selnevel.RecordedVideoUtility
                 }
 
                 // exmemはメイン画面で作成されるのでタイミングによってはnullになっているので注意
-                WvHttpExmem ex = RiUtilityGlobal.Instance.CameraCommunicator.Exmem;
-                if (ex != null
+                WvHttpExmem exmem = RiUtilityGlobal.Instance.CameraCommunicator.Exmem;
+                if (exmem != null
                     && !StopSendingAck)
                 {
-                    ex.Ack();
+                    exmem.Ack();
                 }
             }
 
@@ -376,14 +376,14 @@ namespace Selnevel.RecordedVideoUtility
         /// 
         private void AckThread(object arg)
         {
-            WvHttpExmem ex = arg as WvHttpExmem;
+            WvHttpExmem exmem = arg as WvHttpExmem;
 
             // exmemはメイン画面で作成されるのでタイミングによってはnullになっているので注意
             // Unlockされて終了したときもActしない
-            if (ex != null
+            if (exmem != null
                 && !StopSendingAck)
             {
-                ex.Ack();
+                exmem.Ack();
             }
         }
 

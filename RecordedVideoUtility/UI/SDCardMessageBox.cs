@@ -66,7 +66,7 @@ namespace Selnevel.RecordedVideoUtility.UI
             {
                 try
                 {
-		    int excepMsg = -1;
+		    int statusNumber = -1;
 		    string msgStrr = String.Empty;
                     //***
                     //*** メッセージの文字列化を行います。
@@ -83,7 +83,7 @@ namespace Selnevel.RecordedVideoUtility.UI
                             statusMessage = string.Join("\n", splittedStatusMessage);
                         }
                     }
-		    if(int.TryParse(statusMessage, out excepMsg)){
+		    if(int.TryParse(statusMessage, out statusNumber)){
 		        msgStrr = String.Format((string)Application.Current.FindResource(msgCode.ToString()), statusMessage);
 		    }else if(statusMessage!=null){
 		        msgStrr = String.Format((string)Application.Current.FindResource(msgCode.ToString()), "\n", statusMessage);
