@@ -65,12 +65,12 @@ namespace Selnevel.AdminTool.Mask {
         private int cam_wide_max = 6040;
         private int dx_limit = 467;
         public MaskParamConverter() {
-            this.img_width = 960;
-            this.img_height = 540;
-            this.img_center_x = 480;
-            this.img_center_y = 270;
-            this.mask_min_width = 1;
-            this.mask_min_height = 1;
+            this.img_width = MaskParamConverter.MASK_REND_WIDTH;
+            this.img_height = MaskParamConverter.MASK_REND_HEIGHT;
+            this.img_center_x = MaskParamConverter.MASK_REND_CENTER_H;
+            this.img_center_y = MaskParamConverter.MASK_REND_CENTER_V;
+            this.mask_min_width = MaskParamConverter.MASK_VIEW_H_MIN;
+            this.mask_min_height = MaskParamConverter.MASK_VIEW_V_MIN;
             this.mag = 1;
             mask_SetTrigoTbl();
             this.dx_limit = (Cos1000(((this.cam_wide_max * 9) / 16) >> 1) * Cos1000(4500) * Cos1000(10140 - (this.cam_wide_max >> 1)) + Sin1000(((this.cam_wide_max * 9) / 16) >> 1) * Sin1000(4500) * MaskParamConverter.ATAN_VALUE_PRECISION) / 1000000;
@@ -102,10 +102,10 @@ namespace Selnevel.AdminTool.Mask {
         public bool SetCamParam(int pan, int tilt, int zoom) {
             this.cam_pan = pan % 36000;
             this.cam_tilt = tilt % 36000;
-            if (zoom < 1) {
-                this.cam_zoom = 1;
-            } else if (zoom > 30000) {
-                this.cam_zoom = 30000;
+            if (zoom < MaskParamConverter.MIN_CAM_ZOOM) {
+                this.cam_zoom = MaskParamConverter.MIN_CAM_ZOOM;
+            } else if (zoom > MaskParamConverter.MAX_CAM_ZOOM) {
+                this.cam_zoom = MaskParamConverter.MAX_CAM_ZOOM;
             } else {
                 this.cam_zoom = zoom;
             }
@@ -129,17 +129,17 @@ namespace Selnevel.AdminTool.Mask {
         public bool SetMaskParamDeg(int pan, int tilt, int wangle, int hangle) {
             this.mask_pan = pan % 36000;
             this.mask_tilt = tilt % 36000;
-            if (wangle < 1) {
-                this.mask_wangle = 1;
-            } else if (wangle > 36000) {
-                this.mask_wangle = 36000;
+            if (wangle < MaskParamConverter.MIN_MASK_WANGLE) {
+                this.mask_wangle = MaskParamConverter.MIN_MASK_WANGLE;
+            } else if (wangle > MaskParamConverter.MAX_MASK_WANGLE) {
+                this.mask_wangle = MaskParamConverter.MAX_MASK_WANGLE;
             } else {
                 this.mask_wangle = wangle;
             }
-            if (hangle < 1) {
-                this.mask_hangle = 1;
-            } else if (hangle > 36000) {
-                this.mask_hangle = 36000;
+            if (hangle < MaskParamConverter.MIN_MASK_HANGLE) {
+                this.mask_hangle = MaskParamConverter.MIN_MASK_HANGLE;
+            } else if (hangle > MaskParamConverter.MAX_MASK_HANGLE) {
+                this.mask_hangle = MaskParamConverter.MAX_MASK_HANGLE;
             } else {
                 this.mask_hangle = hangle;
             }
@@ -267,15 +267,15 @@ namespace Selnevel.AdminTool.Mask {
             min_tilt = this.cam_tilt - this.cam_zoom;
             max_tilt = this.cam_tilt + this.cam_zoom;
             pan_step = MaskParamConverter.SCAN_DEG_P0;
-            tilt_step = (int)System.Math.Ceiling(this.cam_zoom / 100.0);
+            tilt_step = (int)System.Math.Ceiling((double)this.cam_zoom / MaskParamConverter.SCAN_DIVISION_T0);
             min_dist = this.img_width * this.img_width + this.img_height * this.img_height;
             pass = 0;
             while (pass < 2) {
                 if (pass > 0) {
-                    min_pan = found_pan - 10 * pan_step;
-                    max_pan = found_pan + 10 * pan_step;
-                    min_tilt = found_tilt - 10 * tilt_step;
-                    max_tilt = found_tilt + 10 * tilt_step;
+                    min_pan = found_pan - MaskParamConverter.SCAN_RANGE_P1 * pan_step;
+                    max_pan = found_pan + MaskParamConverter.SCAN_RANGE_P1 * pan_step;
+                    min_tilt = found_tilt - MaskParamConverter.SCAN_RANGE_T1 * tilt_step;
+                    max_tilt = found_tilt + MaskParamConverter.SCAN_RANGE_T1 * tilt_step;
                     pan_step = 1;
                     tilt_step = 1;
                 }
@@ -451,7 +451,7 @@ namespace Selnevel.AdminTool.Mask {
             }
             return ret;
         }
-        private static MaskParamConverter.TRIGO_T[] trigoTbl = new MaskParamConverter.TRIGO_T[91];
+        private static MaskParamConverter.TRIGO_T[] trigoTbl = new MaskParamConverter.TRIGO_T[MaskParamConverter.MASK_TRIGO_DEG];
         private struct TRIGO_T {
             public int cos;
             public int tan;
