@@ -398,9 +398,7 @@ namespace Selnevel.AdminTool.Mask {
             return ret;
         }
         private static int Sin1000(int deg100) {
-            int deg90;
-            deg90 = MaskParamConverter.Cos1000(9000 - deg100);
-            return deg90;
+            return MaskParamConverter.Cos1000(9000 - deg100);
         }
         private int ATan10000(int tan_val) {
             int tan_idx;
