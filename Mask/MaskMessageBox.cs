@@ -218,7 +218,7 @@ namespace Selnevel.AdminTool.Mask
 		/// <returns> メッセージウィンドウの結果 </returns>
 		public static MessageBoxResult ShowMessage(MessageBoxEx msgBoxEx, int msgCode, string statusMessage)
 		{
-			if (msgCode == 1)
+			if (msgCode == (int)MessageCode.Error_Other)
 			{
 				MaskMessageBox.ShowMessageWithErrorInfo(msgBoxEx
 					, (MessageCode)msgCode
