@@ -123,22 +123,22 @@ namespace Selnevel.AdminTool.Mask {
                 if (!string.IsNullOrEmpty(strIS)) {
                     switch (strIS) {
                         case "on1":
-                            this.currentISMode = 1;
+                            this.currentISMode = (int)MaskInfo.ISMode.On1;
                             break;
 
                         case "on2":
-                            this.currentISMode = 2;
+                            this.currentISMode = (int)MaskInfo.ISMode.On2;
                             break;
 
                         case "off":
                         default:
-                            this.currentISMode = 0;
+                            this.currentISMode = (int)MaskInfo.ISMode.Off;
                             break;
                     }
                 }
             }
             else {
-                this.currentISMode = 0;
+                this.currentISMode = (int)MaskInfo.ISMode.Off;
                 if (this.isFirstCameraInfoLoading) {
                     this.currentPan = 0;
                     this.currentPanLimitMax = 0;
