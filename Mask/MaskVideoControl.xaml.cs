@@ -261,7 +261,6 @@ namespace Selnevel.AdminTool.Mask {
         }
         public void ScreenLock(bool isLock) {
             this.isScreenLock = isLock;
-            Cursor tempCursor = Control_CommonControl_Video.Cursor;
             Control_CommonControl_Video.ScreenLock(isLock);
             if (isLock || this.isPushingCtrlKey) {
                 this.SetClickOperateEnable(true);
@@ -292,7 +291,7 @@ namespace Selnevel.AdminTool.Mask {
         }
         public void CurrentControlRightUpdated(bool? isControl) {
             if (isControl.HasValue) {
-                this.currentControlRight = isControl.GetValueOrDefault() && isControl.HasValue;
+                this.currentControlRight = isControl.Value;
             }
         }
         public delegate void MovePreviewFrameCompleted(MaskInfo info, MaskInfo.ItemFlag item);
