@@ -508,11 +508,11 @@ namespace Selnevel.AdminTool.Mask
                                              typeof(string),       // RetKeys = c.1.is
                                          };
 
-                string exist_zoomd = string.Empty;
+                string isModeValue = string.Empty;
 
-                CameraInformation.CameraOperator[] responseValues;
+                CameraInformation.CameraOperator[] operators;
                 // カメラから制御系情報を取得
-                object[] responseTypeValues = cameraInfo.GetLastCameraInformationArray(getKeys, retTypes, out responseValues);
+                object[] responseTypeValues = cameraInfo.GetLastCameraInformationArray(getKeys, retTypes, out operators);
 
                 for (int i = 0; i < responseTypeValues.Length; i++)
                 {
@@ -551,7 +551,7 @@ namespace Selnevel.AdminTool.Mask
                                 movableArea.ZoomMax = (int)responseTypeValues[i];
                                 break;
                             case "c.1.is":  // 防振機能の状態
-                                exist_zoomd = string.Copy((string)responseTypeValues[i]);
+                                isModeValue = string.Copy((string)responseTypeValues[i]);
                                 break;
                             case "c.1.zoom.limit.min":  // ズーム値下限値
                                 this.currentZoomLimitMin = (int)responseTypeValues[i];
@@ -562,9 +562,9 @@ namespace Selnevel.AdminTool.Mask
                     }
                 }
 
-                if (!string.IsNullOrEmpty(exist_zoomd))
+                if (!string.IsNullOrEmpty(isModeValue))
                 {
-                    switch (exist_zoomd)
+                    switch (isModeValue)
                     {
                         case "on1":
                             this.currentISMode = (int)MaskInfo.ISMode.On1;
@@ -1153,8 +1153,8 @@ namespace Selnevel.AdminTool.Mask
         /// <summary>
         /// すべてのマスクレイアウトを更新する
         /// </summary>
-        /// <param name="obj"></param>
-        private void UpdateAllMaskRectangle(object obj)
+        /// <param name="info"></param>
+        private void UpdateAllMaskRectangle(object info)
         {
             for (int maskNum = 0; maskNum < MASK_COUNT; maskNum++)
             {
