@@ -645,10 +645,10 @@ namespace Selnevel.AdminTool.Mask
         /// <param name="values">項目に対するValue群</param>
         private void GetMaskInfosFromCameraReply(string[] items, string[] values)
         {
-            MaskInfo[] maskInfo = new MaskInfo[8];
-            MaskInfo.ItemFlag[] getItem = new MaskInfo.ItemFlag[8];
+            MaskInfo[] maskInfo = new MaskInfo[MASK_COUNT];
+            MaskInfo.ItemFlag[] getItem = new MaskInfo.ItemFlag[MASK_COUNT];
 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MASK_COUNT; i++)
             {
                 maskInfo[i] = new MaskInfo();
                 getItem[i] = MaskInfo.ItemFlag.None;
