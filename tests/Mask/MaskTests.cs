@@ -127,7 +127,7 @@ namespace Selnevel.Tests.Mask
             masks[2] = new MaskInfo() { Left = 900, Top = 0, Width = 100, Height = 10, Pan = 0, Tilt = 0, Zoom = 6040 };
             string[] items;
             string[] values;
-            Assert.Equal(2, MaskSettingItems.GetSetValues(masks, MaskInfo.ColorType.Black, 0, out items, out values));
+            Assert.Equal(2, MaskSettingItems.GetSetValues(masks, MaskInfo.ColorType.Black, (int)MaskInfo.ISMode.Off, out items, out values));
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace Selnevel.Tests.Mask
         {
             string[] items;
             string[] values;
-            Assert.Equal(-1, MaskSettingItems.GetSetValues(null, MaskInfo.ColorType.Black, 0, out items, out values));
+            Assert.Equal(-1, MaskSettingItems.GetSetValues(null, MaskInfo.ColorType.Black, (int)MaskInfo.ISMode.Off, out items, out values));
             Assert.Equal("0,0,0,0,0,0,0,0", values[1]);
         }
 
@@ -150,7 +150,7 @@ namespace Selnevel.Tests.Mask
             int[] degrees = SavedDegrees(values, mask);
             var converter = new MaskParamConverter();
             converter.SetCamParam(degrees[4], degrees[5], degrees[6]);
-            converter.SetIS(0);
+            converter.SetIS((int)MaskInfo.ISMode.Off);
             converter.SetMaskParamDeg(degrees[0], degrees[1], degrees[2], degrees[3]);
             converter.ConvertDegToPixels();
             var info = new MaskInfo() { IsApply = values[0].Split(',')[mask] == "1", Pan = degrees[4], Tilt = degrees[5], Zoom = degrees[6] };
