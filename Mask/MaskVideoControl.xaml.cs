@@ -123,22 +123,22 @@ namespace Selnevel.AdminTool.Mask {
                 if (!string.IsNullOrEmpty(strIS)) {
                     switch (strIS) {
                         case "on1":
-                            this.currentISMode = 1;
+                            this.currentISMode = (int)MaskInfo.ISMode.On1;
                             break;
 
                         case "on2":
-                            this.currentISMode = 2;
+                            this.currentISMode = (int)MaskInfo.ISMode.On2;
                             break;
 
                         case "off":
                         default:
-                            this.currentISMode = 0;
+                            this.currentISMode = (int)MaskInfo.ISMode.Off;
                             break;
                     }
                 }
             }
             else {
-                this.currentISMode = 0;
+                this.currentISMode = (int)MaskInfo.ISMode.Off;
                 if (this.isFirstCameraInfoLoading) {
                     this.currentPan = 0;
                     this.currentPanLimitMax = 0;
@@ -261,7 +261,6 @@ namespace Selnevel.AdminTool.Mask {
         }
         public void ScreenLock(bool isLock) {
             this.isScreenLock = isLock;
-            Cursor tempCursor = Control_CommonControl_Video.Cursor;
             Control_CommonControl_Video.ScreenLock(isLock);
             if (isLock || this.isPushingCtrlKey) {
                 this.SetClickOperateEnable(true);
@@ -292,7 +291,7 @@ namespace Selnevel.AdminTool.Mask {
         }
         public void CurrentControlRightUpdated(bool? isControl) {
             if (isControl.HasValue) {
-                this.currentControlRight = isControl.GetValueOrDefault() && isControl.HasValue;
+                this.currentControlRight = isControl.Value;
             }
         }
         public delegate void MovePreviewFrameCompleted(MaskInfo info, MaskInfo.ItemFlag item);
