@@ -12,7 +12,7 @@ namespace PORTHOS2
         public static uint ConvertPolygonsToShape(byte[] shapes, uint poly_Lengths, byte[] poly_XY, uint poly_Fills)
         {
             uint returncode = (uint)DPPMReturnCode.RETURN_OK;
-            dpparm2.CDPPMFOPPolygons fooObj = null;
+            dpparm2.CDPPMFOPPolygons polygonsObj = null;
             bool[] bitmap = null;
             try
             {
@@ -26,9 +26,9 @@ namespace PORTHOS2
 
                 bitmap = new bool[PORTHOS2_Constants.FOP_ENCODED_BITMAPSIZE_WIDTH_MAX * PORTHOS2_Constants.FOP_ENCODED_BITMAPSIZE_HEIGHT_MAX];
 
-                fooObj = new dpparm2.CDPPMFOPPolygons();
+                polygonsObj = new dpparm2.CDPPMFOPPolygons();
 
-                bitmap = fooObj.ConvertPolygonsToShape(polyObj, (uint)PORTHOS2_Constants.FOP_ENCODED_BITMAPSIZE_WIDTH_MAX, (uint)PORTHOS2_Constants.FOP_ENCODED_BITMAPSIZE_HEIGHT_MAX);
+                bitmap = polygonsObj.ConvertPolygonsToShape(polyObj, (uint)PORTHOS2_Constants.FOP_ENCODED_BITMAPSIZE_WIDTH_MAX, (uint)PORTHOS2_Constants.FOP_ENCODED_BITMAPSIZE_HEIGHT_MAX);
 
                 int binShape = 0;
                 int icharbit = 0;
@@ -48,7 +48,7 @@ namespace PORTHOS2
                 returncode = (uint)DPPMReturnCode.RETURN_INTERNAL_ERROR;
             }
 
-            fooObj = null;
+            polygonsObj = null;
             bitmap = null;
 
             return returncode;
