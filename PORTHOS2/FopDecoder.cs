@@ -48,7 +48,7 @@ namespace PORTHOS2
             try
             {
                 if (!m_isInitialized) return false;
-                if (ruleNum < 0 || ruleNum >= 16)
+                if (ruleNum < 0 || ruleNum >= PORTHOS2_Constants.VOP_NUMBER_OF_RULES)
                 {
                     return false;
                 }
@@ -69,7 +69,7 @@ namespace PORTHOS2
             try
             {
                 if (!m_isInitialized) return false;
-                if (ruleNum < 0 || ruleNum >= 16)
+                if (ruleNum < 0 || ruleNum >= PORTHOS2_Constants.VOP_NUMBER_OF_RULES)
                 {
                     return false;
                 }
@@ -222,7 +222,7 @@ namespace PORTHOS2
             try
             {
                 if (!m_isInitialized) return (UInt32)PORTHOS2_ErrorCode.PTS2_ErrorCodes_t.PTS_NotInitialized;
-                if (ruleNum < 0 || ruleNum >= 16)
+                if (ruleNum < 0 || ruleNum >= PORTHOS2_Constants.VOP_NUMBER_OF_RULES)
                 {
                     return (UInt32)PORTHOS2_ErrorCode.PTS2_ErrorCodes_t.PTS_ValidationInvalidInput;
                 }
@@ -251,7 +251,7 @@ namespace PORTHOS2
             {
                 if (!m_isInitialized) return (UInt32)PORTHOS2_ErrorCode.PTS2_ErrorCodes_t.PTS_NotInitialized;
                 width = m_blobDecoder.GetWidth();
-                if (width < 0 || width > 60)
+                if (width < PORTHOS2_Constants.FOP_ENCODED_BITMAPSIZE_WIDTH_MIN || width > PORTHOS2_Constants.FOP_ENCODED_BITMAPSIZE_WIDTH_MAX)
                 {
                     return (UInt32)PORTHOS2_ErrorCode.PTS2_ErrorCodes_t.PTS_InvalidBitmapSize;
                 }
@@ -273,7 +273,7 @@ namespace PORTHOS2
             {
                 if (!m_isInitialized) return (UInt32)PORTHOS2_ErrorCode.PTS2_ErrorCodes_t.PTS_NotInitialized;
                 height = m_blobDecoder.GetHeight();
-                if (height < 0 || height > 34)
+                if (height < PORTHOS2_Constants.FOP_ENCODED_BITMAPSIZE_HEIGHT_MIN || height > PORTHOS2_Constants.FOP_ENCODED_BITMAPSIZE_HEIGHT_MAX)
                 {
                     return (UInt32)PORTHOS2_ErrorCode.PTS2_ErrorCodes_t.PTS_InvalidBitmapSize;
                 }
@@ -294,7 +294,7 @@ namespace PORTHOS2
             {
                 if (!m_isInitialized) return (UInt32)PORTHOS2_ErrorCode.PTS2_ErrorCodes_t.PTS_NotInitialized;
                 numDetectedObjects = m_blobDecoder.GetNumDetectedObjects();
-                if (numDetectedObjects < 0 || numDetectedObjects > 65535)
+                if (numDetectedObjects < PORTHOS2_Constants.FOP_DETECTED_NUMBER_OF_OBJECTS_MIN || numDetectedObjects > PORTHOS2_Constants.FOP_DETECTED_NUMBER_OF_OBJECTS_MAX)
                 {
                     return (UInt32)PORTHOS2_ErrorCode.PTS2_ErrorCodes_t.PTS_ValidationInvalidOutput;
                 }
@@ -325,7 +325,7 @@ namespace PORTHOS2
                     return (UInt32)PORTHOS2_ErrorCode.PTS2_ErrorCodes_t.PTS_Error;
                 }
                 numEncodedObjects = (UInt32)m_objects.Count;
-                if (numEncodedObjects < 0 || numEncodedObjects > 255)
+                if (numEncodedObjects < PORTHOS2_Constants.FOP_ENCODED_NUMBER_OF_OBJECTS_MIN || numEncodedObjects > PORTHOS2_Constants.FOP_ENCODED_NUMBER_OF_OBJECTS_MAX)
                 {
                     return (UInt32)PORTHOS2_ErrorCode.PTS2_ErrorCodes_t.PTS_ValidationInvalidOutput;
                 }
@@ -351,7 +351,7 @@ namespace PORTHOS2
                 UInt32 numEncodedObjects = 0;
                 numEncodedObjects = m_blobDecoder.GetNumEncodedObjects();
                 if (objectNum < 0 || objectNum >= numEncodedObjects ||
-                    objectNum < 0 || objectNum > 127)
+                    objectNum < PORTHOS2_Constants.FOP_ENCODED_NUMBER_OF_GETOBJECTS_MIN || objectNum > PORTHOS2_Constants.FOP_ENCODED_NUMBER_OF_GETOBJECTS_MAX)
                 {
                     return (UInt32)PORTHOS2_ErrorCode.PTS2_ErrorCodes_t.PTS_ValidationInvalidInput;
                 }
@@ -377,7 +377,7 @@ namespace PORTHOS2
                 UInt32 height = 0;
                 GetWidth(ref width);
                 GetHeight(ref height);
-                if (x >= width || y >= height || type < 0 || type > 1)
+                if (x >= width || y >= height || type < MASK_TYPE_OBJECT || type > MASK_TYPE_RULE)
                 {
                     return (UInt32)PORTHOS2_ErrorCode.PTS2_ErrorCodes_t.PTS_ValidationInvalidInput;
                 }

@@ -111,9 +111,9 @@ namespace PORTHOS2
                 xMin = 0;
             }
 
-            if (xMin > 480)
+            if (xMin > PORTHOS2_Constants.TRACK_SIZE_WIDTH_MAX)
             {
-                xMin = 480;
+                xMin = PORTHOS2_Constants.TRACK_SIZE_WIDTH_MAX;
             }
 
             XMin = (UInt32)xMin;
@@ -124,9 +124,9 @@ namespace PORTHOS2
                 yMin = 0;
             }
 
-            if (yMin > 270)
+            if (yMin > PORTHOS2_Constants.TRACK_SIZE_HEIGHT_MAX)
             {
-                yMin = 270;
+                yMin = PORTHOS2_Constants.TRACK_SIZE_HEIGHT_MAX;
             }
 
             YMin = (UInt32)yMin;
@@ -137,9 +137,9 @@ namespace PORTHOS2
                 xMax = 0;
             }
 
-            if (xMax > 480)
+            if (xMax > PORTHOS2_Constants.TRACK_SIZE_WIDTH_MAX)
             {
-                xMax = 480;
+                xMax = PORTHOS2_Constants.TRACK_SIZE_WIDTH_MAX;
             }
 
             XMax = (UInt32)xMax;
@@ -150,9 +150,9 @@ namespace PORTHOS2
                 yMax = 0;
             }
 
-            if (yMax > 270)
+            if (yMax > PORTHOS2_Constants.TRACK_SIZE_HEIGHT_MAX)
             {
-                yMax = 270;
+                yMax = PORTHOS2_Constants.TRACK_SIZE_HEIGHT_MAX;
             }
 
             YMax = (UInt32)yMax;
