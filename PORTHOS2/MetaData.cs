@@ -277,7 +277,7 @@ public class FOP_Decoder
                 int k;
                 for (k = 7; k >= 0; k--)
                 {
-                    m_Mask[j * m_Width + i] = ((mask & (1 << (int)k)) != 0) ?
+                    m_Mask[j * m_Width + i] = ((mask & (1 << k)) != 0) ?
                         VOP_MASK_STATE_RAW : VOP_MASK_STATE_NOTINITIALIZED;
                     i++;
                     if (i >= m_Width)
@@ -383,7 +383,7 @@ public class FOP_Decoder
                 for (ruleIndex = 0; ruleIndex < PORTHOS2_Constants.VOP_NUMBER_OF_RULES; ruleIndex++)
                 {
                     if (((rules & (1 << ruleIndex)) != 0) &&
-                        (((uint)m_TriggeredRules & (1 << ruleIndex)) != 0))
+                        ((m_TriggeredRules & (1 << ruleIndex)) != 0))
                     {
                         FloodFillAt((int)pObject.RepXCoord, (int)pObject.YMin, ruleIndex);
                         break;
@@ -538,16 +538,16 @@ public class FOP_Decoder
 
     public int GetBlockInfo(uint x, uint y, int type)
     {
-        if (type == (int)PORTHOS2_Constants.VOP_MASK_TYPE_RAW)
+        if (type == PORTHOS2_Constants.VOP_MASK_TYPE_RAW)
         {
             return m_Mask[y * m_Width + x];
         }
-        if (type == (int)PORTHOS2_Constants.VOP_MASK_TYPE_OBJECT)
+        if (type == PORTHOS2_Constants.VOP_MASK_TYPE_OBJECT)
         {
             FloodFillObjects();
             return m_Mask[y * m_Width + x];
         }
-        if (type == (int)PORTHOS2_Constants.VOP_MASK_TYPE_RULE)
+        if (type == PORTHOS2_Constants.VOP_MASK_TYPE_RULE)
         {
             FloodFillRules();
             return m_Mask[y * m_Width + x];
@@ -682,7 +682,7 @@ class FOP_OptionInfoDecoder
 
     public FOP_OptionInfoDecoder()
     {
-        m_OptInfoDataList = new List<PORTHOS2.OptionInfoData>((int)PORTHOS2_Constants.VOP_NUMBER_OF_RULES);
+        m_OptInfoDataList = new List<PORTHOS2.OptionInfoData>(PORTHOS2_Constants.VOP_NUMBER_OF_RULES);
         for (int i = 0; i < PORTHOS2_Constants.VOP_NUMBER_OF_RULES; i++)
         {
             m_OptInfoDataList.Add(new PORTHOS2.OptionInfoData());
@@ -797,14 +797,14 @@ class FOP_OptionInfoDecoder
             //Calculation of data length
             valueLength = jpegData[p++] << 8;
             valueLength |= jpegData[p++];
-            m_OptInfoDataList[RuleNo].count = FOP_Util.ReadBigEndian(jpegData, p, (int)PORTHOS2_Constants.RULEINFO_COUNT_LENGTH);
-            p += (int)PORTHOS2_Constants.RULEINFO_COUNT_LENGTH;
-            m_OptInfoDataList[RuleNo].countTime = FOP_Util.ReadBigEndian(jpegData, p, (int)PORTHOS2_Constants.RULEINFO_COUNT_TIME_LENGTH);
-            p += (int)PORTHOS2_Constants.RULEINFO_COUNT_TIME_LENGTH;
-            m_OptInfoDataList[RuleNo].countStopTime = FOP_Util.ReadBigEndian(jpegData, p, (int)PORTHOS2_Constants.RULEINFO_COUNT_STOPTIME_LENGTH);
-            p += (int)PORTHOS2_Constants.RULEINFO_COUNT_STOPTIME_LENGTH;
-            m_OptInfoDataList[RuleNo].crowdDegree = FOP_Util.ReadBigEndian(jpegData, p, (int)PORTHOS2_Constants.RULEINFO_CROWD_LENGTH);
-            p += (int)PORTHOS2_Constants.RULEINFO_CROWD_LENGTH;
+            m_OptInfoDataList[RuleNo].count = FOP_Util.ReadBigEndian(jpegData, p, PORTHOS2_Constants.RULEINFO_COUNT_LENGTH);
+            p += PORTHOS2_Constants.RULEINFO_COUNT_LENGTH;
+            m_OptInfoDataList[RuleNo].countTime = FOP_Util.ReadBigEndian(jpegData, p, PORTHOS2_Constants.RULEINFO_COUNT_TIME_LENGTH);
+            p += PORTHOS2_Constants.RULEINFO_COUNT_TIME_LENGTH;
+            m_OptInfoDataList[RuleNo].countStopTime = FOP_Util.ReadBigEndian(jpegData, p, PORTHOS2_Constants.RULEINFO_COUNT_STOPTIME_LENGTH);
+            p += PORTHOS2_Constants.RULEINFO_COUNT_STOPTIME_LENGTH;
+            m_OptInfoDataList[RuleNo].crowdDegree = FOP_Util.ReadBigEndian(jpegData, p, PORTHOS2_Constants.RULEINFO_CROWD_LENGTH);
+            p += PORTHOS2_Constants.RULEINFO_CROWD_LENGTH;
         }
         return true;
     }
@@ -882,8 +882,8 @@ class FOP_TrackDecoder
 
     public FOP_TrackDecoder()
     {
-        m_TrackIDList = new List<uint>((int)PORTHOS2_Constants.ENCODED_NUMBER_OF_TRACKS_MAX);
-        m_TrackIDInfoDict = new Dictionary<uint, uint>((int)PORTHOS2_Constants.ENCODED_NUMBER_OF_TRACKS_MAX);
+        m_TrackIDList = new List<uint>(PORTHOS2_Constants.ENCODED_NUMBER_OF_TRACKS_MAX);
+        m_TrackIDInfoDict = new Dictionary<uint, uint>(PORTHOS2_Constants.ENCODED_NUMBER_OF_TRACKS_MAX);
         m_TrackDataList = new List<PORTHOS2.TrackData>();
         m_IsValid = false;
     }
@@ -961,14 +961,14 @@ class FOP_TrackDecoder
 
             switch (sectionType)
             {
-                case (int)PORTHOS2_Constants.TRACKLIST_START://TrackList
+                case PORTHOS2_Constants.TRACKLIST_START://TrackList
                     if (!ParseTrackList(ref jpegData, p, sectionLength))
                     {
                         return;
                     }
                     break;
 
-                case (int)PORTHOS2_Constants.TRACKMETADATA_START://TrackData
+                case PORTHOS2_Constants.TRACKMETADATA_START://TrackData
                     if (!ParseTrackMetadata(jpegData, p, sectionLength))
                     {
                         return;
@@ -1082,7 +1082,7 @@ class FOP_TrackDecoder
             byte field = jpegData[p++];
             while (field != 0)
             {
-                byte fieldLength = Convert.ToByte(jpegData[p++]);
+                byte fieldLength = jpegData[p++];
                 switch (field)
                 {
                     case 1:
