@@ -991,7 +991,7 @@ class FOP_TrackDecoder
         int p = start;
         while (p - start < length)
         {
-            int listNum, valueLength, num, num2, i;
+            int listNum, valueLength, infoNum, infoLength, i;
             byte tagNum = jpegData[p++];
             int tagLength = jpegData[p++];
             switch (tagNum)
@@ -1032,11 +1032,11 @@ class FOP_TrackDecoder
                 case 4: // TrackID and Info Rule
                     tagLength <<= 8;
                     tagLength |= jpegData[p++];
-                    num = tagLength >> 2;
-                    num2 = num == 0 ? 0 : tagLength / num;
-                    for (i = 0; i < num; i++)
+                    infoNum = tagLength >> 2;
+                    infoLength = infoNum == 0 ? 0 : tagLength / infoNum;
+                    for (i = 0; i < infoNum; i++)
                     {
-                        m_TrackIDInfoDict[m_TrackIDList[i]] = FOP_Util.ReadBigEndian(jpegData, p + i * num2, num2);
+                        m_TrackIDInfoDict[m_TrackIDList[i]] = FOP_Util.ReadBigEndian(jpegData, p + i * infoLength, infoLength);
                     }
                     break;
                 case (int)PORTHOS2_Constants.VOP_TRACKDATA_MARKER:
