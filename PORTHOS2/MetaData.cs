@@ -523,8 +523,7 @@ public class FOP_Decoder
     }
     public uint GetClientDataLength()
     {
-        int clientDataLength = m_ClientData.Count;
-        return (uint)clientDataLength;
+        return (uint)m_ClientData.Count;
     }
     public FOP_ObjectData GetObjectOrg(uint objectNum)
     {
@@ -1190,13 +1189,11 @@ class FOP_TrackDecoder
 
     public PORTHOS2.TrackData GetTrackData(uint id)
     {
-        PORTHOS2.TrackData returnTrackData;
         foreach (PORTHOS2.TrackData trackData in m_TrackDataList)
         {
             if (trackData.TrackID == id)
             {
-                returnTrackData = new PORTHOS2.TrackData(trackData);
-                return returnTrackData;
+                return new PORTHOS2.TrackData(trackData);
             }
         }
         return null;
