@@ -254,7 +254,7 @@ namespace Selnevel.AdminTool.PresetFix
                 statusMessage = (string)Application.Current.FindResource("Other_Preset_Debug");
             }
 
-            if (2 == msgCode)
+            if (MessageCode.Error_Other == presetFixMessageCode)
             {
                 ShowMessageWithErrorInfo(msgBoxEx, (MessageCode)msgCode, statusMessage ?? "test");
                 return MessageBoxResult.OK;
