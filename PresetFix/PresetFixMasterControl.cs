@@ -314,8 +314,8 @@ namespace Selnevel.AdminTool.PresetFix
                 // if can not save, add to state
                 saveState |= ssState;
             }
-            bool canSave = (((App)Application.Current).IsSavedSetting = (this.saveState == SavedSettingState.All));
-            this.Control_Button_Save.IsEnabled = !canSave;
+            bool isAllSaved = (((App)Application.Current).IsSavedSetting = (this.saveState == SavedSettingState.All));
+            this.Control_Button_Save.IsEnabled = !isAllSaved;
             if (System.Windows.Input.Keyboard.FocusedElement == Control_Button_Save && !Control_Button_Save.IsEnabled)
             {
                 // if the focus is on Save button and focus it moves after making Save button unable, 
