@@ -47,7 +47,7 @@ namespace Selnevel.AdminTool.PresetFix
         private PresetFixCommon.PTZCropInfo nowPresetInfo = new PresetFixCommon.PTZCropInfo();/// <summary>UserControl独自</summary>
         private bool isFirstExecute = true;
         public PresetFixMasterControl.SetEnableSaveButtonDelegate SetEnableSaveButton;
-        private bool doUpdateSaveButtonAndSaveButtonStatus;
+        private bool doUpdateSaveButtonAndPreviewButtonStatus;
         private bool isControlRight;
         
         public PresetFixSettingControl()
@@ -173,9 +173,9 @@ namespace Selnevel.AdminTool.PresetFix
                 }
             }
 
-            if (isConvertedMinMax && doUpdateSaveButtonAndSaveButtonStatus && movableAreaInfo.IsFill)
+            if (isConvertedMinMax && doUpdateSaveButtonAndPreviewButtonStatus && movableAreaInfo.IsFill)
             {
-                doUpdateSaveButtonAndSaveButtonStatus = false;
+                doUpdateSaveButtonAndPreviewButtonStatus = false;
                 SetSaveButtonAndPreviewButtonStatus();
             }
         }
@@ -199,8 +199,8 @@ namespace Selnevel.AdminTool.PresetFix
                 {
                     tb.Rows.Add(string.Format(preset, i));
                 }
-                string home1 = (string)this.FindResource("Other_HomePosition");
-                tb.Rows.Add(home1);
+                string homePosition = (string)this.FindResource("Other_HomePosition");
+                tb.Rows.Add(homePosition);
 
                 Control_ComboBox_Preset.ItemsSource = ((System.ComponentModel.IListSource)tb).GetList();
                 Control_ComboBox_Preset.DisplayMemberPath = "Member";
@@ -288,7 +288,7 @@ namespace Selnevel.AdminTool.PresetFix
             }
             else
             {
-                doUpdateSaveButtonAndSaveButtonStatus = true;
+                doUpdateSaveButtonAndPreviewButtonStatus = true;
                 Control_Button_Preview.IsEnabled = false;
             }
         }
