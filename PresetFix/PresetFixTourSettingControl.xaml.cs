@@ -467,14 +467,14 @@ namespace Selnevel.AdminTool.PresetFix
             }
 
             // 選択されているインデックスの情報を取得
-            PresetFixTourMember members = (PresetFixTourMember)Control_ListView_PresetTour.SelectedItem;
+            PresetFixTourMember member = (PresetFixTourMember)Control_ListView_PresetTour.SelectedItem;
 
             // イベントを解除
             Control_ListView_PresetTour.SelectionChanged -= Control_ListView_PresetTour_SelectionChanged;
 
             // 選択インデックスを削除し1つ上のインデックスに再登録
             Control_ListView_PresetTour.Items.RemoveAt(selectedIndex);
-            Control_ListView_PresetTour.Items.Insert(selectedIndex - 1, members);
+            Control_ListView_PresetTour.Items.Insert(selectedIndex - 1, member);
 
             // 動かした要素を選択状態にする
             Control_ListView_PresetTour.SelectedIndex = selectedIndex - 1;
@@ -506,14 +506,14 @@ namespace Selnevel.AdminTool.PresetFix
             }
 
             // 選択されているインデックスの情報を取得
-            PresetFixTourMember members = (PresetFixTourMember)Control_ListView_PresetTour.SelectedItem;
+            PresetFixTourMember member = (PresetFixTourMember)Control_ListView_PresetTour.SelectedItem;
 
             // イベントを解除
             Control_ListView_PresetTour.SelectionChanged -= Control_ListView_PresetTour_SelectionChanged;
 
             // 選択インデックスを削除し1つ下のインデックスに再登録
             Control_ListView_PresetTour.Items.RemoveAt(selectedIndex);
-            Control_ListView_PresetTour.Items.Insert(selectedIndex + 1, members);
+            Control_ListView_PresetTour.Items.Insert(selectedIndex + 1, member);
 
             // 動かした要素を選択状態にする
             Control_ListView_PresetTour.SelectedIndex = selectedIndex + 1;
@@ -567,14 +567,14 @@ namespace Selnevel.AdminTool.PresetFix
         /// <param name="e"></param>
         private void Control_Button_Add_Click(object sender, RoutedEventArgs e)
         {
-            PresetFixTourMember presetTourInfo = GetCurrentPresetTourMemberSetting();
-            if (presetTourInfo == null)
+            PresetFixTourMember member = GetCurrentPresetTourMemberSetting();
+            if (member == null)
             {
                 return;
             }
 
             // プリセットツアー登録リストに追加
-            Control_ListView_PresetTour.Items.Add(presetTourInfo);
+            Control_ListView_PresetTour.Items.Add(member);
 
             // 追加した要素を選択状態にする
             Control_ListView_PresetTour.SelectedIndex = Control_ListView_PresetTour.Items.Count - 1;
@@ -593,15 +593,15 @@ namespace Selnevel.AdminTool.PresetFix
                 return;
             }
 
-            PresetFixTourMember presetTourInfo = GetCurrentPresetTourMemberSetting();
-            if (presetTourInfo == null)
+            PresetFixTourMember member = GetCurrentPresetTourMemberSetting();
+            if (member == null)
             {
                 return;
             }
 
             // 選択先を削除し、再登録
             Control_ListView_PresetTour.Items.RemoveAt(selectedIndex);
-            Control_ListView_PresetTour.Items.Insert(selectedIndex, presetTourInfo);
+            Control_ListView_PresetTour.Items.Insert(selectedIndex, member);
             Control_ListView_PresetTour.SelectedIndex = selectedIndex;
         }
 
