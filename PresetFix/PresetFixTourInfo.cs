@@ -17,9 +17,7 @@ namespace Selnevel.AdminTool.PresetFix
             {
                 if (!string.IsNullOrEmpty(informations[0]))
                 {
-                    int presetTourInt = 0;
-                    presetTourInt = int.Parse(informations[0]);
-                    tourInfo.PresetTour = presetTourInt;
+                    tourInfo.PresetTour = int.Parse(informations[0]);
                 }
                 if (!string.IsNullOrEmpty(informations[1]))
                 {
@@ -33,13 +31,9 @@ namespace Selnevel.AdminTool.PresetFix
                             string[] schedules = tourScheduleArray[i].Split(':');
                             if (null != schedules && 3 == schedules.Length)
                             {
-                                int presetNumber = -1;
-                                int pauseTime = 0;
-                                presetNumber = int.Parse(schedules[0]);
-                                tmpSchedules[i].PresetNumber = presetNumber;
+                                tmpSchedules[i].PresetNumber = int.Parse(schedules[0]);
                                 tmpSchedules[i].MoveSpeed = byte.Parse(schedules[1]);
-                                pauseTime = int.Parse(schedules[2]);
-                                tmpSchedules[i].PauseTime = pauseTime;
+                                tmpSchedules[i].PauseTime = int.Parse(schedules[2]);
                             }
                         }
                         tourInfo.TourSchedule = tmpSchedules;
